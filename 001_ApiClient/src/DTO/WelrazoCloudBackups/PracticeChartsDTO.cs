@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ApiClient.DTO.WelrazoCloudBackups
+{
+	public class PracticeChartsDTO : DTOBase
+	{
+		public List<PracticeChartsEntryDTO> PracticeChartsEntries { get; set; }
+	}
+}

@@ -1,0 +1,12 @@
+using FormsHelper;
+
+using SQLite;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Welrazo.ApplicationPages.Playlists {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class AddEditPlaylistPage : ContentPage {
+	}
+}

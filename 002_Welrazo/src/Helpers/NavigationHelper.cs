@@ -1,0 +1,41 @@
+using System.Threading.Tasks;
+using Welrazo.Analytics.Engine;
+using Xamarin.Forms;
+
+namespace Welrazo.Helpers
+{
+    /// <summary>
+    /// Pushes a page only when it differs from the current top page, so double taps do not stack
+    /// the same page twice.
+    /// </summary>
+    public static class NavigationHelper
+    {
+        private static IAnalyticsEventLogger _analyticsEventLogger;
+
+        public static async Task NavigateOnce(INavigation navigation, Page targetPage)
+        {
+            // The logger is resolved lazily on first use and then reused.
+            _analyticsEventLogger ??= DependencyResolver.GetAnalyticsEventLogger();
+            var navigationStack = navigation.NavigationStack;
+            // An empty navigation stack means nothing is pushed and nothing is logged.
+            if (navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1].GetType() != targetPage.GetType())
+            {
+                await navigation.PushAsync(targetPage, true);
+                _analyticsEventLogger.LogPageNavigation(targetPage.GetType().Name);
+            }
+        }
+
+        public static async Task NavigateModalOnce(INavigation navigation, Page targetPage)
+        {
+            _analyticsEventLogger ??= DependencyResolver.GetAnalyticsEventLogger();
+            var navigationStack = navigation.NavigationStack;
+            // The check reads the regular navigation stack, not the modal stack, so repeated modal
+            // pushes of the same page type are not blocked by this test.
+            if (navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1].GetType() != targetPage.GetType())
+            {
+                await navigation.PushModalAsync(targetPage, true);
+                _analyticsEventLogger.LogPageNavigation(targetPage.GetType().Name);
+            }
+        }
+    }
+}

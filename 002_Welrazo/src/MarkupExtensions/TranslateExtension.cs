@@ -1,0 +1,34 @@
+namespace Welrazo.MarkupExtensions
+{
+    using System;
+    using System.Reflection;
+    using System.Resources;
+    using Welrazo.Strings;
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+
+    [ContentProperty("Key")]
+    public class TranslateExtension : IMarkupExtension
+    { 
+        private const string ResourceId = "Welrazo.Strings.AppResources";
+
+        /// <summary>
+        /// This must match the embedded resource name of AppResources in this assembly, or every
+        /// lookup returns null.
+        /// </summary>
+        static readonly ResourceManager TranslationsResourceManager = new ResourceManager(ResourceId, IntrospectionExtensions.GetTypeInfo(typeof(TranslateExtension)).Assembly);
+
+        public string Key
+        {
+            get;
+            set;
+        }
+
+        public object ProvideValue(IServiceProvider serviceProvider)
+        {
+            // A missing key shows as "<Key>" instead of blank text, so untranslated strings stay
+            // visible.
+            return TranslationsResourceManager.GetString(Key, AppResources.Culture) ?? $"<{Key}>";
+        }
+    }
+}
