@@ -82,8 +82,22 @@ namespace FormsHelper.Controls
 				// Raised first so the dialog slides in above the other children.
 				_parent?.RaiseChild(this);
 
-				await TranslateTo(0, 0, animationLength, easing ?? Easing.CubicInOut);
+				await this.TranslateTo(0, 0, animationLength, easing ?? Easing.CubicInOut);
 			}
+		}
+
+		/// <summary>
+		/// For callers that pass no length or name it defaultDurationMilliseconds or transitionTimeMs;
+		/// runs the virtual overload, so overrides still apply.
+		/// </summary>
+		public Task OpenDialog(uint? defaultDurationMilliseconds = null, uint? transitionTimeMs = null)
+		{
+			return OpenDialog(defaultDurationMilliseconds ?? transitionTimeMs ?? 0, null);
+		}
+
+		public Task CloseDialog(uint? defaultDurationMilliseconds = null, uint? transitionTimeMs = null)
+		{
+			return CloseDialog(defaultDurationMilliseconds ?? transitionTimeMs ?? 0, null);
 		}
 
 		public virtual async Task CloseDialog(uint animationLength, Easing easing = null)
@@ -100,10 +114,10 @@ namespace FormsHelper.Controls
 			switch (_hideDirection)
 			{
 				case HideDirection.Right:
-					await TranslateTo(Width + LayoutHideMargin, 0, animationLength, easing ?? Easing.CubicInOut);
+					await this.TranslateTo(Width + LayoutHideMargin, 0, animationLength, easing ?? Easing.CubicInOut);
 					break;
 				case HideDirection.Left:
-					await TranslateTo(-Width - LayoutHideMargin, 0, animationLength, easing ?? Easing.CubicInOut);
+					await this.TranslateTo(-Width - LayoutHideMargin, 0, animationLength, easing ?? Easing.CubicInOut);
 					break;
 			}
 		}

@@ -1,3 +1,4 @@
+using Shared.CameraControl.Enums;
 using Shared.CameraControl.Models;
 
 namespace Shared.CameraControl.Interfaces
@@ -24,5 +25,13 @@ namespace Shared.CameraControl.Interfaces
         int RecordingVideoHeight { get; }
 
         RecordingStoreUri RecordingStoreUri { get; }
+
+        bool IsRecordingUnprocessedAudioEnabled { get; }
+
+        PreferredMicrophoneSelection PreferredMicrophoneSelection { get; }
+
+        PreferredFocusMode PreferredFocusMode { get; }
+
+        RecordingExposureCompensation RecordingExposureCompensation { get; }
     }
 }

@@ -170,7 +170,7 @@ namespace Shared.CameraControl.Droid.Renderers
 
                 if (_cameraPropertiesViewModel.IsRecordingAudioOnly)
                 {
-                    this._cameraPreview = new CameraPreview(this._context, RecordingType.AudioOnly, _crossPlatformView.RecordingAudioOnlyViewText);
+                    this._cameraPreview = new CameraPreview(this._context, RecordingType.AudioOnly, _crossPlatformView.RecordingAudioOnlyViewText, _cameraPropertiesViewModel.PreferredFocusMode, _cameraPropertiesViewModel.RecordingExposureCompensation);
                 }
                 else
                 {

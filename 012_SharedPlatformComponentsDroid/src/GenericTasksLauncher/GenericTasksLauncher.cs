@@ -16,7 +16,6 @@ using Uri = Android.Net.Uri;
 
 using Xamarin.Forms;
 using Path = System.IO.Path;
-using Shared.PlatformComponents.RateMyApp.Models;
 using Shared.PlatformComponents.Droid.GenericTasksLauncher;
 
 namespace Shared.PlatformComponents.Droid.GenericTasksLauncher

@@ -1,8 +1,10 @@
+using System.IO;
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using Shared.PlatformComponents.GenericTasksLauncher.Interfaces;
+using Xamarin.Forms.Platform.Android;
 
 namespace Shared.PlatformComponents.Droid.GenericTasksLauncher
 {
@@ -11,6 +13,28 @@ namespace Shared.PlatformComponents.Droid.GenericTasksLauncher
     /// </summary>
     public class ViewScreenshotTaker : IViewScreenshotTaker
     {
+        /// <summary>
+        /// Returns the element's rendered view as PNG bytes, at its laid-out size in pixels, or
+        /// null when the element has no renderer yet.
+        /// </summary>
+        public byte[] TakeScreenshot(Xamarin.Forms.VisualElement visualElement, Xamarin.Forms.Color? backgroundColor = null)
+        {
+            var nativeView = Platform.GetRenderer(visualElement)?.View;
+            if (nativeView == null)
+            {
+                return null;
+            }
+
+            var density = nativeView.Context.Resources.DisplayMetrics.Density;
+            var color = (backgroundColor ?? Xamarin.Forms.Color.Transparent).ToAndroid();
+            var bitmap = GetBitmapFromView(nativeView, color, (int)(visualElement.Width * density), (int)(visualElement.Height * density));
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
+                return stream.ToArray();
+            }
+        }
+
         private Bitmap GetBitmapFromView(Android.Views.View nativeView, Color backgroundColor, int width, int height)
         {
             var bitmap = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);

@@ -1,0 +1,23 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace FormsHelper.Converters
+{
+    /// <summary>
+    /// Turns true into false and false into true, both ways; a value that is not a bool counts as
+    /// false.
+    /// </summary>
+    public class NegateBooleanConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(value is bool boolValue && boolValue);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(value is bool boolValue && boolValue);
+        }
+    }
+}

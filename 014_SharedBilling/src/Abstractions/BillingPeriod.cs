@@ -1,0 +1,10 @@
+namespace Shared.Billing.Abstractions
+{
+    public enum BillingPeriod
+    {
+        None,
+        Month,
+        Year,
+        Consumble
+    }
+}

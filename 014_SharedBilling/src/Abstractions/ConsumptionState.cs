@@ -1,0 +1,8 @@
+namespace Shared.Billing.Abstractions
+{
+    public enum ConsumptionState
+    {
+        NoYetConsumed,
+        Consumed
+    }
+}

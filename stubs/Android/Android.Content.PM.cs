@@ -1,0 +1,41 @@
+// Stand-in for the Android host: the Android.Content.PM types the Android parts call.
+using Android.StandIn;
+
+namespace Android.Content.PM
+{
+    public enum Permission
+    {
+        Denied = -1,
+        Granted = 0
+    }
+
+    public enum PackageInfoFlags
+    {
+        None = 0
+    }
+
+    public class PackageManager : Java.Lang.Object
+    {
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+        {
+            return new PackageInfo { PackageName = packageName, VersionName = Host.VersionName, VersionCode = Host.VersionCode };
+        }
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string PackageName { get; set; }
+
+        public string VersionName { get; set; }
+
+        public int VersionCode { get; set; }
+    }
+
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        /// <summary>
+        /// The app's label comes from its resources, so there is no plain-text label.
+        /// </summary>
+        public Java.Lang.ICharSequence NonLocalizedLabel => null;
+    }
+}

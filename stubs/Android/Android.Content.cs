@@ -1,0 +1,430 @@
+// Stand-in for the Android host: the Android.Content types the Android parts call.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Android.App;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.Media;
+using Android.Net;
+using Android.OS;
+using Android.StandIn;
+using Android.Views;
+
+namespace Android.Content
+{
+    public enum FileCreationMode
+    {
+        Private = 0
+    }
+
+    public class Context : Java.Lang.Object
+    {
+        public const string AudioService = "audio";
+        public const string ConnectivityService = "connectivity";
+        public const string WindowService = "window";
+
+        private static readonly ContentResolver SharedContentResolver = new ContentResolver();
+
+        public virtual string PackageName => Host.PackageName;
+
+        public PackageManager PackageManager { get; } = new PackageManager();
+
+        public Resources Resources { get; } = new Resources();
+
+        public ContentResolver ContentResolver => SharedContentResolver;
+
+        public ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo();
+
+        public string GetString(int resId)
+        {
+            return Resources.GetString(resId);
+        }
+
+        public Java.Lang.Object GetSystemService(string name)
+        {
+            switch (name)
+            {
+                case AudioService:
+                    return new AudioManager();
+                case ConnectivityService:
+                    return new ConnectivityManager();
+                case WindowService:
+                    return new WindowManager();
+                default:
+                    return null;
+            }
+        }
+
+        public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
+        {
+            return SharedPreferences.Open(name);
+        }
+
+        /// <summary>
+        /// Views, shares, e-mails and choosers go to the screen, which prints them.
+        /// </summary>
+        public virtual void StartActivity(Intent intent)
+        {
+            Console.WriteLine("[intent] " + intent);
+        }
+
+        /// <summary>
+        /// No receivers are registered with this device, so a broadcast reaches nobody.
+        /// </summary>
+        public virtual void SendBroadcast(Intent intent)
+        {
+        }
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        GrantReadUriPermission = 0x1,
+        NoHistory = 0x40000000,
+        MultipleTask = 0x8000000,
+        NewDocument = 0x80000
+    }
+
+    public class Intent : Java.Lang.Object
+    {
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionChooser = "android.intent.action.CHOOSER";
+        public const string ExtraEmail = "android.intent.extra.EMAIL";
+        public const string ExtraIntent = "android.intent.extra.INTENT";
+        public const string ExtraStream = "android.intent.extra.STREAM";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+        public const string ExtraTitle = "android.intent.extra.TITLE";
+
+        private readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
+
+        public Intent()
+        {
+        }
+
+        public Intent(string action)
+        {
+            Action = action;
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
+        public string Action { get; set; }
+
+        public Android.Net.Uri Data { get; set; }
+
+        public string Type { get; private set; }
+
+        public ActivityFlags Flags { get; private set; }
+
+        public static Intent CreateChooser(Intent target, string title)
+        {
+            return new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
+        }
+
+        public Intent AddFlags(ActivityFlags flags)
+        {
+            Flags |= flags;
+            return this;
+        }
+
+        public Intent SetFlags(ActivityFlags flags)
+        {
+            Flags = flags;
+            return this;
+        }
+
+        public Intent SetType(string type)
+        {
+            Type = type;
+            return this;
+        }
+
+        public Intent PutExtra(string name, string value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
+        public Intent PutExtra(string name, string[] value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
+        internal Intent PutExtra(string name, object value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
+        public override string ToString()
+        {
+            var parts = new List<string> { Action };
+            if (Data != null)
+            {
+                parts.Add("data=" + Data);
+            }
+            if (Type != null)
+            {
+                parts.Add("type=" + Type);
+            }
+            foreach (var extra in _extras)
+            {
+                var value = extra.Value is IEnumerable<object> list && !(extra.Value is string)
+                    ? string.Join(", ", list)
+                    : extra.Value?.ToString();
+                parts.Add(extra.Key.Split('.').Last().ToLowerInvariant() + "=" + value);
+            }
+            return string.Join(" ", parts);
+        }
+    }
+
+    public class ActivityNotFoundException : Exception
+    {
+    }
+
+    public static class ContentUris
+    {
+        public static Android.Net.Uri WithAppendedId(Android.Net.Uri contentUri, long id)
+        {
+            return Android.Net.Uri.Parse(contentUri + "/" + id);
+        }
+    }
+
+    public class ContentValues : Java.Lang.Object
+    {
+        internal Dictionary<string, string> Values { get; } = new Dictionary<string, string>();
+
+        public void Put(string key, string value)
+        {
+            Values[key] = value;
+        }
+    }
+
+    /// <summary>
+    /// Media inserted through it become files under the data folder's external dir, at their
+    /// relative path and display name; content URIs map back to those files.
+    /// </summary>
+    public class ContentResolver : Java.Lang.Object
+    {
+        private readonly Dictionary<string, string> _contentFiles = new Dictionary<string, string>();
+
+        public Android.Net.Uri Insert(Android.Net.Uri url, ContentValues values)
+        {
+            values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.RelativePath, out var relativePath);
+            values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.DisplayName, out var displayName);
+            var path = Path.Combine(Host.DataFolder, "external", relativePath ?? string.Empty, displayName ?? Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            lock (_contentFiles)
+            {
+                var uri = ContentUris.WithAppendedId(url, _contentFiles.Count + 1);
+                _contentFiles[uri.ToString()] = path;
+                return uri;
+            }
+        }
+
+        public ParcelFileDescriptor OpenFileDescriptor(Android.Net.Uri uri, string mode)
+        {
+            string path;
+            lock (_contentFiles)
+            {
+                if (!_contentFiles.TryGetValue(uri.ToString(), out path))
+                {
+                    path = uri.Path;
+                }
+            }
+            if (mode.Contains("w") && !File.Exists(path))
+            {
+                File.WriteAllBytes(path, new byte[0]);
+            }
+            return new ParcelFileDescriptor(new Java.IO.FileDescriptor(path));
+        }
+    }
+
+    public interface IDialogInterface : Android.Runtime.IJavaObject
+    {
+        void Dismiss();
+    }
+
+    public interface IDialogInterfaceOnDismissListener : Android.Runtime.IJavaObject
+    {
+        void OnDismiss(IDialogInterface dialog);
+    }
+
+    public interface IDialogInterfaceOnClickListener : Android.Runtime.IJavaObject
+    {
+        void OnClick(IDialogInterface dialog, int which);
+    }
+
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which)
+        {
+            Which = which;
+        }
+
+        public int Which { get; }
+    }
+
+    public interface ISharedPreferences : Android.Runtime.IJavaObject
+    {
+        bool Contains(string key);
+
+        ISharedPreferencesEditor Edit();
+
+        bool GetBoolean(string key, bool defValue);
+
+        float GetFloat(string key, float defValue);
+
+        int GetInt(string key, int defValue);
+
+        long GetLong(string key, long defValue);
+
+        string GetString(string key, string defValue);
+    }
+
+    public interface ISharedPreferencesEditor : Android.Runtime.IJavaObject
+    {
+        ISharedPreferencesEditor PutBoolean(string key, bool value);
+
+        ISharedPreferencesEditor PutFloat(string key, float value);
+
+        ISharedPreferencesEditor PutInt(string key, int value);
+
+        ISharedPreferencesEditor PutLong(string key, long value);
+
+        ISharedPreferencesEditor PutString(string key, string value);
+
+        ISharedPreferencesEditor Remove(string key);
+
+        bool Commit();
+    }
+
+    /// <summary>
+    /// One preferences file per name, kept as a JSON object in the data folder's shared_prefs
+    /// dir and rewritten on every commit.
+    /// </summary>
+    internal sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences
+    {
+        private static readonly Dictionary<string, SharedPreferences> OpenFiles = new Dictionary<string, SharedPreferences>();
+
+        private readonly string _path;
+        private readonly Dictionary<string, JsonElement> _values;
+
+        private SharedPreferences(string path)
+        {
+            _path = path;
+            _values = File.Exists(path)
+                ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(path))
+                : new Dictionary<string, JsonElement>();
+        }
+
+        public static SharedPreferences Open(string name)
+        {
+            lock (OpenFiles)
+            {
+                if (!OpenFiles.TryGetValue(name, out var preferences))
+                {
+                    preferences = new SharedPreferences(Host.GetDataPath("shared_prefs", name + ".json"));
+                    OpenFiles[name] = preferences;
+                }
+                return preferences;
+            }
+        }
+
+        public bool Contains(string key)
+        {
+            lock (_values)
+            {
+                return _values.ContainsKey(key);
+            }
+        }
+
+        public ISharedPreferencesEditor Edit()
+        {
+            return new Editor(this);
+        }
+
+        public bool GetBoolean(string key, bool defValue) => Get(key, defValue, v => v.GetBoolean());
+
+        public float GetFloat(string key, float defValue) => Get(key, defValue, v => v.GetSingle());
+
+        public int GetInt(string key, int defValue) => Get(key, defValue, v => v.GetInt32());
+
+        public long GetLong(string key, long defValue) => Get(key, defValue, v => v.GetInt64());
+
+        public string GetString(string key, string defValue) => Get(key, defValue, v => v.GetString());
+
+        private T Get<T>(string key, T defValue, Func<JsonElement, T> read)
+        {
+            lock (_values)
+            {
+                return _values.TryGetValue(key, out var value) ? read(value) : defValue;
+            }
+        }
+
+        private void Apply(Dictionary<string, object> changes)
+        {
+            lock (_values)
+            {
+                foreach (var change in changes)
+                {
+                    if (change.Value == null)
+                    {
+                        _values.Remove(change.Key);
+                    }
+                    else
+                    {
+                        _values[change.Key] = JsonSerializer.SerializeToElement(change.Value, change.Value.GetType());
+                    }
+                }
+                File.WriteAllText(_path, JsonSerializer.Serialize(_values));
+            }
+        }
+
+        private sealed class Editor : Java.Lang.Object, ISharedPreferencesEditor
+        {
+            private readonly SharedPreferences _preferences;
+            private readonly Dictionary<string, object> _changes = new Dictionary<string, object>();
+
+            public Editor(SharedPreferences preferences)
+            {
+                _preferences = preferences;
+            }
+
+            public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
+
+            public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
+
+            public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
+
+            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
+
+            public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
+
+            public ISharedPreferencesEditor Remove(string key) => Put(key, null);
+
+            public bool Commit()
+            {
+                _preferences.Apply(_changes);
+                _changes.Clear();
+                return true;
+            }
+
+            private ISharedPreferencesEditor Put(string key, object value)
+            {
+                _changes[key] = value;
+                return this;
+            }
+        }
+    }
+}

@@ -1,0 +1,122 @@
+// Stand-in for the Android host: the Android.OS types the Android parts call.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using Android.StandIn;
+
+namespace Android.OS
+{
+    public enum BuildVersionCodes
+    {
+        Lollipop = 21,
+        Q = 29,
+        Tiramisu = 33
+    }
+
+    public static class Build
+    {
+        public static string Manufacturer => "Welrazo";
+
+        public static string Model => "Stand-in";
+
+        public static class VERSION
+        {
+            public static string Release => "13";
+
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
+        }
+    }
+
+    public static class Environment
+    {
+        public const string DirectoryMusic = "Music";
+        public const string DirectoryDcim = "DCIM";
+
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type)
+        {
+            return new Java.IO.File(System.IO.Path.Combine(Host.DataFolder, "external", type));
+        }
+    }
+
+    public class Bundle : Java.Lang.Object
+    {
+    }
+
+    public class ParcelFileDescriptor : Java.Lang.Object
+    {
+        internal ParcelFileDescriptor(Java.IO.FileDescriptor fileDescriptor)
+        {
+            FileDescriptor = fileDescriptor;
+        }
+
+        public Java.IO.FileDescriptor FileDescriptor { get; }
+    }
+
+    /// <summary>
+    /// The main thread's message queue: the host calls PrepareMainLooper and Loop on its main
+    /// thread, and Handler.Post queues work to it.
+    /// </summary>
+    public sealed class Looper : Java.Lang.Object
+    {
+        private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+        private Thread _thread;
+
+        public static Looper MainLooper { get; } = new Looper();
+
+        public Thread Thread => _thread;
+
+        public static Looper MyLooper()
+        {
+            return MainLooper._thread == Thread.CurrentThread ? MainLooper : null;
+        }
+
+        public static void PrepareMainLooper()
+        {
+            MainLooper._thread = Thread.CurrentThread;
+        }
+
+        public static void Loop()
+        {
+            foreach (var action in MainLooper._queue.GetConsumingEnumerable())
+            {
+                action();
+            }
+        }
+
+        public void Quit()
+        {
+            _queue.CompleteAdding();
+        }
+
+        internal bool Enqueue(Action action)
+        {
+            return _queue.TryAdd(action);
+        }
+    }
+
+    public class Handler : Java.Lang.Object
+    {
+        private readonly Looper _looper;
+
+        public Handler(Looper looper)
+        {
+            _looper = looper;
+        }
+
+        public bool Post(Action action)
+        {
+            return _looper.Enqueue(action);
+        }
+
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            Timer timer = null;
+            timer = new Timer(_ =>
+            {
+                timer.Dispose();
+                _looper.Enqueue(action);
+            }, null, Math.Max(0, delayMillis), Timeout.Infinite);
+            return true;
+        }
+    }
+}
