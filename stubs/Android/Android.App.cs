@@ -22,17 +22,67 @@ namespace Android.App
         public static Context Context { get; } = new Application();
     }
 
+    /// <summary>
+    /// StartActivity creates the activity an explicit intent names and runs its lifecycle: the
+    /// new one is created, started and resumed, the one before it paused and stopped.
+    /// </summary>
     public class Activity : Context
     {
+        private static Activity _foreground;
+
         public Intent Intent { get; set; }
 
         public bool IsFinishing { get; private set; }
 
         public Window Window { get; } = new Window();
 
+        internal static void Launch(Intent intent)
+        {
+            var previous = _foreground;
+            previous?.OnPause();
+            var activity = (Activity)Activator.CreateInstance(intent.Component);
+            activity.Intent = intent;
+            activity.OnCreate(null);
+            activity.OnStart();
+            activity.OnResume();
+            _foreground = activity;
+            previous?.OnStop();
+        }
+
         public virtual void Finish()
         {
             IsFinishing = true;
+            if (_foreground == this)
+            {
+                _foreground = null;
+                OnPause();
+                OnStop();
+            }
+            OnDestroy();
+        }
+
+        protected virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
+        protected virtual void OnStart()
+        {
+        }
+
+        protected virtual void OnResume()
+        {
+        }
+
+        protected virtual void OnPause()
+        {
+        }
+
+        protected virtual void OnStop()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
         }
 
         /// <summary>

@@ -64,11 +64,19 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// Views, shares, e-mails and choosers go to the screen, which prints them.
+        /// An intent naming an activity class starts it; views, shares, e-mails and choosers go
+        /// to the screen, which prints them.
         /// </summary>
-        public virtual void StartActivity(Intent intent)
+        public void StartActivity(Intent intent)
         {
-            Console.WriteLine("[intent] " + intent);
+            if (intent.Component != null)
+            {
+                Activity.Launch(intent);
+            }
+            else
+            {
+                Console.WriteLine("[intent] " + intent);
+            }
         }
 
         /// <summary>
@@ -106,6 +114,11 @@ namespace Android.Content
         {
         }
 
+        public Intent(Context packageContext, Type type)
+        {
+            Component = type;
+        }
+
         public Intent(string action)
         {
             Action = action;
@@ -118,6 +131,11 @@ namespace Android.Content
         }
 
         public string Action { get; set; }
+
+        /// <summary>
+        /// The activity class an explicit intent names.
+        /// </summary>
+        public Type Component { get; }
 
         public Android.Net.Uri Data { get; set; }
 

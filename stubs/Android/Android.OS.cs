@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.StandIn;
 
 namespace Android.OS
@@ -88,9 +89,19 @@ namespace Android.OS
             _queue.CompleteAdding();
         }
 
+        /// <summary>
+        /// False once the looper has quit, as Android's queue refuses messages then.
+        /// </summary>
         internal bool Enqueue(Action action)
         {
-            return _queue.TryAdd(action);
+            try
+            {
+                return _queue.TryAdd(action);
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
     }
 
@@ -110,12 +121,7 @@ namespace Android.OS
 
         public bool PostDelayed(Action action, long delayMillis)
         {
-            Timer timer = null;
-            timer = new Timer(_ =>
-            {
-                timer.Dispose();
-                _looper.Enqueue(action);
-            }, null, Math.Max(0, delayMillis), Timeout.Infinite);
+            Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, delayMillis))).ContinueWith(_ => _looper.Enqueue(action));
             return true;
         }
     }

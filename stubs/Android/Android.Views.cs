@@ -256,16 +256,6 @@ namespace Android.Views
         {
         }
 
-        internal void RaiseTouch(MotionEvent e)
-        {
-            Touch?.Invoke(this, new TouchEventArgs(e));
-        }
-
-        internal void RaiseFocusChange(bool hasFocus)
-        {
-            FocusChange?.Invoke(this, new FocusChangeEventArgs(hasFocus));
-        }
-
         public static class MeasureSpec
         {
             private const int ModeMask = unchecked((int)0xC0000000);

@@ -142,15 +142,4 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
-    {
-    }
-}
-
-namespace Xamarin.Forms
-{
-    public static class Forms
-    {
-        public static Context Context { get; private set; }
-    }
 }
