@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Welrazo.Enums;
 using Welrazo.ExceptionsReporting.Models;
 using Welrazo.Helpers;
-using Welrazo.InterfacesHelpers.DataDownload;
 using Welrazo.Models;
 using Welrazo.PracticeLoops.Models;
 using Welrazo.PracticeLoops.Repositories;
@@ -13,7 +12,6 @@ using Welrazo.Strings;
 using FormsHelper.Controls;
 using Shared.CameraControl.Interfaces;
 using Shared.CustomRenderers;
-using Shared.CustomRenderers.DataPreservation;
 using Shared.CustomRenderers.GlobalConfiguration;
 using Shared.FilePicker;
 using Shared.PlatformComponents.GenericTasksLauncher.Interfaces;
@@ -830,8 +828,7 @@ namespace Welrazo
 
                     var licenceInputPurchases = purchases.Concat(subscriptions);
 
-                    var licenseChangeBehavior = 
-                        licenseManager.UpdateCurrentLicenseStatusDetails(licenceInputPurchases.ToList());
+                    licenseManager.UpdateCurrentLicenseStatusDetails(licenceInputPurchases.ToList());
                 }
             }
             catch (Exception)
@@ -917,7 +914,7 @@ namespace Welrazo
             };
         }
 
-        private async Task ScanDeviceCamerasIfNotScannedAlready()
+        public async Task ScanDeviceCamerasIfNotScannedAlready()
         {
             // The flag is set only after every camera returned recording parameters. Any failure
             // leaves it false, and the whole scan repeats on the next start.
@@ -969,7 +966,7 @@ namespace Welrazo
         /// Defaults are applied only after a complete scan. They are re-applied when the defaulted
         /// flag is false or when the stored settings were cleared to null.
         /// </summary>
-        private async Task DefaultRecordingSettingsIfNotDefaultedAlready()
+        public async Task DefaultRecordingSettingsIfNotDefaultedAlready()
         {
             if (StaticValues.Settings.IsDeviceCameraSetupScanned)
             {

@@ -139,19 +139,19 @@ namespace Welrazo.Droid
                         {
                             result.EncryptedData = Convert.FromBase64String(encryptedDataString);
                             result.AdditionalData = email;
-                            result.AppLaunchParameterType = AppLaunchParameterType.ConfirmationToken;
+                            result.AppLaunchParameterType = AppLaunchParameterType.WelrazoCloud;
                         }
                         else if (!string.IsNullOrEmpty(promoCodeId))
                         {
                             result.EncryptedData = Convert.FromBase64String(promoCodeId);
                             result.AdditionalData = null;
-                            result.AppLaunchParameterType = AppLaunchParameterType.PromoCodeId;
+                            result.AppLaunchParameterType = AppLaunchParameterType.PromoCode;
                         }
                         else if (!string.IsNullOrEmpty(loopShareId))
                         {
                             result.EncryptedData = null;
                             result.AdditionalData = loopShareId;
-                            result.AppLaunchParameterType = AppLaunchParameterType.LoopId;
+                            result.AppLaunchParameterType = AppLaunchParameterType.LoopShare;
                         }
                     }
                     else
@@ -168,7 +168,7 @@ namespace Welrazo.Droid
                             {
                                 await inputStream.CopyToAsync(memoryStream);
                                 result.EncryptedData = memoryStream.ToArray();
-                                result.AppLaunchParameterType = AppLaunchParameterType.ContentUri;
+                                result.AppLaunchParameterType = AppLaunchParameterType.FileStream;
                             }
                         }
                     }

@@ -6,7 +6,6 @@ namespace Welrazo.Droid {
 	/// <summary>
 	///  This is the main Resource class that will hold the Ids that you use in your java/kotlin and XAML files.
 	/// </summary>
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.1.0.5")]
 	public partial class Resource
 	{
 		/// <summary>

@@ -9,6 +9,8 @@ using Android.Widget;
 using DroidContextHolder;
 using Shared.NativeDialogs.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.NativeDialogs.Droid.InterfaceImplementations.CheckboxMessageDialog))]
+
 namespace Shared.NativeDialogs.Droid.InterfaceImplementations
 {
     /// <inheritdoc />

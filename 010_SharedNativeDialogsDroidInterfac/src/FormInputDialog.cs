@@ -20,6 +20,8 @@ using Xamarin.Forms.Platform.Android;
 
 using XF_View = Xamarin.Forms.View;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.NativeDialogs.Droid.InterfaceImplementations.FormInputDialog))]
+
 namespace Shared.NativeDialogs.Droid.InterfaceImplementations
 {
     /// <inheritdoc cref="IFormInputDialog" />

@@ -10,6 +10,8 @@ using DroidContextHolder;
 using Shared.NativeDialogs.Interfaces;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.NativeDialogs.Droid.InterfaceImplementations.ImageMessageDialog))]
+
 namespace Shared.NativeDialogs.Droid.InterfaceImplementations
 {
     /// <summary>

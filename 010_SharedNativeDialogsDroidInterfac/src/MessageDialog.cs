@@ -5,6 +5,8 @@ using Android.Content;
 using DroidContextHolder;
 using Shared.NativeDialogs.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.NativeDialogs.Droid.InterfaceImplementations.MessageDialog))]
+
 namespace Shared.NativeDialogs.Droid.InterfaceImplementations
 {
     /// <summary>

@@ -4,6 +4,8 @@ using Shared.NativeDialogs.Interfaces;
 using Xamarin.Forms;
 using AProgressDialog = Android.App.ProgressDialog;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.NativeDialogs.Droid.InterfaceImplementations.ProgressDialog))]
+
 namespace Shared.NativeDialogs.Droid.InterfaceImplementations
 {
     /// <summary>

@@ -6,6 +6,8 @@ using Android.Widget;
 using DroidContextHolder;
 using Shared.NativeDialogs.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.NativeDialogs.Droid.InterfaceImplementations.TextInputDialogManager))]
+
 namespace Shared.NativeDialogs.Droid.InterfaceImplementations
 {
     /// <summary>

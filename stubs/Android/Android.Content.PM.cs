@@ -1,4 +1,5 @@
 // Stand-in for the Android host: the Android.Content.PM types the Android parts call.
+using System;
 using Android.StandIn;
 
 namespace Android.Content.PM
@@ -7,6 +8,26 @@ namespace Android.Content.PM
     {
         Denied = -1,
         Granted = 0
+    }
+
+    [Flags]
+    public enum ConfigChanges
+    {
+        Orientation = 0x80,
+        ScreenSize = 0x400
+    }
+
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1,
+        SingleTask = 2
+    }
+
+    public enum ScreenOrientation
+    {
+        Unspecified = -1,
+        Portrait = 1
     }
 
     public enum PackageInfoFlags

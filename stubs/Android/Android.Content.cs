@@ -22,9 +22,13 @@ namespace Android.Content
 
     public class Context : Java.Lang.Object
     {
+        public const string AlarmService = "alarm";
         public const string AudioService = "audio";
         public const string ConnectivityService = "connectivity";
+        public const string NotificationService = "notification";
         public const string WindowService = "window";
+
+        private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> RegisteredReceivers = new List<(BroadcastReceiver, IntentFilter)>();
 
         private static readonly ContentResolver SharedContentResolver = new ContentResolver();
 
@@ -38,6 +42,19 @@ namespace Android.Content
 
         public ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo();
 
+        /// <summary>
+        /// The app's cache dir on external storage, under the data folder's external dir.
+        /// </summary>
+        public Java.IO.File ExternalCacheDir
+        {
+            get
+            {
+                var path = Path.Combine(Host.DataFolder, "external", "Android", "data", PackageName, "cache");
+                Directory.CreateDirectory(path);
+                return new Java.IO.File(path);
+            }
+        }
+
         public string GetString(int resId)
         {
             return Resources.GetString(resId);
@@ -47,10 +64,14 @@ namespace Android.Content
         {
             switch (name)
             {
+                case AlarmService:
+                    return AlarmManager.Shared;
                 case AudioService:
                     return new AudioManager();
                 case ConnectivityService:
                     return new ConnectivityManager();
+                case NotificationService:
+                    return NotificationManager.Shared;
                 case WindowService:
                     return new WindowManager();
                 default:
@@ -80,10 +101,93 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// No receivers are registered with this device, so a broadcast reaches nobody.
+        /// Reaches, on the main thread, the receivers registered for its action and the app's
+        /// receivers whose declared intent filter names it (a new instance each time).
         /// </summary>
         public virtual void SendBroadcast(Intent intent)
         {
+            List<BroadcastReceiver> receivers;
+            lock (RegisteredReceivers)
+            {
+                receivers = RegisteredReceivers.Where(r => r.Filter.HasAction(intent.Action)).Select(r => r.Receiver).ToList();
+            }
+            receivers.AddRange(AppTypes.FindAllByIntentFilter<BroadcastReceiverAttribute>(intent).Select(t => (BroadcastReceiver)Activator.CreateInstance(t)));
+            foreach (var receiver in receivers)
+            {
+                new Handler(Looper.MainLooper).Post(() => receiver.OnReceive(this, intent));
+            }
+        }
+
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (RegisteredReceivers)
+            {
+                RegisteredReceivers.Add((receiver, filter));
+            }
+            return null;
+        }
+
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (RegisteredReceivers)
+            {
+                RegisteredReceivers.RemoveAll(r => r.Receiver == receiver);
+            }
+        }
+
+        /// <summary>
+        /// Starts the service the intent names (see Service); null if the app has none for it.
+        /// </summary>
+        public ComponentName StartService(Intent service)
+        {
+            var serviceType = Service.Resolve(service);
+            if (serviceType == null)
+            {
+                return null;
+            }
+            Service.Start(serviceType, service);
+            return new ComponentName(serviceType);
+        }
+
+        public bool StopService(Intent service)
+        {
+            var serviceType = Service.Resolve(service);
+            if (serviceType == null)
+            {
+                return false;
+            }
+            Service.Stop(serviceType);
+            return true;
+        }
+    }
+
+    public class ComponentName : Java.Lang.Object
+    {
+        internal ComponentName(Type type)
+        {
+            ClassName = type.FullName;
+        }
+
+        public string ClassName { get; }
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    public class IntentFilter : Java.Lang.Object
+    {
+        private readonly string _action;
+
+        public IntentFilter(string action)
+        {
+            _action = action;
+        }
+
+        internal bool HasAction(string action)
+        {
+            return _action == action;
         }
     }
 
@@ -91,6 +195,8 @@ namespace Android.Content
     public enum ActivityFlags
     {
         GrantReadUriPermission = 0x1,
+        ClearTask = 0x8000,
+        NewTask = 0x10000000,
         NoHistory = 0x40000000,
         MultipleTask = 0x8000000,
         NewDocument = 0x80000
@@ -101,14 +207,22 @@ namespace Android.Content
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionChooser = "android.intent.action.CHOOSER";
+        public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
+        public const string ActionOpenDocumentTree = "android.intent.action.OPEN_DOCUMENT_TREE";
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+        public const string CategoryDefault = "android.intent.category.DEFAULT";
+        public const string CategoryOpenable = "android.intent.category.OPENABLE";
+        public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraIntent = "android.intent.extra.INTENT";
+        public const string ExtraMimeTypes = "android.intent.extra.MIME_TYPES";
         public const string ExtraStream = "android.intent.extra.STREAM";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
 
         private readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
+        private readonly List<string> _categories = new List<string>();
 
         public Intent()
         {
@@ -141,11 +255,39 @@ namespace Android.Content
 
         public string Type { get; private set; }
 
+        /// <summary>
+        /// The app an implicit intent is limited to.
+        /// </summary>
+        public string Package { get; private set; }
+
         public ActivityFlags Flags { get; private set; }
 
         public static Intent CreateChooser(Intent target, string title)
         {
             return new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
+        }
+
+        public Intent SetPackage(string packageName)
+        {
+            Package = packageName;
+            return this;
+        }
+
+        public string GetStringExtra(string name)
+        {
+            return _extras.TryGetValue(name, out var value) ? value as string : null;
+        }
+
+        public Intent AddCategory(string category)
+        {
+            _categories.Add(category);
+            return this;
+        }
+
+        public Intent SetData(Android.Net.Uri data)
+        {
+            Data = data;
+            return this;
         }
 
         public Intent AddFlags(ActivityFlags flags)
@@ -173,6 +315,12 @@ namespace Android.Content
         }
 
         public Intent PutExtra(string name, string[] value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
+        public Intent PutExtra(string name, bool value)
         {
             _extras[name] = value;
             return this;
@@ -252,19 +400,36 @@ namespace Android.Content
 
         public ParcelFileDescriptor OpenFileDescriptor(Android.Net.Uri uri, string mode)
         {
-            string path;
-            lock (_contentFiles)
-            {
-                if (!_contentFiles.TryGetValue(uri.ToString(), out path))
-                {
-                    path = uri.Path;
-                }
-            }
+            var path = GetFilePath(uri);
             if (mode.Contains("w") && !File.Exists(path))
             {
                 File.WriteAllBytes(path, new byte[0]);
             }
             return new ParcelFileDescriptor(new Java.IO.FileDescriptor(path));
+        }
+
+        public System.IO.Stream OpenInputStream(Android.Net.Uri uri)
+        {
+            return File.OpenRead(GetFilePath(uri));
+        }
+
+        /// <summary>
+        /// Truncates the file, as Android's default "w" mode does.
+        /// </summary>
+        public System.IO.Stream OpenOutputStream(Android.Net.Uri uri)
+        {
+            return File.Create(GetFilePath(uri));
+        }
+
+        /// <summary>
+        /// Inserted media map to their files; file URIs and others name their path.
+        /// </summary>
+        private string GetFilePath(Android.Net.Uri uri)
+        {
+            lock (_contentFiles)
+            {
+                return _contentFiles.TryGetValue(uri.ToString(), out var path) ? path : uri.Path;
+            }
         }
     }
 

@@ -25,7 +25,15 @@ namespace Android.Graphics
 
         public byte A { get; }
 
+        public Color(int r, int g, int b) : this((byte)r, (byte)g, (byte)b, 255)
+        {
+        }
+
         public static Color Transparent => new Color(0, 0, 0, 0);
+
+        public static Color Gray => new Color(0x88, 0x88, 0x88, 0xff);
+
+        public static Color White => new Color(0xff, 0xff, 0xff, 0xff);
 
         public int ToArgb()
         {
@@ -36,7 +44,22 @@ namespace Android.Graphics
     public enum Format
     {
         Unknown = 0,
-        Opaque = -1
+        Opaque = -1,
+        Transparent = -2
+    }
+
+    public class Point : Java.Lang.Object
+    {
+        public int X { get; set; }
+
+        public int Y { get; set; }
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public Color Color { get; set; }
+
+        public float StrokeWidth { get; set; }
     }
 
     public class Bitmap : Java.Lang.Object
@@ -193,6 +216,26 @@ namespace Android.Graphics
         public void DrawColor(Color color)
         {
             _bitmap.DrawOver(color);
+        }
+
+        /// <summary>
+        /// Shapes are not rasterised here; a surface canvas has no bitmap to draw into anyway.
+        /// </summary>
+        public void DrawRGB(int r, int g, int b)
+        {
+            DrawColor(new Color(r, g, b));
+        }
+
+        public void DrawRect(float left, float top, float right, float bottom, Paint paint)
+        {
+        }
+
+        public void DrawRoundRect(float left, float top, float right, float bottom, float rx, float ry, Paint paint)
+        {
+        }
+
+        public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint)
+        {
         }
     }
 }

@@ -1,11 +1,16 @@
 // Stand-in for the Android host: the Android.Media types the Android parts call. The recorder
-// writes a content-less file at its output; the extractor reads WAV headers.
+// writes a content-less file at its output; the extractor reads WAV headers; an AudioTrack's
+// output goes to a WAV file in the data folder; SoundPool and MediaPlayer play nothing.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
+using Android.OS;
+using Android.StandIn;
 using Android.Hardware;
 using Android.Runtime;
 using Android.Views;
@@ -290,6 +295,544 @@ namespace Android.Media
         public void SetInteger(string name, int value)
         {
             _integers[name] = value;
+        }
+    }
+}
+
+namespace Android.Media
+{
+    public enum Stream
+    {
+        Music = 3
+    }
+
+    public enum ChannelOut
+    {
+        Mono = 4,
+        Stereo = 12
+    }
+
+    public enum Encoding
+    {
+        Pcm16bit = 2,
+        PcmFloat = 4
+    }
+
+    public enum AudioTrackMode
+    {
+        Static = 0,
+        Stream = 1
+    }
+
+    public enum AudioTrackState
+    {
+        Uninitialized = 0,
+        Initialized = 1
+    }
+
+    public enum WriteMode
+    {
+        Blocking = 0,
+        NonBlocking = 1
+    }
+
+    public class PlaybackParams : Java.Lang.Object
+    {
+        public float Speed { get; private set; } = 1f;
+
+        public PlaybackParams SetSpeed(float speed)
+        {
+            Speed = speed;
+            return this;
+        }
+    }
+
+    /// <summary>
+    /// The device's output: the PCM written is appended to a WAV file in the data folder's audio
+    /// dir (listed in Host.AudioTrackFiles), in the sample rate, channels and encoding the
+    /// constructor names (16-bit PCM, or 32-bit float), each channel scaled by the stereo volume
+    /// set. Once playing, the head moves at the sample rate (times the speed) and a write waits
+    /// while more than the buffer is ahead of it, as a device's output would.
+    /// </summary>
+    public class AudioTrack : Java.Lang.Object
+    {
+        private static int _trackCount;
+
+        private readonly int _sampleRate;
+        private readonly int _channels;
+        private readonly int _bytesPerSample;
+        private readonly int _bufferFrames;
+        private readonly Stopwatch _playingTime = new Stopwatch();
+        private readonly object _lock = new object();
+        private FileStream _file;
+        private long _framesWritten;
+        private long _headAtPlayStart;
+        private float _leftVolume = 1f;
+        private float _rightVolume = 1f;
+        private PlaybackParams _playbackParams = new PlaybackParams();
+
+        public AudioTrack(Stream streamType, int sampleRateInHz, ChannelOut channelConfig, Encoding audioFormat, int bufferSizeInBytes, AudioTrackMode mode)
+        {
+            _sampleRate = sampleRateInHz;
+            _channels = channelConfig == ChannelOut.Stereo ? 2 : 1;
+            _bytesPerSample = audioFormat == Encoding.PcmFloat ? 4 : 2;
+            _bufferFrames = Math.Max(1, bufferSizeInBytes / (_channels * _bytesPerSample));
+            var path = Host.GetDataPath("audio", "audiotrack-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + "-" + Interlocked.Increment(ref _trackCount) + ".wav");
+            _file = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read);
+            WriteHeader(audioFormat == Encoding.PcmFloat ? (short)3 : (short)1);
+            lock (Host.AudioTrackFiles)
+            {
+                Host.AudioTrackFiles.Add(path);
+            }
+        }
+
+        public static float MaxVolume => 1f;
+
+        public AudioTrackState State => _file != null ? AudioTrackState.Initialized : AudioTrackState.Uninitialized;
+
+        public PlaybackParams PlaybackParams
+        {
+            get => _playbackParams;
+            set
+            {
+                lock (_lock)
+                {
+                    var head = HeadPosition();
+                    _playbackParams = value;
+                    _headAtPlayStart = head;
+                    if (_playingTime.IsRunning)
+                    {
+                        _playingTime.Restart();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Frames played since the start.
+        /// </summary>
+        public int PlaybackHeadPosition
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    return (int)HeadPosition();
+                }
+            }
+        }
+
+        public void SetStereoVolume(float leftGain, float rightGain)
+        {
+            _leftVolume = Math.Max(0f, Math.Min(MaxVolume, leftGain));
+            _rightVolume = Math.Max(0f, Math.Min(MaxVolume, rightGain));
+        }
+
+        public void Play()
+        {
+            lock (_lock)
+            {
+                _playingTime.Start();
+            }
+        }
+
+        public void Stop()
+        {
+            lock (_lock)
+            {
+                _headAtPlayStart = HeadPosition();
+                _playingTime.Reset();
+            }
+        }
+
+        public int Write(byte[] audioData, int offsetInBytes, int sizeInBytes)
+        {
+            var scaled = new byte[sizeInBytes];
+            for (var i = 0; i + 1 < sizeInBytes; i += 2)
+            {
+                var sample = (short)(audioData[offsetInBytes + i] | (audioData[offsetInBytes + i + 1] << 8));
+                var value = (int)Math.Round(sample * VolumeOf(i / 2));
+                value = Math.Max(short.MinValue, Math.Min(short.MaxValue, value));
+                scaled[i] = (byte)value;
+                scaled[i + 1] = (byte)(value >> 8);
+            }
+            Append(scaled);
+            return sizeInBytes;
+        }
+
+        public int Write(float[] audioData, int offsetInFloats, int sizeInFloats, WriteMode writeMode)
+        {
+            var scaled = new byte[sizeInFloats * 4];
+            for (var i = 0; i < sizeInFloats; i++)
+            {
+                BitConverter.GetBytes(audioData[offsetInFloats + i] * VolumeOf(i)).CopyTo(scaled, i * 4);
+            }
+            Append(scaled);
+            return sizeInFloats;
+        }
+
+        public Task<int> WriteAsync(byte[] audioData, int offsetInBytes, int sizeInBytes)
+        {
+            return Task.Run(() => Write(audioData, offsetInBytes, sizeInBytes));
+        }
+
+        public Task<int> WriteAsync(float[] audioData, int offsetInFloats, int sizeInFloats, WriteMode writeMode)
+        {
+            return Task.Run(() => Write(audioData, offsetInFloats, sizeInFloats, writeMode));
+        }
+
+        public void Release()
+        {
+            lock (_lock)
+            {
+                _file?.Dispose();
+                _file = null;
+                _playingTime.Reset();
+            }
+        }
+
+        private float VolumeOf(int sampleIndex)
+        {
+            return _channels == 2 && sampleIndex % 2 == 1 ? _rightVolume : _leftVolume;
+        }
+
+        private long HeadPosition()
+        {
+            var played = (long)(_playingTime.Elapsed.TotalSeconds * _sampleRate * _playbackParams.Speed);
+            return Math.Min(_framesWritten, _headAtPlayStart + played);
+        }
+
+        /// <summary>
+        /// Appends the samples and rewrites the header's sizes, so the file is whole after every
+        /// write; then, while playing, waits until no more than the buffer is ahead of the head.
+        /// </summary>
+        private void Append(byte[] data)
+        {
+            lock (_lock)
+            {
+                if (_file == null)
+                {
+                    return;
+                }
+                _file.Seek(0, SeekOrigin.End);
+                _file.Write(data, 0, data.Length);
+                _framesWritten += data.Length / (_channels * _bytesPerSample);
+                var dataLength = (int)(_file.Length - 44);
+                _file.Seek(4, SeekOrigin.Begin);
+                _file.Write(BitConverter.GetBytes(36 + dataLength), 0, 4);
+                _file.Seek(40, SeekOrigin.Begin);
+                _file.Write(BitConverter.GetBytes(dataLength), 0, 4);
+                _file.Flush();
+            }
+            while (true)
+            {
+                lock (_lock)
+                {
+                    if (!_playingTime.IsRunning || _file == null || _framesWritten - HeadPosition() <= _bufferFrames)
+                    {
+                        return;
+                    }
+                }
+                Thread.Sleep(2);
+            }
+        }
+
+        private void WriteHeader(short formatTag)
+        {
+            var blockAlign = _channels * _bytesPerSample;
+            using (var writer = new BinaryWriter(new MemoryStream()))
+            {
+                writer.Write("RIFF".ToCharArray());
+                writer.Write(36);
+                writer.Write("WAVEfmt ".ToCharArray());
+                writer.Write(16);
+                writer.Write(formatTag);
+                writer.Write((short)_channels);
+                writer.Write(_sampleRate);
+                writer.Write(_sampleRate * blockAlign);
+                writer.Write((short)blockAlign);
+                writer.Write((short)(_bytesPerSample * 8));
+                writer.Write("data".ToCharArray());
+                writer.Write(0);
+                var header = ((MemoryStream)writer.BaseStream).ToArray();
+                _file.Write(header, 0, header.Length);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Reads the length of WAV files from their header; other files have no known length.
+    /// </summary>
+    internal static class WavLength
+    {
+        public static int Milliseconds(string path)
+        {
+            try
+            {
+                using (var reader = new BinaryReader(File.OpenRead(path)))
+                {
+                    if (new string(reader.ReadChars(4)) != "RIFF")
+                    {
+                        return 0;
+                    }
+                    reader.ReadBytes(8);
+                    var byteRate = 0;
+                    while (reader.BaseStream.Position + 8 <= reader.BaseStream.Length)
+                    {
+                        var id = new string(reader.ReadChars(4));
+                        var size = reader.ReadInt32();
+                        if (id == "fmt ")
+                        {
+                            reader.ReadBytes(8);
+                            byteRate = reader.ReadInt32();
+                            reader.BaseStream.Seek(size - 12, SeekOrigin.Current);
+                        }
+                        else if (id == "data")
+                        {
+                            return byteRate == 0 ? 0 : (int)(1000L * size / byteRate);
+                        }
+                        else
+                        {
+                            reader.BaseStream.Seek(size, SeekOrigin.Current);
+                        }
+                    }
+                }
+            }
+            catch (IOException)
+            {
+            }
+            return 0;
+        }
+    }
+
+    /// <summary>
+    /// Loads each sound's file to know its length, and plays nothing.
+    /// </summary>
+    public class SoundPool : Java.Lang.Object
+    {
+        private readonly Dictionary<int, int> _lengths = new Dictionary<int, int>();
+
+        public SoundPool(int maxStreams, Stream streamType, int srcQuality)
+        {
+        }
+
+        public int Load(Context context, int resId, int priority)
+        {
+            var descriptor = context.Resources.OpenRawResourceFd(resId);
+            return Add(WavLength.Milliseconds(descriptor.FileDescriptor.FilePath));
+        }
+
+        public int Load(string path, int priority)
+        {
+            if (!File.Exists(path))
+            {
+                throw new Java.IO.FileNotFoundException(path);
+            }
+            return Add(WavLength.Milliseconds(path));
+        }
+
+        /// <summary>
+        /// A stream id for a loaded sound, 0 for an unknown one.
+        /// </summary>
+        public int Play(int soundID, float leftVolume, float rightVolume, int priority, int loop, float rate)
+        {
+            lock (_lengths)
+            {
+                return _lengths.ContainsKey(soundID) ? soundID : 0;
+            }
+        }
+
+        public void Release()
+        {
+            lock (_lengths)
+            {
+                _lengths.Clear();
+            }
+        }
+
+        private int Add(int lengthMilliseconds)
+        {
+            lock (_lengths)
+            {
+                var soundId = _lengths.Count + 1;
+                _lengths[soundId] = lengthMilliseconds;
+                return soundId;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Reads its source to know the length (WAV files; others have none) and plays nothing: the
+    /// position runs with the clock while started, and Completion comes at the end. Prepared
+    /// and Completion are raised on the main thread.
+    /// </summary>
+    public class MediaPlayer : Java.Lang.Object
+    {
+        private readonly Stopwatch _playingTime = new Stopwatch();
+        private string _path;
+        private int _positionAtStart;
+        private int _playCount;
+        private PlaybackParams _playbackParams = new PlaybackParams();
+
+        public event EventHandler Prepared;
+
+        public event EventHandler Completion;
+
+        public event EventHandler<ErrorEventArgs> Error;
+
+        public int Duration { get; private set; }
+
+        public int CurrentPosition
+        {
+            get
+            {
+                lock (_playingTime)
+                {
+                    return (int)Math.Min(Duration, _positionAtStart + _playingTime.ElapsedMilliseconds * _playbackParams.Speed);
+                }
+            }
+        }
+
+        public int VideoWidth => 0;
+
+        public int VideoHeight => 0;
+
+        public PlaybackParams PlaybackParams
+        {
+            get => _playbackParams;
+            set
+            {
+                lock (_playingTime)
+                {
+                    _positionAtStart = CurrentPosition;
+                    _playbackParams = value;
+                    if (_playingTime.IsRunning)
+                    {
+                        _playingTime.Restart();
+                    }
+                }
+            }
+        }
+
+        public void SetAudioStreamType(Stream streamtype)
+        {
+        }
+
+        public void SetVolume(float leftVolume, float rightVolume)
+        {
+        }
+
+        public void SetDisplay(Android.Views.ISurfaceHolder sh)
+        {
+        }
+
+        public void SetDataSource(string path)
+        {
+            _path = path;
+        }
+
+        public void SetDataSource(Java.IO.FileDescriptor fd, long offset, long length)
+        {
+            _path = fd.FilePath;
+        }
+
+        public void SetDataSource(Context context, Android.Net.Uri uri)
+        {
+            if (uri == null)
+            {
+                throw new ArgumentNullException(nameof(uri));
+            }
+            _path = uri.Path;
+        }
+
+        public void PrepareAsync()
+        {
+            var path = _path;
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                if (path != _path)
+                {
+                    return;
+                }
+                if (!File.Exists(path))
+                {
+                    Error?.Invoke(this, new ErrorEventArgs());
+                    return;
+                }
+                Duration = WavLength.Milliseconds(path);
+                Prepared?.Invoke(this, EventArgs.Empty);
+            });
+        }
+
+        public void Start()
+        {
+            int playCount;
+            lock (_playingTime)
+            {
+                _playingTime.Start();
+                playCount = ++_playCount;
+            }
+            var remaining = Math.Max(0, (long)((Duration - CurrentPosition) / _playbackParams.Speed));
+            new Handler(Looper.MainLooper).PostDelayed(() =>
+            {
+                lock (_playingTime)
+                {
+                    if (playCount != _playCount || !_playingTime.IsRunning || CurrentPosition < Duration)
+                    {
+                        return;
+                    }
+                    _playingTime.Reset();
+                    _positionAtStart = Duration;
+                }
+                Completion?.Invoke(this, EventArgs.Empty);
+            }, remaining);
+        }
+
+        public void Pause()
+        {
+            lock (_playingTime)
+            {
+                _positionAtStart = CurrentPosition;
+                _playingTime.Reset();
+                _playCount++;
+            }
+        }
+
+        public void Stop()
+        {
+            Pause();
+        }
+
+        public void SeekTo(int msec)
+        {
+            lock (_playingTime)
+            {
+                _positionAtStart = Math.Max(0, Math.Min(Duration, msec));
+                if (_playingTime.IsRunning)
+                {
+                    _playingTime.Restart();
+                }
+            }
+        }
+
+        public void Reset()
+        {
+            Pause();
+            lock (_playingTime)
+            {
+                _path = null;
+                _positionAtStart = 0;
+                Duration = 0;
+            }
+        }
+
+        public void Release()
+        {
+            Reset();
+        }
+
+        public class ErrorEventArgs : EventArgs
+        {
         }
     }
 }

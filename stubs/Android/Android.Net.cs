@@ -5,17 +5,20 @@ using System.Net.NetworkInformation;
 namespace Android.Net
 {
     /// <summary>
-    /// A hierarchical URI, scheme://authority/path#fragment, kept in its encoded parts.
+    /// A hierarchical URI, scheme://authority/path?query#fragment, kept in its encoded parts.
     /// </summary>
     public class Uri : Java.Lang.Object
     {
-        private Uri(string scheme, string encodedAuthority, string encodedPath, string encodedFragment)
+        private Uri(string scheme, string encodedAuthority, string encodedPath, string encodedFragment, string encodedQuery = null)
         {
             Scheme = scheme;
             EncodedAuthority = encodedAuthority;
             EncodedPath = encodedPath;
             EncodedFragment = encodedFragment;
+            EncodedQuery = encodedQuery;
         }
+
+        public string EncodedQuery { get; }
 
         public string Scheme { get; }
 
@@ -29,15 +32,33 @@ namespace Android.Net
 
         public string Path => Decode(EncodedPath);
 
+        /// <summary>
+        /// The decoded values of the query parameter, in order.
+        /// </summary>
+        public System.Collections.Generic.IList<string> GetQueryParameters(string key)
+        {
+            return (EncodedQuery ?? string.Empty).Split('&')
+                .Select(p => p.Split(new[] { '=' }, 2))
+                .Where(p => Decode(p[0]) == key)
+                .Select(p => p.Length > 1 ? Decode(p[1].Replace('+', ' ')) : string.Empty)
+                .ToList();
+        }
+
         public static Uri Parse(string uriString)
         {
-            string scheme = null, authority = null, fragment = null;
+            string scheme = null, authority = null, fragment = null, query = null;
             var rest = uriString;
             var hash = rest.IndexOf('#');
             if (hash >= 0)
             {
                 fragment = rest.Substring(hash + 1);
                 rest = rest.Substring(0, hash);
+            }
+            var question = rest.IndexOf('?');
+            if (question >= 0)
+            {
+                query = rest.Substring(question + 1);
+                rest = rest.Substring(0, question);
             }
             var colon = rest.IndexOf(':');
             if (colon > 0 && rest.Substring(0, colon).All(c => char.IsLetterOrDigit(c) || c == '+' || c == '-' || c == '.'))
@@ -51,7 +72,7 @@ namespace Android.Net
                 authority = slash < 0 ? rest.Substring(2) : rest.Substring(2, slash - 2);
                 rest = slash < 0 ? string.Empty : rest.Substring(slash);
             }
-            return new Uri(scheme, authority, rest, fragment);
+            return new Uri(scheme, authority, rest, fragment, query);
         }
 
         public static Uri FromFile(Java.IO.File file)
@@ -71,6 +92,10 @@ namespace Android.Net
                 text += "//" + EncodedAuthority;
             }
             text += EncodedPath;
+            if (EncodedQuery != null)
+            {
+                text += "?" + EncodedQuery;
+            }
             if (EncodedFragment != null)
             {
                 text += "#" + EncodedFragment;

@@ -10,6 +10,8 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         Lollipop = 21,
+        M = 23,
+        O = 26,
         Q = 29,
         Tiramisu = 33
     }
@@ -32,6 +34,7 @@ namespace Android.OS
     {
         public const string DirectoryMusic = "Music";
         public const string DirectoryDcim = "DCIM";
+        public const string DirectoryDocuments = "Documents";
 
         public static Java.IO.File GetExternalStoragePublicDirectory(string type)
         {
@@ -41,6 +44,51 @@ namespace Android.OS
 
     public class Bundle : Java.Lang.Object
     {
+        private readonly System.Collections.Generic.Dictionary<string, string> _strings = new System.Collections.Generic.Dictionary<string, string>();
+
+        public void PutString(string key, string value)
+        {
+            _strings[key] = value;
+        }
+
+        public override string ToString()
+        {
+            return string.Join(", ", System.Linq.Enumerable.Select(_strings, p => p.Key + "=" + p.Value));
+        }
+    }
+
+    public interface IBinder : Android.Runtime.IJavaObject
+    {
+    }
+
+    public static class SystemClock
+    {
+        private static readonly System.Diagnostics.Stopwatch SinceBoot = System.Diagnostics.Stopwatch.StartNew();
+
+        /// <summary>
+        /// Milliseconds since the device started, here since the host started.
+        /// </summary>
+        public static long ElapsedRealtime()
+        {
+            return SinceBoot.ElapsedMilliseconds;
+        }
+    }
+
+    public static class Process
+    {
+        public static int MyPid()
+        {
+            return System.Diagnostics.Process.GetCurrentProcess().Id;
+        }
+
+        /// <summary>
+        /// Ends the app's process at once, as Android does.
+        /// </summary>
+        public static void KillProcess(int pid)
+        {
+            Console.WriteLine("[process killed]");
+            System.Environment.Exit(0);
+        }
     }
 
     public class ParcelFileDescriptor : Java.Lang.Object

@@ -13,6 +13,38 @@ namespace Android.Runtime
     {
     }
 
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field)]
+    public sealed class PreserveAttribute : Attribute
+    {
+        public bool AllMembers { get; set; }
+    }
+
+    /// <summary>
+    /// Names the application's resource class, whose nested classes (Raw, ...) hold the ids.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ResourceDesignerAttribute : Attribute
+    {
+        public ResourceDesignerAttribute(string fullName)
+        {
+            FullName = fullName;
+        }
+
+        public string FullName { get; }
+
+        public bool IsApplication { get; set; }
+    }
+
+    /// <summary>
+    /// Library resource ids need no rewriting here: the application's ids are final.
+    /// </summary>
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues()
+        {
+        }
+    }
+
     public static class Extensions
     {
         public static TResult JavaCast<TResult>(this IJavaObject instance) where TResult : class, IJavaObject

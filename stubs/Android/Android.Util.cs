@@ -1,4 +1,6 @@
 // Stand-in for the Android host: the Android.Util types the Android parts call.
+using System;
+
 namespace Android.Util
 {
     /// <summary>
@@ -11,5 +13,22 @@ namespace Android.Util
         public int WidthPixels { get; set; } = 1080;
 
         public int HeightPixels { get; set; } = 1920;
+
+        public float ScaledDensity { get; set; } = 2.625f;
+    }
+
+    public class TypedValue : Java.Lang.Object
+    {
+        public int Data { get; set; }
+
+        /// <summary>
+        /// Reads a dimension (px or dp units) into whole pixels.
+        /// </summary>
+        public static int ComplexToDimensionPixelSize(int data, DisplayMetrics metrics)
+        {
+            var value = data >> 8;
+            var isDp = (data & 0xf) == 1;
+            return (int)Math.Round(isDp ? value * metrics.Density : value);
+        }
     }
 }

@@ -2,6 +2,7 @@
 // their properties and lay out plainly; nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -12,6 +13,7 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
+        Top = 0x30,
         Left = 0x3,
         Right = 0x5,
         CenterVertical = 0x10,
@@ -50,11 +52,17 @@ namespace Android.Views
     {
         Unknown = 0,
         Back = 4,
+        DpadUp = 19,
+        DpadDown = 20,
         DpadLeft = 21,
         DpadRight = 22,
         Menu = 82,
         Escape = 111,
-        AppSwitch = 187
+        AppSwitch = 187,
+        DpadUpLeft = 268,
+        DpadDownLeft = 269,
+        DpadUpRight = 270,
+        DpadDownRight = 271
     }
 
     [Flags]
@@ -73,12 +81,31 @@ namespace Android.Views
 
     public class MotionEvent : Java.Lang.Object
     {
+        private readonly float _x;
+        private readonly float _y;
+
         public MotionEvent(MotionEventActions action)
         {
             Action = action;
         }
 
+        public MotionEvent(MotionEventActions action, float x, float y) : this(action)
+        {
+            _x = x;
+            _y = y;
+        }
+
         public MotionEventActions Action { get; }
+
+        public float GetX()
+        {
+            return _x;
+        }
+
+        public float GetY()
+        {
+            return _y;
+        }
     }
 
     public class KeyEvent : Java.Lang.Object
@@ -88,6 +115,16 @@ namespace Android.Views
     public class Window : Java.Lang.Object
     {
         public WindowManagerFlags Flags { get; private set; }
+
+        /// <summary>
+        /// The window's top view; its content frame (Android.Resource.Id.Content) holds the app's
+        /// views.
+        /// </summary>
+        public View DecorView { get; } = new DecorViewGroup();
+
+        public void SetNavigationBarColor(Color color)
+        {
+        }
 
         public void AddFlags(WindowManagerFlags flags)
         {
@@ -105,6 +142,17 @@ namespace Android.Views
         Display DefaultDisplay { get; }
     }
 
+    internal sealed class DecorViewGroup : ViewGroup
+    {
+        private readonly AndroidX.AppCompat.Widget.ContentFrameLayout _content;
+
+        public DecorViewGroup() : base(Android.App.Application.Context)
+        {
+            _content = new AndroidX.AppCompat.Widget.ContentFrameLayout(Android.App.Application.Context) { Id = Android.Resource.Id.Content };
+            AddView(_content);
+        }
+    }
+
     internal sealed class WindowManager : Java.Lang.Object, IWindowManager
     {
         public Display DefaultDisplay { get; } = new Display();
@@ -116,6 +164,22 @@ namespace Android.Views
     public class Display : Java.Lang.Object
     {
         public SurfaceOrientation Rotation => SurfaceOrientation.Rotation0;
+
+        public void GetMetrics(Android.Util.DisplayMetrics outMetrics)
+        {
+            var metrics = new Android.Util.DisplayMetrics();
+            outMetrics.Density = metrics.Density;
+            outMetrics.ScaledDensity = metrics.ScaledDensity;
+            outMetrics.WidthPixels = metrics.WidthPixels;
+            outMetrics.HeightPixels = metrics.HeightPixels;
+        }
+
+        public void GetSize(Point outSize)
+        {
+            var metrics = new Android.Util.DisplayMetrics();
+            outSize.X = metrics.WidthPixels;
+            outSize.Y = metrics.HeightPixels;
+        }
     }
 
     public class View : Java.Lang.Object
@@ -134,6 +198,8 @@ namespace Android.Views
         public Context Context { get; }
 
         public object Tag { get; set; }
+
+        public int Id { get; set; }
 
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
@@ -162,6 +228,8 @@ namespace Android.Views
         public event EventHandler<TouchEventArgs> Touch;
 
         public event EventHandler<FocusChangeEventArgs> FocusChange;
+
+        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
         public bool PerformClick()
         {
@@ -198,6 +266,10 @@ namespace Android.Views
         {
             var oldWidth = Width;
             var oldHeight = Height;
+            var oldLeft = _left;
+            var oldTop = _top;
+            var oldRight = _right;
+            var oldBottom = _bottom;
             var changed = l != _left || t != _top || r != _right || b != _bottom;
             _left = l;
             _top = t;
@@ -208,6 +280,27 @@ namespace Android.Views
                 OnSizeChanged(Width, Height, oldWidth, oldHeight);
             }
             OnLayout(changed, l, t, r, b);
+            if (changed)
+            {
+                LayoutChange?.Invoke(this, new LayoutChangeEventArgs(l, t, r, b, oldLeft, oldTop, oldRight, oldBottom));
+            }
+        }
+
+        /// <summary>
+        /// This view if it has the id, otherwise the first descendant that has it.
+        /// </summary>
+        public virtual View FindViewById(int id)
+        {
+            return Id == id ? this : null;
+        }
+
+        public virtual bool OnTouchEvent(MotionEvent e)
+        {
+            return false;
+        }
+
+        protected virtual void OnDraw(Canvas canvas)
+        {
         }
 
         /// <summary>
@@ -288,6 +381,37 @@ namespace Android.Views
             public bool Handled { get; set; }
         }
 
+        public class LayoutChangeEventArgs : EventArgs
+        {
+            public LayoutChangeEventArgs(int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
+            {
+                Left = left;
+                Top = top;
+                Right = right;
+                Bottom = bottom;
+                OldLeft = oldLeft;
+                OldTop = oldTop;
+                OldRight = oldRight;
+                OldBottom = oldBottom;
+            }
+
+            public int Left { get; }
+
+            public int Top { get; }
+
+            public int Right { get; }
+
+            public int Bottom { get; }
+
+            public int OldLeft { get; }
+
+            public int OldTop { get; }
+
+            public int OldRight { get; }
+
+            public int OldBottom { get; }
+        }
+
         public class FocusChangeEventArgs : EventArgs
         {
             public FocusChangeEventArgs(bool hasFocus)
@@ -327,6 +451,11 @@ namespace Android.Views
         public void RemoveAllViews()
         {
             _children.Clear();
+        }
+
+        public override View FindViewById(int id)
+        {
+            return base.FindViewById(id) ?? _children.Select(c => c.FindViewById(id)).FirstOrDefault(v => v != null);
         }
 
         public override void Draw(Canvas canvas)
@@ -375,6 +504,14 @@ namespace Android.Views
             public int RightMargin { get; set; }
 
             public int BottomMargin { get; set; }
+
+            public void SetMargins(int left, int top, int right, int bottom)
+            {
+                LeftMargin = left;
+                TopMargin = top;
+                RightMargin = right;
+                BottomMargin = bottom;
+            }
         }
     }
 
@@ -403,6 +540,19 @@ namespace Android.Views
         Surface Surface { get; }
 
         void AddCallback(ISurfaceHolderCallback callback);
+
+        void RemoveCallback(ISurfaceHolderCallback callback);
+
+        void SetFixedSize(int width, int height);
+
+        void SetFormat(Format format);
+
+        /// <summary>
+        /// Null: the surface is never shown, so there is nothing to draw on.
+        /// </summary>
+        Canvas LockCanvas();
+
+        void UnlockCanvasAndPost(Canvas canvas);
     }
 
     public interface ISurfaceHolderCallback : IJavaObject
@@ -426,6 +576,10 @@ namespace Android.Views
 
         public ISurfaceHolder Holder { get; }
 
+        public void SetZOrderOnTop(bool onTop)
+        {
+        }
+
         private sealed class SurfaceHolder : Java.Lang.Object, ISurfaceHolder
         {
             private readonly List<ISurfaceHolderCallback> _callbacks = new List<ISurfaceHolderCallback>();
@@ -435,6 +589,28 @@ namespace Android.Views
             public void AddCallback(ISurfaceHolderCallback callback)
             {
                 _callbacks.Add(callback);
+            }
+
+            public void RemoveCallback(ISurfaceHolderCallback callback)
+            {
+                _callbacks.Remove(callback);
+            }
+
+            public void SetFixedSize(int width, int height)
+            {
+            }
+
+            public void SetFormat(Format format)
+            {
+            }
+
+            public Canvas LockCanvas()
+            {
+                return null;
+            }
+
+            public void UnlockCanvasAndPost(Canvas canvas)
+            {
             }
         }
     }

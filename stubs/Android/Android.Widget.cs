@@ -218,6 +218,40 @@ namespace Android.Widget
         }
     }
 
+    public enum LayoutRules
+    {
+        CenterHorizontal = 14,
+        AlignParentTop = 10
+    }
+
+    public class RelativeLayout : ViewGroup
+    {
+        public RelativeLayout(Context context) : base(context)
+        {
+        }
+
+        public GravityFlags Gravity { get; private set; }
+
+        public void SetGravity(GravityFlags gravity)
+        {
+            Gravity = gravity;
+        }
+
+        public new class LayoutParams : MarginLayoutParams
+        {
+            private readonly List<LayoutRules> _rules = new List<LayoutRules>();
+
+            public LayoutParams(int width, int height) : base(width, height)
+            {
+            }
+
+            public void AddRule(LayoutRules verb)
+            {
+                _rules.Add(verb);
+            }
+        }
+    }
+
     public class ScrollView : FrameLayout
     {
         public ScrollView(Context context) : base(context)

@@ -29,6 +29,16 @@ namespace AndroidX.AppCompat.App
     }
 }
 
+namespace AndroidX.AppCompat.Widget
+{
+    public class ContentFrameLayout : Android.Widget.FrameLayout
+    {
+        public ContentFrameLayout(Android.Content.Context context) : base(context)
+        {
+        }
+    }
+}
+
 namespace AndroidX.AppCompat.View
 {
     public class ActionMode : Java.Lang.Object

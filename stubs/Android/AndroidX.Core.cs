@@ -18,6 +18,23 @@ namespace AndroidX.Core.App
         }
     }
 
+    public class NotificationManagerCompat : Java.Lang.Object
+    {
+        private NotificationManagerCompat()
+        {
+        }
+
+        public static NotificationManagerCompat From(Context context)
+        {
+            return new NotificationManagerCompat();
+        }
+
+        public void Notify(int id, Notification notification)
+        {
+            NotificationManager.Shared.Notify(id, notification);
+        }
+    }
+
     public static class ShareCompat
     {
         public sealed class IntentBuilder : Java.Lang.Object

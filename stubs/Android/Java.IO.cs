@@ -35,6 +35,13 @@ namespace Java.IO
         }
     }
 
+    public class FileNotFoundException : System.IO.IOException
+    {
+        public FileNotFoundException(string message) : base(message)
+        {
+        }
+    }
+
     /// <summary>
     /// Names the file it was opened for; readers and writers open the path themselves.
     /// </summary>

@@ -1,7 +1,9 @@
 // Stand-in for the Android host: Forms.Init, the platform services it installs, and the Forms
 // activity's lifecycle, as Xamarin.Forms' own Android platform does them.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -45,8 +47,35 @@ namespace Xamarin.Forms
             Device.PlatformServices = new AndroidPlatformServices();
             Device.Info = new AndroidDeviceInfo(activity.Resources.DisplayMetrics);
             Device.SetIdiom(TargetIdiom.Phone);
+            LoadAppAssemblies();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportFontAttribute) });
             IsInitialized = true;
+        }
+
+        /// <summary>
+        /// Loads every assembly in the app's folder, as Xamarin.Android loads all the assemblies
+        /// of the package at start-up, so the registrations of parts that no loaded code names yet
+        /// are found too.
+        /// </summary>
+        private static void LoadAppAssemblies()
+        {
+            var loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name));
+            foreach (var path in Directory.EnumerateFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                try
+                {
+                    var name = AssemblyName.GetAssemblyName(path);
+                    if (loaded.Add(name.Name))
+                    {
+                        Assembly.Load(name);
+                    }
+                }
+                catch (Exception e) when (e is BadImageFormatException || e is FileLoadException || e is FileNotFoundException)
+                {
+                    // Native libraries and assemblies this runtime cannot load are no part of the
+                    // app's managed code.
+                }
+            }
         }
     }
 }
@@ -230,10 +259,17 @@ namespace Xamarin.Forms.Platform.Android
         private bool _isStarted;
         private bool _isPaused;
 
+        /// <summary>
+        /// The layouts of the action bar and the tabs; nothing is inflated here.
+        /// </summary>
+        public static int ToolbarResource { get; set; }
+
+        public static int TabLayoutResource { get; set; }
+
         protected void LoadApplication(Application application)
         {
             _application = application;
-            Application.Current = application;
+            Xamarin.Forms.Application.Current = application;
         }
 
         protected override void OnStart()

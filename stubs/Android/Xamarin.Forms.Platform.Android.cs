@@ -47,7 +47,15 @@ namespace Xamarin.Forms.Platform.Android
         public void SetElement(TElement element)
         {
             var oldElement = Element;
+            if (oldElement != null)
+            {
+                oldElement.PropertyChanged -= OnElementPropertyChanged;
+            }
             Element = element;
+            if (element != null)
+            {
+                element.PropertyChanged += OnElementPropertyChanged;
+            }
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
         }
 
@@ -57,6 +65,10 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
+        {
+        }
+
+        protected virtual void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
         }
     }
@@ -112,7 +124,11 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public static IVisualElementRenderer CreateRenderer(VisualElement element)
         {
-            var context = Forms.Context;
+            return CreateRendererWithContext(element, Forms.Context);
+        }
+
+        public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
+        {
             var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context)
                 ?? new DefaultRenderer(context);
             renderer.SetElement(element);

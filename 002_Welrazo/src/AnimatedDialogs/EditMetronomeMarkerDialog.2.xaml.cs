@@ -18,11 +18,6 @@ namespace Welrazo.AnimatedDialogs
         /// </summary>
         private AnimatedButton BtnPlayStopPlayer;
 
-        public EditMetronomeMarkerDialog()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             var boolNegator = new NegateBooleanConverter();

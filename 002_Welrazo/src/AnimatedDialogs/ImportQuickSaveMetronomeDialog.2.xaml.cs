@@ -114,7 +114,7 @@ namespace Welrazo.AnimatedDialogs
 			playlistsList.SetBinding(ListView.ItemsSourceProperty, new Binding("Playlists"));
 			playlistsList.SetValue(BindableListView.IsItemSelectableProperty, false);
 			playlistsList.SetBinding(BindableListView.ItemClickedCommandProperty, new Binding("PlaylistTappedCommand"));
-			playlistsList.ItemTemplate = new DataTemplate(LoadPlaylistItemTemplate);
+			playlistsList.ItemTemplate = new DataTemplate(CreatePlaylistCell);
 			playlistsGrid.Children.Add(playlistsList);
 
 			contentGrid.Children.Add(playlistsGrid);

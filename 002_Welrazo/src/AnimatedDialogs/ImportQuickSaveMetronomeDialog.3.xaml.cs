@@ -1,5 +1,6 @@
 namespace Welrazo.AnimatedDialogs
 {
+    using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using FormsHelper;
     using FormsHelper.Controls;
@@ -62,19 +63,6 @@ namespace Welrazo.AnimatedDialogs
             global::Xamarin.Forms.Grid.SetRow(label, row);
             label.VerticalOptions = global::Xamarin.Forms.LayoutOptions.Center;
             return label;
-        }
-        
-        /// <summary>
-        /// Looks in the dialog's own resources first, then the application's. A key found in
-        /// neither makes the application indexer throw, and a value of another type makes the cast
-        /// throw.
-        /// </summary>
-        private T FindResource<T>(string key) {
-            object value;
-            if (Resources != null && Resources.TryGetValue(key, out value)) {
-                return (T)value;
-            }
-            return (T)global::Xamarin.Forms.Application.Current.Resources[key];
         }
     }
 }

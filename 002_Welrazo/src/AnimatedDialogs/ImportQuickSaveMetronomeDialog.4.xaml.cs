@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Welrazo.AnimatedDialogs
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ImportQuickSaveMetronomeDialog : AnimatedDialogBase
 	{
 	}

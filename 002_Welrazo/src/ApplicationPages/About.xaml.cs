@@ -41,7 +41,7 @@ namespace Welrazo.ApplicationPages
 
             // Reapplied on every appearance, so a change to the ad setting made elsewhere takes
             // effect when the user returns to this page.
-            this.SetBannerAdVisibility(StaticHelpers.HasAdsTurnedOff());
+            StaticHelpers.SetBannerAdVisibility(this, StaticHelpers.HasAdsTurnedOff(), 50);
         }
 
         private void InitializeValues()

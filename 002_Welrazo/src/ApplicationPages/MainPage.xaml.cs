@@ -1,6 +1,5 @@
 using Welrazo.ApplicationPages.Metronomes;
 using Welrazo.Helpers;
-using Welrazo.Helpers.GenericInterfaces;
 using Welrazo.Interfaces;
 using Welrazo.ViewModels;
 using Shared.NativeDialogs.Interfaces;

@@ -670,7 +670,7 @@ namespace Welrazo.ApplicationPages
 
 				if (Device.RuntimePlatform == Device.iOS)
 				{
-					File file = await DependencyResolver.GetFilePicker().PickSingleFileAsync(FilePickerFilesType.Record);
+					File file = await DependencyResolver.GetFilePicker().PickSingleFileAsync(FilePickerFilesType.Video);
 					if (file != null)
 					{
 						RecordPlayer page = new RecordPlayer(new RecordPlayerViewModel(_parent.CurrentPage.Navigation, file));

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welrazo.Helpers;
 using Welrazo.Models;
-using Welrazo.Resources;
 using FormsHelper.Controls;
 using FormsHelper.Mvvm;
 using Xamarin.Forms;
@@ -113,7 +112,7 @@ namespace Welrazo.CustomControls
         private async Task OpenSidePanel()
         {
             //Animation slide
-            await TranslateTo(0 - this.Width + 65, 0, 250, Easing.CubicInOut);
+            await this.TranslateTo(0 - this.Width + 65, 0, 250, Easing.CubicInOut);
             // The flag and icon are updated only after the 250 ms animation finishes, so a tap
             // during the slide still sees the old state.
             _isOpened = true;
@@ -122,7 +121,7 @@ namespace Welrazo.CustomControls
 
         private async Task CloseSidePanel()
         {
-            await TranslateTo(0, 0, 250, Easing.CubicInOut);
+            await this.TranslateTo(0, 0, 250, Easing.CubicInOut);
             _isOpened = false;
             BtnOpenClose.Image = _openImage as FileImageSource;
         }

@@ -149,6 +149,11 @@ namespace Welrazo.Helpers
             set => settings.AddOrUpdateValue(nameof(RemainingOfflineTimeSeconds), value);
         }
 
+        /// <summary>
+        /// Not stored: offline (ad-free) mode is on while some offline time remains.
+        /// </summary>
+        public bool IsOfflineModeEnabled => RemainingOfflineTimeSeconds > 0;
+
         public RecordingStoreUri RecordingPathUri
         {
             // The stored value is a serialized string. The setter serializes through the same
@@ -865,7 +870,7 @@ namespace Welrazo.Helpers
             {
                 // Enum defaults are stored as their int value, so the int-based getter can cast
                 // them back.
-                settings.AddOrUpdateValue(nameof(MetronomeSoundBalance), (int)MetronomeSoundBalance.Both);
+                settings.AddOrUpdateValue(nameof(MetronomeSoundBalance), (int)MetronomeSoundBalance.Center);
             }
 
             if (!settings.Contains(nameof(MetronomeSoundVolumePercent)))
@@ -880,7 +885,7 @@ namespace Welrazo.Helpers
 
             if (!settings.Contains(nameof(ApplicationTheme)))
             {
-                settings.AddOrUpdateValue(nameof(ApplicationTheme), (int)ApplicationTheme.Default);
+                settings.AddOrUpdateValue(nameof(ApplicationTheme), (int)ApplicationTheme.Dark);
             }
 
             if (!settings.Contains(nameof(IsAdPersonalizationEnabled)))
@@ -897,7 +902,7 @@ namespace Welrazo.Helpers
 
             if (!settings.Contains(nameof(ApplicationLanguage)))
             {
-                settings.AddOrUpdateValue(nameof(ApplicationLanguage), (int)ApplicationLanguage.EnglishUnitedStates);
+                settings.AddOrUpdateValue(nameof(ApplicationLanguage), (int)ApplicationLanguage.English);
             }
 
             if (!settings.Contains(nameof(RecentWelrazoCloudLogInOrigin)))

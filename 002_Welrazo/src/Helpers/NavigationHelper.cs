@@ -12,7 +12,7 @@ namespace Welrazo.Helpers
     {
         private static IAnalyticsEventLogger _analyticsEventLogger;
 
-        public static async Task NavigateOnce(INavigation navigation, Page targetPage)
+        public static async Task NavigateOnce(this INavigation navigation, Page targetPage)
         {
             // The logger is resolved lazily on first use and then reused.
             _analyticsEventLogger ??= DependencyResolver.GetAnalyticsEventLogger();

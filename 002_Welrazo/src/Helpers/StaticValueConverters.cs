@@ -1,5 +1,4 @@
 using System;
-using FormsHelper.Trackable;
 using Xamarin.Forms;
 
 namespace Welrazo.Helpers

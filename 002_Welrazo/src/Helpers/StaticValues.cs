@@ -49,6 +49,15 @@ namespace Welrazo.Helpers
             }
         }
         
+        public const string UWPString = "UWP";
+
+        /// <summary>
+        /// Read from the application resources at each access, so the theme colours in force are
+        /// used.
+        /// </summary>
+        public static Color SelectionColor => (Color)Application.Current.Resources["Primary"];
+        public static Color UnselectedListRowColor => (Color)Application.Current.Resources["ListRowBackground"];
+
         public static bool IsMetronomeSoundSetDirty;
         
         public static ProductFeatures CurrentLicenseProductFeatures;

@@ -1,5 +1,4 @@
 using Welrazo.Cryptography;
-using Welrazo.Exceptions;
 using Welrazo.ExceptionsReporting;
 using Welrazo.Helpers;
 using Welrazo.Licensing.Attributes;

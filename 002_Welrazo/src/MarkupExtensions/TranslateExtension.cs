@@ -26,9 +26,16 @@ namespace Welrazo.MarkupExtensions
 
         public object ProvideValue(IServiceProvider serviceProvider)
         {
-            // A missing key shows as "<Key>" instead of blank text, so untranslated strings stay
-            // visible.
-            return TranslationsResourceManager.GetString(Key, AppResources.Culture) ?? $"<{Key}>";
+            return GetValue(Key);
+        }
+
+        /// <summary>
+        /// A missing key shows as "&lt;Key&gt;" instead of blank text, so untranslated strings stay
+        /// visible.
+        /// </summary>
+        public static string GetValue(string key)
+        {
+            return TranslationsResourceManager.GetString(key, AppResources.Culture) ?? $"<{key}>";
         }
     }
 }

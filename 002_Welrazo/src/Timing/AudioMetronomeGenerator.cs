@@ -129,7 +129,7 @@ namespace Welrazo.Timing
                 }
             }
 
-            return testSpeech != null ? AudioMetronomeGeneratorOutputResult.Success : AudioMetronomeGeneratorOutputResult.Success_NoSpeech;
+            return testSpeech != null ? AudioMetronomeGeneratorOutputResult.RenderedMetronomeWithUtterance : AudioMetronomeGeneratorOutputResult.RenderedMetronomeOnly;
         }
 
         /// <summary>

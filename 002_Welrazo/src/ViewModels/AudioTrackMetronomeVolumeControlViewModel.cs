@@ -4,7 +4,6 @@ using Welrazo.Strings;
 using FormsHelper.Mvvm;
 using Shared.PlatformComponents.GenericTasksLauncher.Interfaces;
 using Shared.CameraControl.Interfaces;
-using Shared.NativeDialogs.Enums;
 using System.Windows.Input;
 using Xamarin.Forms;
 using System.ComponentModel;

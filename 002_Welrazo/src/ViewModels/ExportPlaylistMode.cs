@@ -6,6 +6,10 @@ namespace Welrazo.ViewModels
     public enum ExportPlaylistMode
     {
         FileExport,
-        Share
+        Share,
+        // Names the callers use for the file-export mode, in which every metronome starts selected.
+        Export = FileExport,
+        Transfer = FileExport,
+        All = FileExport
     }
 }

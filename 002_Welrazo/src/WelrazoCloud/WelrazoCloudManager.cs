@@ -68,7 +68,7 @@ namespace Welrazo.WelrazoCloud
         {
             // Built eagerly with a fixed base URL; the nullable field is dereferenced without
             // checks, so it must never stay null.
-            this._welrazoCloudApiBackupRequestsManager = WelrazoCloudApiClient.GetBackupsManager("https://cloudapi.backup-service.example", forceRuntimeEnvironment: true);
+            this._welrazoCloudApiBackupRequestsManager = WelrazoCloudApiClient.GetBackupsManager("https://cloudapi.backup-service.example", isSslValidationEnabled: true);
             this._welrazoCloudSettingsProvider = DependencyResolver.LocalGetWelrazoCloudSettingsProvider();
             this._localFileManager = new Lazy<ILocalFileManager>(() => DependencyResolver.GetLocalFileManager());
             this._pendingSynchronizationPracticeChartsRepository = new Lazy<IPendingSynchronizationPracticeChartsRepository>(() => DependencyResolver.LocalGetPendingSynchronizationPracticeChartsRepository());

@@ -9,6 +9,8 @@ using Xamarin.Forms;
 using Welrazo.Interfaces;
 using Welrazo.Enums;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.AudioPlayer))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     /// <summary>

@@ -4,6 +4,8 @@ using Welrazo.Interfaces;
 using System;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.ForegroundMetronomeService))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     /// <summary>

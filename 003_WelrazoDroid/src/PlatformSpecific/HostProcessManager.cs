@@ -1,6 +1,8 @@
 using Android.OS;
 using Welrazo.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.HostProcessManager))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     public class HostProcessManager : IHostProcessManager

@@ -4,6 +4,8 @@ using Android.OS;
 using Welrazo.Interfaces;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.PracticeReminder))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     /// <summary>

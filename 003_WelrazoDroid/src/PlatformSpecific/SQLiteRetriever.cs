@@ -1,5 +1,7 @@
 using Welrazo.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.SQLiteRetriever))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     public class SQLiteRetriever : ISQLiteRetriever

@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.SafeAreaInsetsProvider))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     /// <summary>

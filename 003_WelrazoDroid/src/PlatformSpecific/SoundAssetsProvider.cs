@@ -6,6 +6,8 @@ using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.SoundAssetsProvider))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     /// <summary>

@@ -3,7 +3,10 @@ using System.Linq;
 using Android.App;
 using Android.Media;
 using Welrazo.Enums;
+using Welrazo.Helpers;
 using Welrazo.Interfaces;
+
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.SoundPlayer))]
 
 namespace Welrazo.Droid.PlatformSpecific
 {
@@ -73,193 +76,193 @@ namespace Welrazo.Droid.PlatformSpecific
             // unloaded, so a later Play for it throws KeyNotFoundException.
             switch (soundKey)
             {
-                case Constants.SoundsNamesConstants.BassDrum01:
+                case MetronomeSoundKeys.BassDrum01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_bass_drum_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.BassDrum02:
+                case MetronomeSoundKeys.BassDrum02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_bass_drum_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Beep:
+                case MetronomeSoundKeys.Beep:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_beep, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Bongo01:
+                case MetronomeSoundKeys.Bongo01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_bongo_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Bongo02:
+                case MetronomeSoundKeys.Bongo02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_bongo_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Castanets:
+                case MetronomeSoundKeys.Castanets:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_castanets, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Clave:
+                case MetronomeSoundKeys.Clave:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_clave, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Claves01:
+                case MetronomeSoundKeys.Claves01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_claves_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Claves02:
+                case MetronomeSoundKeys.Claves02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_claves_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Click01:
+                case MetronomeSoundKeys.Click01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_click_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Click02:
+                case MetronomeSoundKeys.Click02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_click_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Click03:
+                case MetronomeSoundKeys.Click03:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_click_03, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Click04:
+                case MetronomeSoundKeys.Click04:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_click_04, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Click05:
+                case MetronomeSoundKeys.AccentOld:
                     // These cases pass raw resource ids as numbers, so they must match the
                     // generated resource table of this build.
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, 2131558400, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Click06:
+                case MetronomeSoundKeys.HelperOld:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, 2131558422, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Click07:
+                case MetronomeSoundKeys.AccentOldQuiet:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, 2131558401, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Click08:
+                case MetronomeSoundKeys.HelperOldQuiet:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, 2131558423, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Cowbell01:
+                case MetronomeSoundKeys.Cowbell01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_cowbell_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Cowbell02:
+                case MetronomeSoundKeys.Cowbell02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_cowbell_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Cowbell03:
+                case MetronomeSoundKeys.Cowbell03:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_cowbell_03, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Cowbell04:
+                case MetronomeSoundKeys.Cowbell04:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_cowbell_04, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Cowbell05:
+                case MetronomeSoundKeys.CowbellOld:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_cowbell_05, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Cowbell06:
+                case MetronomeSoundKeys.CowbellOldQuiet:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_cowbell_06, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Snare_rim_click01:
+                case MetronomeSoundKeys.RimClick01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, 2131558434, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Snare_rim_click02:
+                case MetronomeSoundKeys.RimClick02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, 2131558435, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Snare_rim_shot:
+                case MetronomeSoundKeys.RimShot:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, 2131558436, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Snare_drum:
+                case MetronomeSoundKeys.SnareHit:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_snare, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Triangle:
+                case MetronomeSoundKeys.Triangle:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_triangle, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.HiHat01:
+                case MetronomeSoundKeys.Hihat01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_hihat_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.HiHat02:
+                case MetronomeSoundKeys.Hihat02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_hihat_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.HiHat03:
+                case MetronomeSoundKeys.Hihat03:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_hihat_03, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.HiHatOpen:
+                case MetronomeSoundKeys.HihatOpen:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_hihat_open, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Maracas:
+                case MetronomeSoundKeys.Maracas:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_maracas, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.MetroClick01:
+                case MetronomeSoundKeys.MetroClick01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_metro_click_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.MetroClick02:
+                case MetronomeSoundKeys.MetroClick02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_metro_click_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.MetronomeBell:
+                case MetronomeSoundKeys.MetronomeBell:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_metronome_bell, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Ping01:
+                case MetronomeSoundKeys.Ping01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_ping_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Ping02:
+                case MetronomeSoundKeys.Ping02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_ping_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Shaker:
+                case MetronomeSoundKeys.Shaker:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_shaker, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Stick01:
+                case MetronomeSoundKeys.Stick01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_stick_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Stick02:
+                case MetronomeSoundKeys.Stick02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_stick_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Stick03:
+                case MetronomeSoundKeys.Stick03:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_stick_03, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Stick04:
+                case MetronomeSoundKeys.Stick04:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_stick_04, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Tambourine:
+                case MetronomeSoundKeys.Tambourine:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_tambourine, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Woodblock01:
+                case MetronomeSoundKeys.Woodblock01:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_woodblock_01, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Woodblock02:
+                case MetronomeSoundKeys.Woodblock02:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_woodblock_02, 1));
                     break;
 
-                case Constants.SoundsNamesConstants.Woodblock03:
+                case MetronomeSoundKeys.Woodblock03:
                     _loadedSounds.Add(metronomeSound, _soundPool.Load(Application.Context, Resource.Raw.snd_woodblock_03, 1));
                     break;
             }

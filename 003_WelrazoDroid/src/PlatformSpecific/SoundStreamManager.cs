@@ -8,6 +8,8 @@ using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.SoundStreamManager))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     /// <summary>
@@ -78,7 +80,7 @@ namespace Welrazo.Droid.PlatformSpecific
             _bytesWritten = 0;
 
             // Prepare AudioTrack
-            if (pcmMode == SoundStreamPcmMode.DataWrite)
+            if (pcmMode == SoundStreamPcmMode.Pcm16bit)
             {
                 // Buffer size is SoundsSampleRate bytes, i.e. 44100 bytes, a quarter second of
                 // 16-bit stereo.
@@ -267,7 +269,10 @@ namespace Welrazo.Droid.PlatformSpecific
             _audioTrack?.Release();
             _audioTrack?.Dispose();
             _audioTrack = null;
-            _tickDelays?.Clear();
+            // ConcurrentQueue has no Clear on netstandard2.0, so the queue is drained instead.
+            while (_tickDelays != null && _tickDelays.TryDequeue(out _))
+            {
+            }
             _tickDelays = null;
             _tickDelaySamplesTickNumber = (0, 0);
         }

@@ -2,6 +2,8 @@ using System.Globalization;
 using Welrazo.Interfaces;
 using Java.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.SystemLocalization))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     public class SystemLocalization : ILocalization

@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 using Welrazo.Interfaces;
 using Java.Lang;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.PlatformSpecific.Timer))]
+
 namespace Welrazo.Droid.PlatformSpecific
 {
     /// <summary>

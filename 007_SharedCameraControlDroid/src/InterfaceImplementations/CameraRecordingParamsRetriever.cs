@@ -10,6 +10,8 @@ using Shared.CameraControl.Interfaces;
 using Shared.CameraControl.Models;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.CameraControl.Droid.InterfaceImplementations.CameraRecordingParamsRetriever))]
+
 namespace Shared.CameraControl.Droid.InterfaceImplementations
 {
     public class CameraRecordingParamsRetriever : ICameraRecordingParamsRetriever, IDisposable

@@ -29,6 +29,8 @@ using Android.Views;
 using Shared.CameraControl.Droid.Listeners;
 using Shared.CameraControl.Droid.Enums;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Shared.CameraControl.Views.CameraControlView), typeof(Shared.CameraControl.Droid.Renderers.CameraControlViewRenderer))]
+
 namespace Shared.CameraControl.Droid.Renderers
 {
     /// <summary>

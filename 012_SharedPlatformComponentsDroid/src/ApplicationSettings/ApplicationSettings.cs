@@ -1,5 +1,7 @@
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.ApplicationSettings.ApplicationSettings))]
+
 namespace Shared.PlatformComponents.Droid.ApplicationSettings
 {
     /// <summary>

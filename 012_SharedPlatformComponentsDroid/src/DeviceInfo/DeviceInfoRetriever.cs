@@ -1,5 +1,7 @@
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.DeviceInfo.DeviceInfoRetriever))]
+
 namespace Shared.PlatformComponents.Droid.DeviceInfo
 {
     public class DeviceInfoRetriever : Shared.PlatformComponents.DeviceInfo.Interfaces.IDeviceInfoRetriever

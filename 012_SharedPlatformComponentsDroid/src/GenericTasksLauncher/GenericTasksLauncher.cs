@@ -18,6 +18,8 @@ using Xamarin.Forms;
 using Path = System.IO.Path;
 using Shared.PlatformComponents.Droid.GenericTasksLauncher;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.GenericTasksLauncher.GenericTasksLauncher))]
+
 namespace Shared.PlatformComponents.Droid.GenericTasksLauncher
 {
     public class GenericTasksLauncher : IGenericTasksLauncher

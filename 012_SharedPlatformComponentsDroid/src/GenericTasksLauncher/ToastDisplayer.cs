@@ -4,6 +4,8 @@ using DroidContextHolder;
 using Shared.PlatformComponents.GenericTasksLauncher.Interfaces;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.GenericTasksLauncher.ToastDisplayer))]
+
 namespace Shared.PlatformComponents.Droid.GenericTasksLauncher
 {
     /// <summary>

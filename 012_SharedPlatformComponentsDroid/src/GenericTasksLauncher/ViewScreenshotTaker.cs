@@ -6,6 +6,8 @@ using Android.Widget;
 using Shared.PlatformComponents.GenericTasksLauncher.Interfaces;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.GenericTasksLauncher.ViewScreenshotTaker))]
+
 namespace Shared.PlatformComponents.Droid.GenericTasksLauncher
 {
     /// <summary>

@@ -5,6 +5,8 @@ using Java.Lang;
 using Shared.PlatformComponents.HardwareKeyboardManager.Interfaces;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.HardwareKeyboardManager.HardwareKeysListener))]
+
 namespace Shared.PlatformComponents.Droid.HardwareKeyboardManager
 {
     /// <summary>

@@ -5,6 +5,8 @@ using System;
 using System.Threading.Tasks;
 using ConnectivityManager = Android.Net.ConnectivityManager;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.InternetConnectionGuard.InternetConnectionGuard))]
+
 namespace Shared.PlatformComponents.Droid.InternetConnectionGuard
 {
     /// <summary>

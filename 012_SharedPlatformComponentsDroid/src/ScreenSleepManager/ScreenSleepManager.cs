@@ -3,6 +3,8 @@ using Android.Views;
 using DroidContextHolder;
 using Shared.PlatformComponents.ScreenSleepManager.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.ScreenSleepManager.ScreenSleepManager))]
+
 namespace Shared.PlatformComponents.Droid.ScreenSleepManager
 {
     public class ScreenSleepManager : IScreenSleepManager

@@ -24,6 +24,8 @@ using ResourceManager = Xamarin.Forms.Platform.Android.ResourceManager;
 using Exception = System.Exception;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.SystemContextMenuManager.SystemContextMenuBuilder))]
+
 namespace Shared.PlatformComponents.Droid.SystemContextMenuManager
 {
     /// <summary>

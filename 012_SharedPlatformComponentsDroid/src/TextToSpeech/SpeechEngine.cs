@@ -14,6 +14,8 @@ using Java.Util;
 using Shared.PlatformComponents.TextToSpeech.Interfaces;
 using Shared.PlatformComponents.TextToSpeech.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.TextToSpeech.SpeechEngine))]
+
 namespace Shared.PlatformComponents.Droid.TextToSpeech
 {
     /// <summary>

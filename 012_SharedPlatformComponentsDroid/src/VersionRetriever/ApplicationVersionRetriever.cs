@@ -3,6 +3,8 @@ using DroidContextHolder;
 using Shared.PlatformComponents.VersionRetriever.Interfaces;
 using Shared.PlatformComponents.VersionRetriever.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.PlatformComponents.Droid.VersionRetriever.ApplicationVersionRetriever))]
+
 namespace Shared.PlatformComponents.Droid.VersionRetriever
 {
     public class ApplicationVersionRetriever: IApplicationVersionRetriever

@@ -35,7 +35,7 @@ namespace Welrazo.AnimatedDialogs.PlaylistEditor
         /// Opening and closing hang off this override, so the dialog shows whenever the settings
         /// are set to an object and hides when they are cleared to null.
         /// </summary>
-        protected override async void OnPropertyChanged(string propertyName = null)
+        protected override async void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             // Every other property passes straight through; this one is handled below.
             if (propertyName != nameof(AudioTrackMetronomeSettingsViewModel))
@@ -43,7 +43,16 @@ namespace Welrazo.AnimatedDialogs.PlaylistEditor
                 base.OnPropertyChanged(propertyName);
             }
 
-            if (propertyName == nameof(AudioTrackMetronomeSettingsViewModel))
+            // Any change of the settings view model closes the dialog while it sits inside an
+            // AnimatedDialogContainerView, which then governs its showing. An exception from
+            // DismissDialog is not caught here.
+            if (propertyName == nameof(AudioTrackMetronomeSettingsViewModel)
+                && Parent is AnimatedDialogContainerView container)
+            {
+                base.OnPropertyChanged(propertyName);
+                await container.DismissDialog();
+            }
+            else if (propertyName == nameof(AudioTrackMetronomeSettingsViewModel))
             {
                 if (AudioTrackMetronomeSettingsViewModel != null)
                 {

@@ -39,23 +39,5 @@ namespace Welrazo.AnimatedDialogs.PlaylistEditor
             // properties directly.
             GridRoot.BindingContext = this;
         }
-
-        /// <summary>
-        /// Async void override: the dismissal is awaited here but callers of OnPropertyChanged
-        /// cannot observe it, and an exception from DismissDialog is not caught here.
-        /// </summary>
-        protected override async void OnPropertyChanged(
-            [System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null)
-        {
-            base.OnPropertyChanged(propertyName);
-
-            // Any change of the settings view model closes the dialog, but only while it sits
-            // inside an AnimatedDialogContainerView.
-            if (propertyName == nameof(AudioTrackMetronomeSettingsViewModel)
-                && Parent is AnimatedDialogContainerView container)
-            {
-                await container.DismissDialog();
-            }
-        }
     }
 }

@@ -1,11 +1,8 @@
 using Welrazo.Interfaces;
-using Welrazo.Localization;
 using Welrazo.Models;
-using Welrazo.Models.API.RequestModels;
 using Welrazo.ViewModels.PlaylistEditor;
 using FormsHelper;
 using FormsHelper.Controls;
-using FormsHelper.Helpers;
 using System;
 using System.Linq;
 using System.Windows.Input;

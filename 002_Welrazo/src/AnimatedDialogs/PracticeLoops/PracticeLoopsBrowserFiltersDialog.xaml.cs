@@ -1,4 +1,3 @@
-using Welrazo.ViewModels.BrowseProgram;
 using Welrazo.ViewModels.PracticeLoops;
 using FormsHelper.Controls;
 using System;

@@ -15,6 +15,7 @@ using Shared.CameraControl.Views;
 using Shared.PlatformComponents.HardwareKeyboardManager.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using MetronomePreviousNext = Welrazo.CustomControls.MetronomePreviousNext;
 
 namespace Welrazo.ApplicationPages.Metronomes
 {

@@ -4,8 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Shared.CameraControl;
-using Welrazo.Resources;
-using FormsHelper.Dialogs;
 using Shared.PlatformComponents;
 
 using Welrazo.CustomControls;
@@ -15,7 +13,6 @@ using Shared.CustomRenderers.Effects;
 
 namespace Welrazo.ApplicationPages.Playlists
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AddEditPlaylistPage : ContentPage
 	{
 	    public static string OperationMode;

@@ -3,6 +3,7 @@ using Welrazo.Models;
 using FormsHelper.Controls;
 using Shared.CustomRenderers.Effects;
 using Xamarin.Forms;
+using PlaylistItem = Welrazo.ViewModels.PlaylistEditing.MetronomeListGroupViewModel;
 
 namespace Welrazo.ApplicationPages.Playlists
 {
@@ -10,7 +11,7 @@ namespace Welrazo.ApplicationPages.Playlists
 	{
 		private void InitUi()
 		{
-			LvTracks.ItemTemplate = new DataTemplate(() =>
+			LvMetronomes.ItemTemplate = new DataTemplate(() =>
 			{
 				var viewCell = new AnimatedViewCell();
 				var boolNegator = GetBoolNegator();

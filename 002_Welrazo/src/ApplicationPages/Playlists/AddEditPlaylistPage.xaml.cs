@@ -6,7 +6,6 @@ using Welrazo.Strings;
 using Welrazo.Helpers;
 using Welrazo.Models;
 using Welrazo.ViewModels.PlaylistEditing;
-using FormsHelper.Extensions;
 using Shared.FilePicker.Enums;
 using Shared.FilePicker.Interfaces;
 using Shared.PlatformComponents.GenericTasksLauncher.Interfaces;
@@ -19,7 +18,6 @@ using FormsHelper.Controls;
 namespace Welrazo.ApplicationPages.Playlists
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("ApplicationPages\\Playlists\\AddEditPlaylistPage.xaml")]
     public partial class AddEditPlaylistPage : ContentPage
     {
         private bool IsEditSequenceDialogOpened => _dialogEditSequence?.IsOpened ?? false;
@@ -39,6 +37,12 @@ namespace Welrazo.ApplicationPages.Playlists
         public AddEditPlaylistPage(PlaylistModel playlist)
         {
             InitializeComponent();
+
+            // The detail and reorder row templates are built in code (LoadSequenceItemTemplate and
+            // InitUi) and kept with the XAML group header template.
+            Resources["DtMetronomeListGroupDetail"] = new DataTemplate(LoadSequenceItemTemplate);
+            InitUi();
+            Resources["DtMetronomeListForReorder"] = LvMetronomes.ItemTemplate;
 
             _viewModel = new AddEditPlaylistPageViewModel(playlist);
             BindingContext = _viewModel;
@@ -389,7 +393,7 @@ namespace Welrazo.ApplicationPages.Playlists
                 // Any failure ends up in the single error dialog below: a cancelled pick, a read
                 // error, a decrypt failure on a file that is not a valid encrypted export, or a
                 // bad JSON shape.
-                var fileData = await filePicker.PickSingleFileAsync(FilePickerFilesType.ModularModel);
+                var fileData = await filePicker.PickSingleFileAsync(FilePickerFilesType.CtpCtm);
                 var loadedBytes = await fileManager.ReadBinaryFileAsync(fileData);
                 ExportMetronomeModel exportedMetronomeModel =
                     StaticHelpers.DeserializeObject<ExportMetronomeModel>(_aesManager.Decrypt(loadedBytes));

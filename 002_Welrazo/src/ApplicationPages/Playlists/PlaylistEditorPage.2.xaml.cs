@@ -23,7 +23,7 @@ namespace Welrazo.ApplicationPages.Playlists {
             Resources = new ResourceDictionary { { "boolNegator", boolNegator } };
 
             BackgroundColor = GetStaticResource<Color>("MetronomeBackground");
-            SetBinding(TitleProperty, "TitleCaption");
+            this.SetBinding(TitleProperty, "TitleCaption");
             Padding = new OnPlatform<Thickness> {
                 iOS = new Thickness(0, 0, 0, 0),
                 Android = new Thickness(0, 0),
@@ -137,7 +137,7 @@ namespace Welrazo.ApplicationPages.Playlists {
                 Margin = new Thickness(0, 6, 0, 3)
             };
             Grid.SetRow(LvMetronomes, 1);
-            LvMetronomes.SetValue(Layout.PaddingProperty, new Thickness(6, 6, 6, 6));
+            LvMetronomes.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(6, 6, 6, 6));
             LvMetronomes.SetBinding(MetronomesListView.ItemsSourceProperty, "Metronomes");
             LvMetronomes.SetBinding(MetronomesListView.SelectedItemProperty, "ExpandedMetronome");
             LvMetronomes.SetValue(MetronomesListView.IsAutoScrollingToSelectedItemEnabledProperty, true);
@@ -146,7 +146,7 @@ namespace Welrazo.ApplicationPages.Playlists {
             LvMetronomes.SetBinding(MetronomesListView.ItemTappedCommandProperty, "MetronomeHeaderTappedCommand");
             LvMetronomes.SetBinding(MetronomesListView.ItemLongTappedCommandProperty, "MetronomeHeaderLongTappedCommand");
             LvMetronomes.SetBinding(MetronomesListView.ItemsReorderedCommandProperty, "ItemsReorderedCommand");
-            LvMetronomes.SetValue(MetronomesListView.ItemTemplateProperty, new DataTemplate(LoadMetronomeItemTemplate));
+            LvMetronomes.SetValue(MetronomesListView.ItemTemplateProperty, CreateExpandableMetronomeHeaderTemplate());
             GridRoot.Children.Add(LvMetronomes);
 
             GridBottomButtons = new Grid { StyleId = "GridBottomButtons" };

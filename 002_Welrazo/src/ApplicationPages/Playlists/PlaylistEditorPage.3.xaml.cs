@@ -41,9 +41,9 @@ namespace Welrazo.ApplicationPages.Playlists
                 metronomeHeader.SetBinding(ExpandableMetronomeHeader.IsReorderingProperty,
                     new Binding("BindingContext.IsInReorderMode", source: LvMetronomes));
                 metronomeHeader.SetBinding(ExpandableMetronomeHeader.TappedCommandProperty,
-                    new Binding("BindingContext.ItemTappedCommand", source: LvMetronomes));
+                    new Binding("ItemTappedCommand", source: LvMetronomes));
                 metronomeHeader.SetBinding(ExpandableMetronomeHeader.LongTappedCommandProperty,
-                    new Binding("BindingContext.ItemLongTappedCommand", source: LvMetronomes));
+                    new Binding("ItemLongTappedCommand", source: LvMetronomes));
 
                 metronomeHeader.SetBinding(ExpandableMetronomeHeader.SequencesTabTappedCommandProperty, "SequencesTabTappedCommand");
                 metronomeHeader.SetBinding(ExpandableMetronomeHeader.MarkersTabTappedCommandProperty, "MarkersTabTappedCommand");
@@ -52,8 +52,8 @@ namespace Welrazo.ApplicationPages.Playlists
 
                 // Set as plain values, not bindings, so every header gets its own new sequence and
                 // marker templates.
-                metronomeHeader.SetValue(ExpandableMetronomeHeader.MetronomeSequenceItemTemplateProperty, CreateMetronomeSequenceItemTemplate());
-                metronomeHeader.SetValue(ExpandableMetronomeHeader.MetronomeMarkerItemTemplateProperty, CreateMetronomeMarkerItemTemplate());
+                metronomeHeader.SetValue(ExpandableMetronomeHeader.MetronomeSequenceItemTemplateProperty, CreateSequenceRowTemplate());
+                metronomeHeader.SetValue(ExpandableMetronomeHeader.MetronomeMarkerItemTemplateProperty, CreateMarkerRowTemplate());
 
                 return metronomeHeader;
             });

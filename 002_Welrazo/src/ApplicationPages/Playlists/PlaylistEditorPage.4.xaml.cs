@@ -1,25 +1,17 @@
-using Welrazo.ViewModels.Playlists;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Welrazo.AnimatedDialogs;
 using Welrazo.AnimatedDialogs.PlaylistEditor;
-using Welrazo.DataTypes.SoundEngine;
 using Welrazo.Helpers;
 using Welrazo.ViewModels;
-using Welrazo.AnimatedDialogs.MetronomeTrackAnimatedDialogs;
-using Welrazo.DataTypes.Tracks;
 using Welrazo.CustomControls.PlaylistEditor;
-using FormsHelper.Helpers.Animation;
-using Welrazo.AnimatedDialogs.NativeFIlePicker;
 using FormsHelper;
 using FormsHelper.Controls;
-using Welrazo.DataTypes;
 using Welrazo.MarkupExtensions;
 using Shared.CustomRenderers.Effects;
 
 namespace Welrazo.ApplicationPages.Playlists
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PlaylistEditorPage : ContentPage
     {
         public PlaylistEditorPage()

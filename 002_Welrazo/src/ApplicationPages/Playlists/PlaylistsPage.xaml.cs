@@ -241,7 +241,7 @@ namespace Welrazo.ApplicationPages.Playlists
                 var filePicker = DependencyResolver.GetFilePicker();
                 var fileManager = DependencyResolver.GetPublicFileManager();
 
-                var fileData = await filePicker.PickSingleFileAsync(FilePickerFilesType.Document);
+                var fileData = await filePicker.PickSingleFileAsync(FilePickerFilesType.CtpCtm);
                 var binaryData = await fileManager.ReadBinaryFileAsync(fileData);
                 // The file bytes are decrypted with the same AES manager for every import, so only
                 // files encrypted by that manager's key produce readable data; any failure here

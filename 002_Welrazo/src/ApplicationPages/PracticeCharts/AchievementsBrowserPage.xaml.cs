@@ -46,7 +46,7 @@ namespace Welrazo.ApplicationPages.PracticeCharts
             // show the tutorial dialog (unless it's disabled)
             Task.Run(() => DisplayTutorialDialogIfNotLearned());
 
-            this.SetBannerAdVisibility(StaticHelpers.HasAdsTurnedOff(), 50);
+            StaticHelpers.SetBannerAdVisibility(this, StaticHelpers.HasAdsTurnedOff(), 50);
         }
 
         protected override void OnDisappearing()

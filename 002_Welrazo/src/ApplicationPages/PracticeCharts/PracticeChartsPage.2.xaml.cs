@@ -1,7 +1,6 @@
 using Welrazo.Converters.PracticeCharts;
 using Welrazo.CustomControls.PracticeCharts;
 using Welrazo.MarkupExtensions;
-using Welrazo.Shared.ResourceBundles;
 using FormsHelper.Controls;
 using FormsHelper.Converters;
 using Shared.CustomRenderers;

@@ -87,7 +87,7 @@ namespace Welrazo.ApplicationPages.PracticeLoops
 
 			if (_navigationParameter != null)
 			{
-				if (_navigationParameter.PracticeLoopsBrowserNavigationOrigin == PracticeLoopsBrowserNavigationOrigins.Undefined)
+				if (_navigationParameter.PracticeLoopsBrowserNavigationOrigin == PracticeLoopsBrowserNavigationOrigin.WelrazoCloudLogin)
 				{
 					_viewModel.DisplayWelrazoCloudUserLogin();
 				}

@@ -8,12 +8,12 @@ namespace Welrazo.ApplicationPages.Settings
 	[Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class SoundSettings : Xamarin.Forms.TabbedPage
 	{
-		private Welrazo.ViewModels.Settings.SoundSettingsViewModel vm;
+		private Welrazo.ViewModels.Settings.MetronomeSoundSettingsViewModel vm;
 		
 		public SoundSettings()
 		{
 			this.InitializeComponent();
-			this.vm = new Welrazo.ViewModels.Settings.SoundSettingsViewModel();
+			this.vm = new Welrazo.ViewModels.Settings.MetronomeSoundSettingsViewModel();
 			this.BindingContext = this.vm;
 			this.CurrentPageChanged += SoundSettings_CurrentPageChanged;
 		}

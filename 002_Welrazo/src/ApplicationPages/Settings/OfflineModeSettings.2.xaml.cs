@@ -1,6 +1,5 @@
 using Welrazo.ViewModels.Settings;
 
-using Shared.Billing;
 
 using System.Runtime.CompilerServices;
 
@@ -8,18 +7,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Welrazo.ApplicationPages.Settings {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OfflineModeSettings : ContentPage {
         /// <summary>
-        /// Store products load on each appearance, not just once.
+        /// Store products load on each appearance, not just once (see OnAppearing).
         /// </summary>
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-
-            // Runs on every appearance, so products are fetched again each time the page returns;
-            // does nothing if ViewModel or the command is null.
-            ViewModel?.FetchLocalizedStoreProductsCommand?.Execute(null);
-        }
+        private OfflineModeSettingsViewModel ViewModel => _viewModel;
     }
 }

@@ -1,4 +1,3 @@
-using Shared.Networking;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -7,7 +6,6 @@ using Rg.Plugins.Popup.Services;
 using Shared.CustomRenderers;
 using Welrazo.CustomControls;
 using Welrazo.Models;
-using Welrazo.Controls;
 
 namespace Welrazo.ApplicationPages.Settings
 {

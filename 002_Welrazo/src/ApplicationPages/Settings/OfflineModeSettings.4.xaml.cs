@@ -1,23 +1,13 @@
 using Welrazo.Helpers;
 using Welrazo.ViewModels.Settings;
 using Shared.CameraControl;
-using Welrazo.I18N;
 using Welrazo.Models;
 using Welrazo.CustomControls.Licensing;
-using FormsHelper.Models;
-using Shared.Billing;
-using Shared.Billing.Models;
-using Shared.Billing.Enums;
-using Shared.NativeDialogs.Listeners;
-using Models = Shared.Billing.Models;
-using Welrazo.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Shared.PlatformComponents.PlatformDialogFragments;
 
 namespace Welrazo.ApplicationPages.Settings
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OfflineModeSettings : ContentPage
     {
         //*************************************************

@@ -1,14 +1,14 @@
-using Welrazo.Behaviors;
 using Welrazo.Models;
 using Shared.CustomRenderers;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
+using Application = Xamarin.Forms.Application;
+using Button = Xamarin.Forms.Button;
 
 namespace Welrazo.ApplicationPages.Settings
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class OfflineModeSettings : ContentPage
 	{
 		private DataTemplate CreatePriceOfferTemplate()

@@ -22,6 +22,11 @@ namespace Welrazo.ApplicationPages.Settings
         {
             InitializeComponent();
 
+            // The offer cards take their feature rows and price buttons from these templates,
+            // built in code by the other pieces of this page.
+            Resources.Add("purchaseOptionFeatureTemplate", CreatePurchaseOptionFeatureTemplate());
+            Resources.Add("priceOfferTemplate", CreatePriceOfferTemplate());
+
             _viewModel = new OfflineModeSettingsViewModel(Navigation, DependencyResolver.LocalGetLicenseManager(), DependencyResolver.GetBillingService());
             BindingContext = _viewModel;
 
@@ -33,6 +38,11 @@ namespace Welrazo.ApplicationPages.Settings
             base.OnAppearing();
 
             _pricesLoadingCancellationTokenSource = new CancellationTokenSource();
+
+            // Runs on every appearance, so products are fetched again each time the page returns;
+            // does nothing if ViewModel or the command is null. OnHostPageAppearing below joins
+            // this fetch rather than starting a second one.
+            ViewModel?.FetchLocalizedStoreProductsCommand?.Execute(null);
 
             // The await yields, so the subscription and banner update below run only after prices
             // finish loading or the token is cancelled; leaving the page before then means they

@@ -1,6 +1,3 @@
-using Welrazo.CustomControls.Labels;
-using Welrazo.CustomControls.Sliders;
-using Welrazo.CustomControls.TranslatableTexts;
 using Shared.CustomRenderers;
 using System;
 using System.ComponentModel;

@@ -8,8 +8,6 @@ using Xamarin.Forms;
 using Welrazo.Enums;
 using Welrazo.ViewModels.PlaylistEditor;
 
-using static Shared.PlatformComponents.Logfile;
-
 namespace Welrazo.CustomControls.PlaylistEditor
 {
     public partial class ExpandableMetronomeHeader : ContentView
@@ -89,57 +87,5 @@ namespace Welrazo.CustomControls.PlaylistEditor
 
         public static BindableProperty EditAudioTrackMetronomeSettingsTappedCommandProperty
           = BindableProperty.Create("EditAudioTrackMetronomeSettingsTappedCommand", typeof(ICommand), typeof(ExpandableMetronomeHeader), null);
-
-        /// <summary>
-        /// Async so the height animation can be awaited. The caller does not wait, so this method
-        /// returns to it before the animation ends.
-        /// </summary>
-        async protected override void OnPropertyChanged(string propertyName = null)
-        {
-            // The base call comes first, so listeners are notified before any layout work here.
-            base.OnPropertyChanged(propertyName);
-
-            if (propertyName == "IsExpanded") {
-                if (IsExpanded) {
-                    // The z-order change is queued to the main thread so it runs on the UI thread
-                    // whichever thread raised the change. Only expanding raises the edit controls;
-                    // collapsing leaves the order as it is.
-                    Device.BeginInvokeOnMainThread(() => {
-                        LayoutRoot.RaiseChild(EntryMetronomeName);
-                        // Raised last, so the button ends above the name entry.
-                        LayoutRoot.RaiseChild(BtnEditAudioTrackMetronome);
-                    });
-                }
-
-                // This runs both when opening and when shutting; the flag picks the direction.
-                await AnimateLayoutRootHeight(IsExpanded);
-            }
-
-            // A change to either details collection calls the same template refresh.
-            if (propertyName == "MetronomeSequenceDetails")
-                RefreshListViewDataTemplate();
-
-            if (propertyName == "MetronomeMarkerDetails")
-                RefreshListViewDataTemplate();
-
-            // The colour is copied onto LayoutRoot on the main thread, because LayoutRoot supplies
-            // the visible fill.
-            if (propertyName == "BackgroundColor") {
-                Device.BeginInvokeOnMainThread(() => {
-                    LayoutRoot.BackgroundColor = BackgroundColor;
-                });
-            }
-
-            // The colour is chosen when the queued action runs, not when the change is raised, so
-            // it reads the current values of both colour properties.
-            if (propertyName == "IsMarkedForSelection") {
-                Device.BeginInvokeOnMainThread(() => {
-                    if (IsMarkedForSelection)
-                        LayoutRoot.BackgroundColor = SelectedBackgroundColor;
-                    else
-                        LayoutRoot.BackgroundColor = BackgroundColor;
-                });
-            }
-        }
     }
 }

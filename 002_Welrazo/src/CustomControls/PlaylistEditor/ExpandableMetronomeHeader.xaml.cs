@@ -183,12 +183,45 @@ namespace Welrazo.CustomControls.PlaylistEditor
 
 			if (propertyName == IsExpandedProperty.PropertyName)
 			{
+				if (IsExpanded)
+				{
+					// The z-order change is queued to the main thread so it runs on the UI thread
+					// whichever thread raised the change. Only expanding raises the edit controls;
+					// collapsing leaves the order as it is.
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						LayoutRoot.RaiseChild(EntryMetronomeName);
+						// Raised last, so the button ends above the name entry.
+						LayoutRoot.RaiseChild(BtnEditAudioTrackMetronome);
+					});
+				}
+
+				// This runs both when opening and when shutting; the flag picks the direction.
 				await AnimateLayoutRootHeight(IsExpanded);
 			}
 
-			if (propertyName == MetronomeHeaderDetailsTypeProperty.PropertyName)
+			// A change of the details type or of either details collection calls the same
+			// template refresh.
+			if (propertyName == MetronomeHeaderDetailsTypeProperty.PropertyName
+				|| propertyName == MetronomeSequenceDetailsProperty.PropertyName
+				|| propertyName == MetronomeMarkerDetailsProperty.PropertyName)
 			{
 				RefreshListViewDataTemplate();
+			}
+
+			// The colour is copied onto LayoutRoot on the main thread, because LayoutRoot supplies
+			// the visible fill.
+			if (propertyName == BackgroundColorProperty.PropertyName)
+			{
+				Device.BeginInvokeOnMainThread(() => LayoutRoot.BackgroundColor = BackgroundColor);
+			}
+
+			// The colour is chosen when the queued action runs, not when the change is raised, so
+			// it reads the current values of both colour properties.
+			if (propertyName == IsMarkedForSelectionProperty.PropertyName)
+			{
+				Device.BeginInvokeOnMainThread(() =>
+					LayoutRoot.BackgroundColor = IsMarkedForSelection ? SelectedBackgroundColor : BackgroundColor);
 			}
 		}
 

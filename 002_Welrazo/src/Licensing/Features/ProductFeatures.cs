@@ -33,7 +33,7 @@ namespace Welrazo.Licensing.Features
         /// The constraint value 900 is the number of Welrazo points this feature grants.
         /// </summary>
         [DisplayOrder(3)]
-        [PurchaseDescriptionsResources("LicenseFeatureGrantsWelrazoPoints", optionalDescriptionResourceName: "LicenseFeatureGrantsWelrazoPointsDesc", constraintValue: 900)]
+        [PurchaseDescriptionsResources("LicenseFeatureGrantsWelrazoPoints", longDescriptionResourceName: "LicenseFeatureGrantsWelrazoPointsDesc", shortDescriptionResourceInterpolationParameter: 900)]
         [ConstraintValue(900)]
         GrantsWelrazoPoints = 1 << 3,
 
@@ -42,7 +42,7 @@ namespace Welrazo.Licensing.Features
         /// comparison against the count never fails.
         /// </summary>
         [DisplayOrder(4)]
-        [PurchaseDescriptionsResources("LicenseFeatureMaxTotalMetronomesCount", appendedText: "20")]
+        [PurchaseDescriptionsResources("LicenseFeatureMaxTotalMetronomesCount", shortDescriptionResourceInterpolationParameter: "20")]
         [ConstraintValue(20)]
         MaxTotalMetronomesCountBasic = 1 << 4,
 

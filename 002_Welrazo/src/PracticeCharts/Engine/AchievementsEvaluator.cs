@@ -91,7 +91,7 @@ namespace Welrazo.PracticeCharts.Engine
                                 // The entry is saved before the notification so that a claim tap
                                 // finds the pending claim stored.
                                 await GrantAchievement(achievementEvaluator.AchievementKey, achievementEntry);
-                                await _actionNotificationDisplayer.ShowWithSingleAction((string)_achievementDataProvider.GetAchievementImage(achievementEvaluator.AchievementKey), AppResources.AchievementsAchieved + " " + _achievementDataProvider.GetAchievementName(achievementEvaluator.AchievementKey), AppResources.AchievementsClaim, ClaimRewardNotificationTappedCommand, preferenceIsSmartNotification: false);
+                                await _actionNotificationDisplayer.ShowWithSingleAction((string)_achievementDataProvider.GetAchievementImage(achievementEvaluator.AchievementKey), AppResources.AchievementsAchieved + " " + _achievementDataProvider.GetAchievementName(achievementEvaluator.AchievementKey), AppResources.AchievementsClaim, ClaimRewardNotificationTappedCommand, isOnScreenBottom: false);
                                 NotifyAchievementGranted();
                             }
                             else if (evaluationResult == AchievementEvaluationResult.Progressed)

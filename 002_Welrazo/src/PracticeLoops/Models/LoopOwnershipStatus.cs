@@ -10,5 +10,6 @@ namespace Welrazo.PracticeLoops.Models
         TransactionPending = 2,
         Owned = 3,
         Subscription = 4,
+        Demo = 5,
     }
 }

@@ -124,7 +124,7 @@ namespace Welrazo.PracticeLoops.RestClient
 
 			loopOwnershipInfo.LoopId = loopOwnershipResponse.ResponseData.LoopId;
 			// A null IsOwned counts as Unowned.
-			loopOwnershipInfo.LoopOwnershipStatus = loopOwnershipResponse.ResponseData.IsOwned == true ? LoopOwnershipStatus.Owned : LoopOwnershipStatus.Unowned;
+			loopOwnershipInfo.LoopOwnershipStatus = loopOwnershipResponse.ResponseData.IsOwned == true ? LoopOwnershipStatus.Owned : LoopOwnershipStatus.NotOwned;
 
 			return loopOwnershipInfo;
 		}

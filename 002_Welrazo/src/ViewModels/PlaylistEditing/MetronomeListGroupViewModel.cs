@@ -10,7 +10,6 @@ using Xamarin.Forms;
 
 using FormsHelper.Controls;
 using FormsHelper.Mvvm;
-using FormsHelper.Extensions;
 
 using Shared.PlatformComponents.GenericTasksLauncher.Interfaces;
 

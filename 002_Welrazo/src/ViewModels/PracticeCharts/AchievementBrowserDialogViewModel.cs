@@ -177,7 +177,7 @@ namespace Welrazo.ViewModels.PracticeCharts
             int welrazoPointsReward,
             AchievementEntry achievementEntry,
             int todayPracticeChartsSum,
-            int otherAchievementsToClaimCount = 0)
+            int pendingClaimCount = 0)
         {
             _achievementRequirementService = achievementRequirementService;
             _key = key;
@@ -187,7 +187,7 @@ namespace Welrazo.ViewModels.PracticeCharts
             _welrazoPointsReward = welrazoPointsReward;
             _achievementEntry = achievementEntry;
             _todayPracticeChartsSum = todayPracticeChartsSum;
-            _otherAchievementsToClaimCount = otherAchievementsToClaimCount;
+            _otherAchievementsToClaimCount = pendingClaimCount;
             _isWatermarkVisible = false;
         }
     }

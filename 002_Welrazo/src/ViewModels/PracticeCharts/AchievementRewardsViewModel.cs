@@ -169,7 +169,7 @@ namespace Welrazo.ViewModels.PracticeCharts
                     CloudConnectionStatus connectionStatus = await WelrazoCloudManager.TryConnect().ConfigureAwait(false);
                     // A logged-in user without a backup can still claim; only points and
                     // achievements are synced here.
-                    if (connectionStatus == CloudConnectionStatus.Connected || connectionStatus == CloudConnectionStatus.UserLoggedInButMissingBackup)
+                    if (connectionStatus == CloudConnectionStatus.UserLoggedIn || connectionStatus == CloudConnectionStatus.UserLoggedInButMissingBackup)
                     {
                         // Synchronizing points, fetching achievements
                         cloudConnectingProgressDialog.SetProgressMessage(AppResources.AchievementsBrowserPointsSynchronization);

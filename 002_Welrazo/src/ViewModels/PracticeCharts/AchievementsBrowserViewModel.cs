@@ -479,9 +479,9 @@ namespace Welrazo.ViewModels.PracticeCharts
                                 if (screenshotData != null && screenshotData.Length > 0)
                                 {
                                     GenericTasksLauncher.ShareTempFilesTask(
-                                        subject: "Welrazo",
-                                        appropriateMimeType: "image/png",
-                                        sharedFilesNames: new List<string> { Path.Combine(rootDirectory, targetFileName) });
+                                        shareSubject: "Welrazo",
+                                        mimeType: "image/png",
+                                        filesToShareFullPath: new List<string> { Path.Combine(rootDirectory, targetFileName) });
                                 }
                                 else
                                 {

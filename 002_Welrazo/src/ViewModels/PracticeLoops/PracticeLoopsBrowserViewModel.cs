@@ -68,6 +68,12 @@ namespace Welrazo.ViewModels.PracticeLoops
         private const string FreeLocalizedPrice = "FREE";
         private const string OwnedLocalizedPrice = "OWNED";
 
+        /// <summary>
+        /// MessagingCenter message that PurchaseLoopDialogViewModel sends, with the playlist id,
+        /// when the user asks to open the playlist the loop was added to.
+        /// </summary>
+        public const string OnPurchaseLoopDialogOpenPlaylistRequested = nameof(OnPurchaseLoopDialogOpenPlaylistRequested);
+
         /* Bindable properties */
 
         volatile bool _isLoading;

@@ -29,7 +29,7 @@ namespace Welrazo.ViewModels.Settings
         public SoundsBalanceViewModel()
         {
             // The list order is the order the picker shows: centred, left, right.
-            Balances = new List<int>() { (int)MetronomeSoundBalance.Balance, (int)MetronomeSoundBalance.Left, (int)MetronomeSoundBalance.Right };
+            Balances = new List<int>() { (int)MetronomeSoundBalance.Center, (int)MetronomeSoundBalance.Left, (int)MetronomeSoundBalance.Right };
         }
     }
 }

@@ -9,6 +9,8 @@ using Firebase.Analytics;
 using Java.Util;
 using Math = System.Math;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.Analytics.Engine.AnalyticsEventLogger))]
+
 namespace Welrazo.Droid.Analytics.Engine
 {
     /// <summary>

@@ -23,6 +23,8 @@ using RelativeLayout = Android.Widget.RelativeLayout;
 using View = Android.Views.View;
 using Orientation = Android.Widget.Orientation;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welrazo.Droid.RestAds.InterfaceImplementations.RestAdDisplayer))]
+
 namespace Welrazo.Droid.RestAds.InterfaceImplementations
 {
     /// <summary>

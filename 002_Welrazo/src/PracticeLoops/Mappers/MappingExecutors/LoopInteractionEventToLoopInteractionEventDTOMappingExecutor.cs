@@ -18,7 +18,7 @@ namespace Welrazo.PracticeLoops.Mappers.MappingExecutors
             return new LoopInteractionEventDTO
             {
                 ApiClientId = source.ApiClientId,
-                InteractionType = source.InteractionType,
+                InteractionType = (InteractionTypeDTO)source.InteractionType,
                 LoopId = source.LoopId,
                 PriceTier = source.PriceTier,
                 ProductId = source.ProductId,
