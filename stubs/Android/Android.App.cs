@@ -178,6 +178,14 @@ namespace Android.App
         }
 
         /// <summary>
+        /// Back with nothing to go back to finishes the activity.
+        /// </summary>
+        public virtual void OnBackPressed()
+        {
+            Finish();
+        }
+
+        /// <summary>
         /// Unhandled keys are not consumed.
         /// </summary>
         public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
@@ -262,9 +270,17 @@ namespace Android.App
             {
                 Host.ShownDialogs.Add(this);
             }
+            Print();
+            ShowEvent?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Writes the dialog as the screen shows it, for the host.
+        /// </summary>
+        public void Print()
+        {
             Console.WriteLine("[dialog] " + Title);
             PrintContent();
-            ShowEvent?.Invoke(this, EventArgs.Empty);
         }
 
         public void Dismiss()
@@ -302,7 +318,7 @@ namespace Android.App
 
         protected string Message { get; private set; }
 
-        protected View View { get; private set; }
+        public View View { get; private set; }
 
         public void SetMessage(string message)
         {
@@ -695,7 +711,7 @@ namespace Android.App
 
         public Action[] Actions { get; private set; } = new Action[0];
 
-        internal void Print(int id)
+        public void Print(int id)
         {
             Console.WriteLine("[notification " + id + "] " + Title + ": " + Text);
             foreach (var action in Actions)

@@ -132,6 +132,11 @@ namespace Android.OS
             }
         }
 
+        /// <summary>
+        /// True when nothing waits in the queue; the host lets the loop settle on it.
+        /// </summary>
+        public bool IsIdle => _queue.Count == 0;
+
         public void Quit()
         {
             _queue.CompleteAdding();

@@ -108,8 +108,23 @@ namespace Android.Views
         }
     }
 
+    public enum KeyEventActions
+    {
+        Down = 0,
+        Up = 1
+    }
+
     public class KeyEvent : Java.Lang.Object
     {
+        public KeyEvent(KeyEventActions action, Keycode code)
+        {
+            Action = action;
+            KeyCode = code;
+        }
+
+        public KeyEventActions Action { get; }
+
+        public Keycode KeyCode { get; }
     }
 
     public class Window : Java.Lang.Object

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -250,6 +251,173 @@ namespace Xamarin.Forms.Platform.Android
     }
 
     /// <summary>
+    /// Lays out the main page and modal pages, and sends Appearing and Disappearing as the
+    /// platform's page renderers do when they are put on screen or taken off it (on the main
+    /// loop, after the change): a flyout's menu and detail both, a navigation page's top page,
+    /// and the pages pushed and popped on it.
+    /// </summary>
+    internal static class PageAppearance
+    {
+        private static readonly ConditionalWeakTable<Page, object> Watched = new ConditionalWeakTable<Page, object>();
+        private static readonly ConditionalWeakTable<Page, object> OnScreen = new ConditionalWeakTable<Page, object>();
+
+        /// <summary>
+        /// Lays a main or modal page out over the whole screen, as its renderer does, then shows it.
+        /// </summary>
+        public static void ShowOnScreen(Page page)
+        {
+            Post(page, () => LayOut(page));
+            Show(page);
+        }
+
+        /// <summary>
+        /// A flyout's menu and detail each get the whole screen, as the phone's popover shows them.
+        /// </summary>
+        private static void LayOut(Page page)
+        {
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            if (!OnScreen.TryGetValue(page, out _))
+            {
+                OnScreen.Add(page, null);
+                page.DescendantAdded += (sender, e) => EnablePlatform(e.Element);
+            }
+            EnablePlatform(page);
+            if (page is IMasterDetailPageController masterDetail)
+            {
+                masterDetail.MasterBounds = screen;
+                masterDetail.DetailBounds = screen;
+            }
+            if (page is IFlyoutPageController flyout)
+            {
+                flyout.FlyoutBounds = screen;
+                flyout.DetailBounds = screen;
+            }
+            page.Layout(screen);
+            page.ForceLayout();
+        }
+
+        public static void Show(Page page)
+        {
+            Post(page, () => Appear(page));
+        }
+
+        public static void Hide(Page page)
+        {
+            Post(page, () => Disappear(page));
+        }
+
+        private static void Appear(Page page)
+        {
+            if (page != null)
+            {
+                Watch(page);
+                page.SendAppearing();
+                ForEachShownChild(page, Appear);
+            }
+        }
+
+        private static void Disappear(Page page)
+        {
+            if (page != null)
+            {
+                ForEachShownChild(page, Disappear);
+                page.SendDisappearing();
+            }
+        }
+
+        private static void Post(Page page, Action action)
+        {
+            if (page != null)
+            {
+                new Handler(Looper.MainLooper).Post(action);
+            }
+        }
+
+        /// <summary>
+        /// Every element of a page on screen has its renderer, and so is measured and laid out;
+        /// so have those added later.
+        /// </summary>
+        private static void EnablePlatform(Element element)
+        {
+            if (element is VisualElement visual)
+            {
+                visual.IsPlatformEnabled = true;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                EnablePlatform(child);
+            }
+        }
+
+        private static void ForEachShownChild(Page page, Action<Page> action)
+        {
+            switch (page)
+            {
+                case MasterDetailPage masterDetail:
+                    action(masterDetail.Master);
+                    action(masterDetail.Detail);
+                    break;
+                case FlyoutPage flyout:
+                    action(flyout.Flyout);
+                    action(flyout.Detail);
+                    break;
+                case IPageContainer<Page> container:
+                    action(container.CurrentPage);
+                    break;
+            }
+        }
+
+        private static void Watch(Page page)
+        {
+            if (Watched.TryGetValue(page, out _))
+            {
+                return;
+            }
+            Watched.Add(page, null);
+            if (page is NavigationPage navigation)
+            {
+                navigation.Pushed += (sender, e) =>
+                {
+                    var stack = navigation.Navigation.NavigationStack;
+                    Hide(stack.Count > 1 ? stack[stack.Count - 2] : null);
+                    Show(e.Page);
+                };
+                navigation.Popped += (sender, e) =>
+                {
+                    Hide(e.Page);
+                    Show(navigation.CurrentPage);
+                };
+                navigation.PoppedToRoot += (sender, e) =>
+                {
+                    foreach (var popped in ((PoppedToRootEventArgs)e).PoppedPages)
+                    {
+                        Hide(popped);
+                    }
+                    Show(navigation.CurrentPage);
+                };
+            }
+            else if (page is MasterDetailPage || page is FlyoutPage)
+            {
+                page.PropertyChanging += (sender, e) =>
+                {
+                    if (e.PropertyName == "Detail")
+                    {
+                        Hide(page is FlyoutPage flyout ? flyout.Detail : ((MasterDetailPage)page).Detail);
+                    }
+                };
+                page.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == "Detail")
+                    {
+                        Post(page, () => LayOut(page));
+                        Show(page is FlyoutPage flyout ? flyout.Detail : ((MasterDetailPage)page).Detail);
+                    }
+                };
+            }
+        }
+    }
+
+    /// <summary>
     /// Starts, resumes and sleeps the loaded application as the activity is started, resumed
     /// and paused.
     /// </summary>
@@ -270,6 +438,31 @@ namespace Xamarin.Forms.Platform.Android
         {
             _application = application;
             Xamarin.Forms.Application.Current = application;
+            application.PropertyChanging += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
+                {
+                    PageAppearance.Hide(application.MainPage);
+                }
+            };
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
+                {
+                    PageAppearance.ShowOnScreen(application.MainPage);
+                }
+            };
+            application.ModalPushed += (sender, e) =>
+            {
+                var stack = application.MainPage.Navigation.ModalStack;
+                PageAppearance.Hide(stack.Count > 1 ? stack[stack.Count - 2] : application.MainPage);
+                PageAppearance.ShowOnScreen(e.Modal);
+            };
+            application.ModalPopped += (sender, e) =>
+            {
+                PageAppearance.Hide(e.Modal);
+                PageAppearance.Show(application.MainPage.Navigation.ModalStack.LastOrDefault() ?? application.MainPage);
+            };
         }
 
         protected override void OnStart()
@@ -297,6 +490,28 @@ namespace Xamarin.Forms.Platform.Android
             base.OnPause();
             _isPaused = true;
             _application?.SendSleep();
+        }
+
+        /// <summary>
+        /// Back goes to the top modal page (popped when it does not handle it) or to the main
+        /// page; only when no page handles it does the activity finish.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            var mainPage = _application?.MainPage;
+            var modal = mainPage?.Navigation.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed())
+                {
+                    mainPage.Navigation.PopModalAsync();
+                }
+                return;
+            }
+            if (mainPage == null || !mainPage.SendBackButtonPressed())
+            {
+                base.OnBackPressed();
+            }
         }
     }
 }

@@ -1,0 +1,316 @@
+// The start program's page printer: reads the visible Xamarin.Forms page (with the dialogs and
+// notifications the Android stand-in keeps on top) as lines of text, and taps or types into what
+// it shows.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Android.StandIn;
+using Xamarin.Forms;
+
+namespace AndroidHost
+{
+    internal sealed class PagePrinter
+    {
+        private readonly StringBuilder _text = new StringBuilder();
+        private readonly List<(string Text, string Line, Action Tap)> _taps = new List<(string, string, Action)>();
+        private readonly List<Action<string>> _entries = new List<Action<string>>();
+        private Action<string> _focusedEntry;
+
+        /// <summary>
+        /// The page's lines: title, labels, entries, buttons, list rows.
+        /// </summary>
+        public string Text => _text.ToString();
+
+        /// <summary>
+        /// Writes the screen: dialogs and notifications on top, then the page.
+        /// </summary>
+        public static bool Print()
+        {
+            var printer = Read();
+            Console.WriteLine("----");
+            lock (Host.ShownDialogs)
+            {
+                foreach (var dialog in Host.ShownDialogs)
+                {
+                    dialog.Print();
+                }
+            }
+            lock (Host.ShownNotifications)
+            {
+                foreach (var notification in Host.ShownNotifications)
+                {
+                    notification.Value.Print(notification.Key);
+                }
+            }
+            Console.Write(printer.Text);
+            return true;
+        }
+
+        public static PagePrinter Read()
+        {
+            var printer = new PagePrinter();
+            lock (Host.ShownDialogs)
+            {
+                foreach (var dialog in Host.ShownDialogs.OfType<Android.App.AlertDialog>().Reverse())
+                {
+                    foreach (var which in new[] { -1, -2, -3 })
+                    {
+                        var button = dialog.GetButton(which);
+                        if (button != null)
+                        {
+                            printer._taps.Add((button.Text, button.Text, () => button.PerformClick()));
+                        }
+                    }
+                    var editText = FindEditText(dialog.View);
+                    if (editText != null)
+                    {
+                        printer._focusedEntry = printer._focusedEntry ?? (text => editText.Text = text);
+                    }
+                }
+            }
+            lock (Host.ShownNotifications)
+            {
+                foreach (var notification in Host.ShownNotifications.Values)
+                {
+                    foreach (var action in notification.Actions)
+                    {
+                        printer._taps.Add((action.Title, action.Title, () => action.ActionIntent.Send()));
+                    }
+                    if (notification.ContentIntent != null)
+                    {
+                        printer._taps.Add((notification.Title, notification.Title, () => notification.ContentIntent.Send()));
+                    }
+                }
+            }
+            var mainPage = Application.Current?.MainPage;
+            if (mainPage != null)
+            {
+                printer.ReadPage(mainPage.Navigation.ModalStack.LastOrDefault() ?? mainPage);
+            }
+            return printer;
+        }
+
+        /// <summary>
+        /// Taps what shows the text: first what shows exactly it (case aside), else the first line
+        /// that contains it.
+        /// </summary>
+        public bool Tap(string text)
+        {
+            var target = _taps.FirstOrDefault(t => string.Equals(t.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase));
+            if (target.Tap == null)
+            {
+                target = _taps.FirstOrDefault(t => t.Line?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+            }
+            if (target.Tap == null)
+            {
+                Console.WriteLine("[nothing to tap] " + text);
+                return false;
+            }
+            target.Tap();
+            return true;
+        }
+
+        public bool Type(string text)
+        {
+            var entry = _focusedEntry ?? _entries.FirstOrDefault();
+            if (entry == null)
+            {
+                Console.WriteLine("[no entry]");
+                return false;
+            }
+            entry(text);
+            return true;
+        }
+
+        private static Android.Widget.EditText FindEditText(Android.Views.View view)
+        {
+            if (view is Android.Widget.EditText editText)
+            {
+                return editText;
+            }
+            var group = view as Android.Views.ViewGroup;
+            for (var i = 0; group != null && i < group.ChildCount; i++)
+            {
+                var found = FindEditText(group.GetChildAt(i));
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        private void ReadPage(Page page)
+        {
+            switch (page)
+            {
+                case MasterDetailPage masterDetail:
+                    AddTap("[menu] ", masterDetail.Master.Title, () => masterDetail.IsPresented = !masterDetail.IsPresented);
+                    ReadPage(masterDetail.IsPresented ? masterDetail.Master : masterDetail.Detail);
+                    return;
+                case FlyoutPage flyout:
+                    AddTap("[menu] ", flyout.Flyout.Title, () => flyout.IsPresented = !flyout.IsPresented);
+                    ReadPage(flyout.IsPresented ? flyout.Flyout : flyout.Detail);
+                    return;
+                case NavigationPage navigation:
+                    ReadPage(navigation.CurrentPage);
+                    return;
+                case TabbedPage tabbed:
+                    foreach (var tab in tabbed.Children)
+                    {
+                        AddTap(tab == tabbed.CurrentPage ? "[tab *] " : "[tab] ", tab.Title, () => tabbed.CurrentPage = tab);
+                    }
+                    ReadPage(tabbed.CurrentPage);
+                    return;
+            }
+            _text.AppendLine("[page] " + page.Title);
+            foreach (var item in page.ToolbarItems)
+            {
+                AddTap("[toolbar] ", string.IsNullOrEmpty(item.Text) ? (item.IconImageSource as FileImageSource)?.File : item.Text, ((IMenuItemController)item).Activate);
+            }
+            if (page is ContentPage contentPage)
+            {
+                ReadView(contentPage.Content, "  ");
+            }
+        }
+
+        private void ReadView(View view, string indent)
+        {
+            if (view == null || !view.IsVisible || IsMovedOffScreen(view))
+            {
+                return;
+            }
+            var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+            switch (view)
+            {
+                case Button button:
+                    AddTap(indent + (button.IsEnabled ? "[button] " : "[button, disabled] "), string.IsNullOrEmpty(button.Text) ? (button.ImageSource as FileImageSource)?.File : button.Text, () => ((IButtonController)button).SendClicked());
+                    return;
+                case ImageButton imageButton:
+                    AddTap(indent + "[image button] ", (imageButton.Source as FileImageSource)?.File, () => ((IButtonController)imageButton).SendClicked());
+                    return;
+                case Label label:
+                    var labelText = label.Text ?? label.FormattedText?.ToString();
+                    if (tap != null)
+                    {
+                        AddTap(indent + "[label] ", labelText, () => tap.SendTapped(label));
+                    }
+                    else if (!string.IsNullOrEmpty(labelText))
+                    {
+                        _text.AppendLine(indent + labelText);
+                    }
+                    return;
+                case Entry _:
+                case Editor _:
+                case SearchBar _:
+                    var input = (InputView)view;
+                    _text.AppendLine(indent + "[entry] " + input.Text + (string.IsNullOrEmpty(input.Text) ? "(" + input.Placeholder + ")" : string.Empty));
+                    _entries.Add(text => input.Text = text);
+                    if (input.IsFocused)
+                    {
+                        _focusedEntry = text => input.Text = text;
+                    }
+                    return;
+                case ListView list:
+                    ReadRows(list, indent);
+                    return;
+            }
+            if (tap != null)
+            {
+                var text = string.Join(" | ", Texts(view));
+                AddTap(indent + "[tap] ", text.Length > 0 ? text : view.AutomationId ?? view.GetType().Name, () => tap.SendTapped(view));
+                ReadButtons(view, indent + "  ");
+                return;
+            }
+            foreach (var child in ((IElementController)view).LogicalChildren.OfType<View>())
+            {
+                ReadView(child, indent);
+            }
+        }
+
+        private void ReadRows(ListView list, string indent)
+        {
+            var groups = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            var groupCount = list.IsGroupingEnabled ? groups.Count : 1;
+            for (var g = 0; g < groupCount; g++)
+            {
+                var rows = list.IsGroupingEnabled ? groups.GetGroup(g) : groups;
+                for (var i = 0; i < rows.Count; i++)
+                {
+                    var cell = rows[i];
+                    var groupIndex = list.IsGroupingEnabled ? g : -1;
+                    var inGroupIndex = i;
+                    var rowText = cell is TextCell textCell
+                        ? string.Join(" | ", new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrEmpty(t)))
+                        : string.Join(" | ", Texts((cell as ViewCell)?.View));
+                    AddTap(indent + "[row] ", rowText, () => list.NotifyRowTapped(groupIndex, inGroupIndex, cell));
+                    foreach (var menuItem in cell.ContextActions)
+                    {
+                        AddTap(indent + "  [menu item] ", menuItem.Text, ((IMenuItemController)menuItem).Activate);
+                    }
+                    if (cell is ViewCell viewCell)
+                    {
+                        ReadButtons(viewCell.View, indent + "  ");
+                    }
+                }
+            }
+        }
+
+        private void ReadButtons(Element element, string indent)
+        {
+            foreach (var child in ((IElementController)element)?.LogicalChildren.OfType<View>() ?? Enumerable.Empty<View>())
+            {
+                if (child.IsVisible && (child is Button || child is ImageButton))
+                {
+                    ReadView(child, indent);
+                }
+                else if (child.IsVisible)
+                {
+                    ReadButtons(child, indent);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A view slid out of the page by its translation (a parked sliding dialog) is not seen.
+        /// </summary>
+        private static bool IsMovedOffScreen(View view)
+        {
+            if (view.TranslationX == 0 && view.TranslationY == 0)
+            {
+                return false;
+            }
+            double x = 0, y = 0;
+            Element element = view;
+            while (element is VisualElement visual && !(element is Page))
+            {
+                x += visual.X + visual.TranslationX;
+                y += visual.Y + visual.TranslationY;
+                element = element.Parent;
+            }
+            var page = element as Page;
+            return page != null && page.Width > 0
+                && (x >= page.Width || x + view.Width <= 0 || y >= page.Height || y + view.Height <= 0);
+        }
+
+        private static IEnumerable<string> Texts(View view)
+        {
+            if (view == null || !view.IsVisible)
+            {
+                return Enumerable.Empty<string>();
+            }
+            if (view is Label label)
+            {
+                return string.IsNullOrEmpty(label.Text) ? Enumerable.Empty<string>() : new[] { label.Text };
+            }
+            return ((IElementController)view).LogicalChildren.OfType<View>().SelectMany(Texts);
+        }
+
+        private void AddTap(string prefix, string text, Action tap)
+        {
+            _text.AppendLine(prefix + text);
+            _taps.Add((text, prefix + text, tap));
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Linq;
+using AndroidHost;
+using Welrazo.ApplicationPages;
+using Welrazo.ApplicationPages.Metronomes;
+using Welrazo.Helpers;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Welrazo.Tests
+{
+    [CollectionDefinition(nameof(StartTests), DisableParallelization = true)]
+    public class StartTestsCollection
+    {
+    }
+
+    /// <summary>
+    /// Job 1: the program starts through the host's launcher on an empty data folder.
+    /// </summary>
+    [Collection(nameof(StartTests))]
+    public class StartTests
+    {
+        [Fact]
+        public void FirstStartShowsSimpleMetronomeAndWritesSamplePlaylistsOnce()
+        {
+            var dataFolder = Path.Combine(Path.GetTempPath(), "welrazo-start-" + Guid.NewGuid().ToString("N"));
+
+            Program.Start(dataFolder, null);
+            Program.Settle();
+
+            var screen = Program.RunOnMainLoop(() => PagePrinter.Read().Text);
+            Assert.Contains("[menu] Welrazo", screen);
+            Assert.Contains("[button] Playlists", screen);
+            var tabs = Program.RunOnMainLoop(() => ((MainPage)Application.Current.MainPage).CurrentPage as MetronomeTabsPage);
+            Assert.IsType<SimpleMetronomePage>(tabs.CurrentTab);
+            var firstPlaylists = Program.RunOnMainLoop(() => StaticValues.Database.SelectPlaylists().Select(p => p.Name).ToList());
+            Assert.Equal(2, firstPlaylists.Count);
+            Assert.True(File.Exists(Path.Combine(dataFolder, "Documents", "ctpdb.sqlite")));
+
+            Program.Start(dataFolder, null);
+            Program.Settle();
+
+            Assert.Contains("[button] Playlists", Program.RunOnMainLoop(() => PagePrinter.Read().Text));
+            Assert.Equal(firstPlaylists, Program.RunOnMainLoop(() => StaticValues.Database.SelectPlaylists().Select(p => p.Name).ToList()));
+        }
+    }
+}
