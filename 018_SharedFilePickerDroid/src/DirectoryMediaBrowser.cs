@@ -26,23 +26,33 @@ namespace Shared.FilePicker.Droid
         }
 
         /// <summary>
-        /// Fills the collection before it returns; no folder (none picked yet) lists nothing.
+        /// Fills the collection before it returns; with no folder picked, the default ones the
+        /// camera control records into (DCIM and Music, in a folder named after the app).
         /// </summary>
         public void GetFiles(DirectoryBrowserUri treeDirectory)
         {
             _collection.Clear();
-            if (treeDirectory == null)
-            {
-                return;
-            }
-            var directory = DocumentFile.FromTreeUri(ContextHolder.FormsContext, UriConverter.ToAndroidUri(treeDirectory));
-            var mediaFiles = directory.ListFiles()
+            var directories = treeDirectory != null
+                ? new[] { DocumentFile.FromTreeUri(ContextHolder.FormsContext, UriConverter.ToAndroidUri(treeDirectory)) }
+                : new[] { Android.OS.Environment.DirectoryDcim, Android.OS.Environment.DirectoryMusic }
+                    .Select(type => DocumentFile.FromFile(new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(type).AbsolutePath, GetApplicationName())))
+                    .ToArray();
+            var mediaFiles = directories.Where(d => d.IsDirectory).SelectMany(d => d.ListFiles())
                 .Where(f => f.IsFile && f.Type != null && (f.Type.StartsWith("audio/") || f.Type.StartsWith("video/")));
             foreach (var file in mediaFiles)
             {
                 var lastModified = DateTimeOffset.FromUnixTimeMilliseconds(file.LastModified()).LocalDateTime;
                 _collection.Add(new DirectoryBrowserFile(file.Name, file.Type, lastModified, UriConverter.ToDirectoryBrowserUri(file.Uri)));
             }
+        }
+
+        /// <summary>
+        /// The app's folder name, as the camera control names it.
+        /// </summary>
+        private static string GetApplicationName()
+        {
+            var appName = ContextHolder.FormsContext.ApplicationInfo.NonLocalizedLabel?.ToString();
+            return string.IsNullOrEmpty(appName) ? "Recordings" : appName;
         }
 
         public bool DeleteFile(DirectoryBrowserUri treeDirectory, DirectoryBrowserFile file)

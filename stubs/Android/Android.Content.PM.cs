@@ -55,8 +55,8 @@ namespace Android.Content.PM
     public class ApplicationInfo : Java.Lang.Object
     {
         /// <summary>
-        /// The app's label comes from its resources, so there is no plain-text label.
+        /// The label written in the app's manifest (a literal, not a resource).
         /// </summary>
-        public Java.Lang.ICharSequence NonLocalizedLabel => null;
+        public Java.Lang.ICharSequence NonLocalizedLabel => new Java.Lang.String(Android.StandIn.Host.ApplicationLabel);
     }
 }

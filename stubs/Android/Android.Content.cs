@@ -388,6 +388,12 @@ namespace Android.Content
         {
             values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.RelativePath, out var relativePath);
             values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.DisplayName, out var displayName);
+            // The media provider adds the extension the MIME type names, as DocumentFile.CreateFile does.
+            if (displayName != null && values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.MimeType, out var mimeType)
+                && !displayName.EndsWith("." + mimeType.Substring(mimeType.IndexOf('/') + 1), StringComparison.OrdinalIgnoreCase))
+            {
+                displayName += "." + mimeType.Substring(mimeType.IndexOf('/') + 1);
+            }
             var path = Path.Combine(Host.DataFolder, "external", relativePath ?? string.Empty, displayName ?? Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             lock (_contentFiles)

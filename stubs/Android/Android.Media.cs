@@ -561,10 +561,15 @@ namespace Android.Media
     }
 
     /// <summary>
-    /// Reads the length of WAV files from their header; other files have no known length.
+    /// Reads the length of WAV files from their header, and of MP3 files from their frame
+    /// headers; other files have no known length.
     /// </summary>
     internal static class WavLength
     {
+        private static readonly int[] Mpeg1Bitrates = { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320 };
+        private static readonly int[] Mpeg2Bitrates = { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160 };
+        private static readonly int[] Mpeg1SampleRates = { 44100, 48000, 32000 };
+
         public static int Milliseconds(string path)
         {
             try
@@ -573,7 +578,7 @@ namespace Android.Media
                 {
                     if (new string(reader.ReadChars(4)) != "RIFF")
                     {
-                        return 0;
+                        return Mp3Milliseconds(File.ReadAllBytes(path));
                     }
                     reader.ReadBytes(8);
                     var byteRate = 0;
@@ -602,6 +607,37 @@ namespace Android.Media
             {
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Walks the MPEG audio Layer III frames (after an ID3v2 tag) and adds up their samples.
+        /// </summary>
+        private static int Mp3Milliseconds(byte[] data)
+        {
+            var position = 0;
+            if (data.Length > 10 && data[0] == 'I' && data[1] == 'D' && data[2] == '3')
+            {
+                position = 10 + ((data[6] & 0x7F) << 21 | (data[7] & 0x7F) << 14 | (data[8] & 0x7F) << 7 | (data[9] & 0x7F));
+            }
+            double seconds = 0;
+            while (position + 4 <= data.Length)
+            {
+                var version = (data[position + 1] >> 3) & 3;
+                var bitrateIndex = data[position + 2] >> 4;
+                var sampleRateIndex = (data[position + 2] >> 2) & 3;
+                if (data[position] != 0xFF || (data[position + 1] & 0xE6) != 0xE2 || version == 1 || bitrateIndex == 0 || bitrateIndex == 15 || sampleRateIndex == 3)
+                {
+                    position++;
+                    continue;
+                }
+                var isMpeg1 = version == 3;
+                var sampleRate = Mpeg1SampleRates[sampleRateIndex] / (isMpeg1 ? 1 : version == 2 ? 2 : 4);
+                var bitrate = (isMpeg1 ? Mpeg1Bitrates : Mpeg2Bitrates)[bitrateIndex] * 1000;
+                var samples = isMpeg1 ? 1152 : 576;
+                seconds += (double)samples / sampleRate;
+                position += samples / 8 * bitrate / sampleRate + ((data[position + 2] >> 1) & 1);
+            }
+            return (int)(seconds * 1000);
         }
     }
 

@@ -119,9 +119,27 @@ namespace Android.OS
             return MainLooper._thread == Thread.CurrentThread ? MainLooper : null;
         }
 
+        /// <summary>
+        /// As on Android, awaits on the main thread resume on it: the thread gets a
+        /// synchronization context that posts to this queue.
+        /// </summary>
         public static void PrepareMainLooper()
         {
             MainLooper._thread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext());
+        }
+
+        private sealed class LooperSynchronizationContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                MainLooper.Enqueue(() => callback(state));
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
         }
 
         public static void Loop()

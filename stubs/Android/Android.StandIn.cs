@@ -35,6 +35,11 @@ namespace Android.StandIn
 
         public static string PackageName { get; set; } = "com.welrazo";
 
+        /// <summary>
+        /// The app's plain-text label, as its launcher activity names it.
+        /// </summary>
+        public static string ApplicationLabel { get; set; } = "Welrazo";
+
         public static string VersionName { get; set; } = "1.0";
 
         public static int VersionCode { get; set; } = 1;

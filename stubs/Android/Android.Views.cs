@@ -246,6 +246,8 @@ namespace Android.Views
 
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
+        public bool HasOnClickListeners => Click != null;
+
         public bool PerformClick()
         {
             Click?.Invoke(this, EventArgs.Empty);
@@ -448,9 +450,12 @@ namespace Android.Views
 
         public int ChildCount => _children.Count;
 
+        /// <summary>
+        /// Null outside the children, as on Android.
+        /// </summary>
         public View GetChildAt(int index)
         {
-            return _children[index];
+            return index >= 0 && index < _children.Count ? _children[index] : null;
         }
 
         public void AddView(View child)
@@ -580,13 +585,14 @@ namespace Android.Views
     }
 
     /// <summary>
-    /// Its surface is never shown on a screen here, so callbacks are kept but not called.
+    /// Its surface is never shown on a screen here; as Android creates it once the view is put
+    /// on screen, a callback added is told, on the main loop, that it was created and its size.
     /// </summary>
     public class SurfaceView : View
     {
         public SurfaceView(Context context) : base(context)
         {
-            Holder = new SurfaceHolder();
+            Holder = new SurfaceHolder(this);
         }
 
         public ISurfaceHolder Holder { get; }
@@ -598,12 +604,26 @@ namespace Android.Views
         private sealed class SurfaceHolder : Java.Lang.Object, ISurfaceHolder
         {
             private readonly List<ISurfaceHolderCallback> _callbacks = new List<ISurfaceHolderCallback>();
+            private readonly SurfaceView _view;
+
+            public SurfaceHolder(SurfaceView view)
+            {
+                _view = view;
+            }
 
             public Surface Surface { get; } = new Surface();
 
             public void AddCallback(ISurfaceHolderCallback callback)
             {
                 _callbacks.Add(callback);
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+                {
+                    if (_callbacks.Contains(callback))
+                    {
+                        callback.SurfaceCreated(this);
+                        callback.SurfaceChanged(this, Format.Unknown, _view.Width, _view.Height);
+                    }
+                });
             }
 
             public void RemoveCallback(ISurfaceHolderCallback callback)

@@ -335,13 +335,19 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>
         /// Every element of a page on screen has its renderer, and so is measured and laid out;
-        /// so have those added later.
+        /// so have those added later. Views with a renderer of their own ([assembly: ExportRenderer])
+        /// get it made here, as the platform's packager makes a child's renderer when it is added.
         /// </summary>
         private static void EnablePlatform(Element element)
         {
             if (element is VisualElement visual)
             {
                 visual.IsPlatformEnabled = true;
+                var handlerType = Registrar.Registered.GetHandlerTypeForObject(visual);
+                if (visual is View && handlerType != null && typeof(IVisualElementRenderer).IsAssignableFrom(handlerType))
+                {
+                    Platform.GetRenderer(visual);
+                }
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
@@ -380,6 +386,7 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     var stack = navigation.Navigation.NavigationStack;
                     Hide(stack.Count > 1 ? stack[stack.Count - 2] : null);
+                    Post(e.Page, () => LayOut(e.Page));
                     Show(e.Page);
                 };
                 navigation.Popped += (sender, e) =>

@@ -107,9 +107,22 @@ namespace Xamarin.Forms.Platform.Android
     {
         private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> Renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
 
+        /// <summary>
+        /// Android's platform gives every element of the shown application a renderer; the
+        /// stand-in makes it when it is first asked for. Elements not shown have none.
+        /// </summary>
         public static IVisualElementRenderer GetRenderer(VisualElement bindable)
         {
-            return Renderers.TryGetValue(bindable, out var renderer) ? renderer : null;
+            if (Renderers.TryGetValue(bindable, out var renderer))
+            {
+                return renderer;
+            }
+            Element element = bindable;
+            while (element != null && !(element is Application))
+            {
+                element = element.Parent;
+            }
+            return element != null ? CreateRenderer(bindable) : null;
         }
 
         public static void SetRenderer(VisualElement bindable, IVisualElementRenderer value)

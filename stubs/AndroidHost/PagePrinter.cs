@@ -16,6 +16,7 @@ namespace AndroidHost
         private readonly List<(string Text, string Line, Action Tap)> _taps = new List<(string, string, Action)>();
         private readonly List<Action<string>> _entries = new List<Action<string>>();
         private Action<string> _focusedEntry;
+        private static View _openPicker;
 
         /// <summary>
         /// The page's lines: title, labels, entries, buttons, list rows.
@@ -87,6 +88,10 @@ namespace AndroidHost
             if (mainPage != null)
             {
                 printer.ReadPage(mainPage.Navigation.ModalStack.LastOrDefault() ?? mainPage);
+            }
+            if (Xamarin.Forms.Forms.Context is Android.App.Activity activity)
+            {
+                printer.ReadOverlays(activity.Window.DecorView.FindViewById(Android.Resource.Id.Content));
             }
             return printer;
         }
@@ -215,6 +220,52 @@ namespace AndroidHost
                 case ListView list:
                     ReadRows(list, indent);
                     return;
+                case ItemsView items:
+                    ReadItems(items, indent);
+                    return;
+                case Switch toggle:
+                    var toggleName = ((IElementController)toggle.Parent)?.LogicalChildren.OfType<Label>().FirstOrDefault()?.Text;
+                    var toggleEnabled = IsEnabledWithParents(toggle);
+                    AddTap(indent + (toggleEnabled ? "[switch] " : "[switch, disabled] "), toggleName + ": " + (toggle.IsToggled ? "on" : "off"), () => toggle.IsToggled = toggleEnabled != toggle.IsToggled);
+                    return;
+                case Picker picker:
+                    // Tapping the picker opens it: its items are shown under it until one is tapped.
+                    // Without a title it is named by the label just before it.
+                    var pickerSiblings = ((IElementController)picker.Parent)?.LogicalChildren.ToList();
+                    var pickerTitle = picker.Title ?? (pickerSiblings?.ElementAtOrDefault(pickerSiblings.IndexOf(picker) - 1) as Label)?.Text;
+                    AddTap(indent + "[picker] ", pickerTitle + ": " + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : string.Empty), () => _openPicker = picker);
+                    for (var i = 0; _openPicker == picker && i < picker.Items.Count; i++)
+                    {
+                        var index = i;
+                        AddTap(indent + "  [item] ", picker.Items[i], () =>
+                        {
+                            _openPicker = null;
+                            picker.SelectedIndex = index;
+                        });
+                    }
+                    return;
+                case Shared.CustomRenderers.DropdownList dropdown:
+                    ReadChoices(dropdown, dropdown.ItemsSource, dropdown.SelectedItem, item => dropdown.SelectedItem = item, indent);
+                    return;
+                case Shared.CustomRenderers.DiscreteSlider slider:
+                    ReadChoices(slider, slider.ItemsSource, slider.SelectedItem, item => slider.SelectedItem = item, indent);
+                    return;
+            }
+            var nativeView = Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(view) != null
+                ? (Xamarin.Forms.Platform.Android.Platform.GetRenderer(view)?.View as Android.Views.ViewGroup)?.GetChildAt(0)
+                : null;
+            if (nativeView?.HasOnClickListeners == true)
+            {
+                // A view drawn by its own renderer (a video surface) is tapped on its native view.
+                AddTap(indent + "[view] ", view.GetType().Name, () => nativeView.PerformClick());
+                return;
+            }
+            var invokeOnTapped = view.GetType().GetMethod("InvokeOnTapped");
+            if (invokeOnTapped != null)
+            {
+                // A tap plane (its renderer calls InvokeOnTapped) is named by its row's texts.
+                AddTap(indent + "[tap] ", string.Join(" | ", Texts(view.Parent as View, true)), () => invokeOnTapped.Invoke(view, new[] { view.BindingContext }));
+                return;
             }
             if (tap != null)
             {
@@ -229,6 +280,62 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>
+        /// A list of choices (the app's dropdown and discrete slider) reads as a picker: tapping it
+        /// shows its items under it until one is tapped.
+        /// </summary>
+        private void ReadChoices(View view, System.Collections.IList items, object selected, Action<object> select, string indent)
+        {
+            var siblings = ((IElementController)view.Parent)?.LogicalChildren.ToList();
+            var title = (siblings?.ElementAtOrDefault(siblings.IndexOf(view) - 1) as Label)?.Text;
+            AddTap(indent + "[picker] ", title + ": " + selected, () => _openPicker = view);
+            foreach (var item in _openPicker == view && items != null ? items.Cast<object>() : Enumerable.Empty<object>())
+            {
+                AddTap(indent + "  [item] ", item?.ToString(), () =>
+                {
+                    _openPicker = null;
+                    select(item);
+                });
+            }
+        }
+
+        /// <summary>
+        /// Forms views the app lays over the page in the activity's content frame (the ad
+        /// banner), as their renderers hold them.
+        /// </summary>
+        private void ReadOverlays(Android.Views.View view)
+        {
+            if (view is Xamarin.Forms.Platform.Android.IVisualElementRenderer renderer && renderer.Element is View element)
+            {
+                _text.AppendLine("[overlay]");
+                ReadView(element, "  ");
+                return;
+            }
+            var group = view as Android.Views.ViewGroup;
+            for (var i = 0; group != null && i < group.ChildCount; i++)
+            {
+                ReadOverlays(group.GetChildAt(i));
+            }
+        }
+
+        /// <summary>
+        /// A CollectionView or CarouselView: each item drawn from its template, as Android's
+        /// renderer realizes them.
+        /// </summary>
+        private void ReadItems(ItemsView items, string indent)
+        {
+            foreach (var item in items.ItemsSource ?? new object[0])
+            {
+                var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
+                if (template?.CreateContent() is View view)
+                {
+                    view.BindingContext = item;
+                    view.Parent = items;
+                    ReadView(view, indent + "  ");
+                }
+            }
+        }
+
         private void ReadRows(ListView list, string indent)
         {
             var groups = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
@@ -239,7 +346,7 @@ namespace AndroidHost
                 for (var i = 0; i < rows.Count; i++)
                 {
                     var cell = rows[i];
-                    var groupIndex = list.IsGroupingEnabled ? g : -1;
+                    var groupIndex = list.IsGroupingEnabled ? g : 0;
                     var inGroupIndex = i;
                     var rowText = cell is TextCell textCell
                         ? string.Join(" | ", new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrEmpty(t)))
@@ -281,6 +388,12 @@ namespace AndroidHost
             {
                 return false;
             }
+            // Android clips a view to its parent: one slid just past its parent's edge is not seen.
+            if (view.Parent is VisualElement parent && parent.Width > 0
+                && (view.Y + view.TranslationY >= parent.Height || view.X + view.TranslationX >= parent.Width))
+            {
+                return true;
+            }
             double x = 0, y = 0;
             Element element = view;
             while (element is VisualElement visual && !(element is Page))
@@ -294,7 +407,7 @@ namespace AndroidHost
                 && (x >= page.Width || x + view.Width <= 0 || y >= page.Height || y + view.Height <= 0);
         }
 
-        private static IEnumerable<string> Texts(View view)
+        private static IEnumerable<string> Texts(View view, bool withEntries = false)
         {
             if (view == null || !view.IsVisible)
             {
@@ -302,9 +415,29 @@ namespace AndroidHost
             }
             if (view is Label label)
             {
-                return string.IsNullOrEmpty(label.Text) ? Enumerable.Empty<string>() : new[] { label.Text };
+                var text = (label.Text ?? label.FormattedText?.ToString())?.Replace(Environment.NewLine, " ").Trim();
+                return string.IsNullOrEmpty(text) ? Enumerable.Empty<string>() : new[] { text };
             }
-            return ((IElementController)view).LogicalChildren.OfType<View>().SelectMany(Texts);
+            if (withEntries && view is InputView input)
+            {
+                return string.IsNullOrEmpty(input.Text) ? Enumerable.Empty<string>() : new[] { input.Text };
+            }
+            return ((IElementController)view).LogicalChildren.OfType<View>().SelectMany(child => Texts(child, withEntries));
+        }
+
+        /// <summary>
+        /// A view inside a disabled layout takes no touches, as the layout's renderer keeps them.
+        /// </summary>
+        private static bool IsEnabledWithParents(Element element)
+        {
+            for (; element is VisualElement visual; element = element.Parent)
+            {
+                if (!visual.IsEnabled)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         private void AddTap(string prefix, string text, Action tap)

@@ -123,6 +123,9 @@ namespace AndroidHost
                         return Activity.Foreground.OnKeyUp(keyCode, new KeyEvent(KeyEventActions.Up, keyCode));
                     });
                     break;
+                case "pick":
+                    Host.AnswerDocumentRequest(argument.Length == 0 ? null : argument);
+                    break;
                 case "back":
                     RunOnMainLoop(() =>
                     {

@@ -16,6 +16,7 @@ namespace Welrazo.Tests
     /// 001's own managers against a one-request HttpListener on 127.0.0.1. All use of
     /// WELRAZO_SERVER_URL stays in this class, whose tests do not run in parallel with each other.
     /// </summary>
+    [Collection("Server")]
     public class HttpServiceTests
     {
         #region helpers

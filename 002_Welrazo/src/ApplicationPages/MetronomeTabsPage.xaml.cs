@@ -14,6 +14,14 @@ using Welrazo.ApplicationPages.PracticeLoops;
 using Welrazo.PracticeLoops.Models;
 using Welrazo.ViewModels.PracticeLoops;
 using FormsHelper.Utils;
+using System.Net;
+using System.Threading.Tasks;
+using ApiClient;
+using ApiClient.DTO.Enums;
+using ApiClient.DTO.PromoCodes;
+using Welrazo.Enums;
+using Welrazo.RestAds.Providers;
+using Welrazo.WelrazoCloud.Models;
 
 namespace Welrazo.ApplicationPages
 {
@@ -90,6 +98,10 @@ namespace Welrazo.ApplicationPages
             if (_currentTab == null)
             {
                 SwitchToTab(0);//Simple Metronome
+
+                // A new tabs page (at start or after App.SetReadLaunchParametersTask) acts on the
+                // file or link the app was opened with, once.
+                ReadLaunchParametersIfPresent();
             }
             else
             {
@@ -356,6 +368,192 @@ namespace Welrazo.ApplicationPages
 
             Title = AppResources.LoopsPage;
         }
+
+        #region Launch parameters
+
+        private async void ReadLaunchParametersIfPresent()
+        {
+            var app = Application.Current as App;
+            var readLaunchParametersTask = app?.ReadLaunchParametersTask;
+            if (readLaunchParametersTask == null)
+            {
+                return;
+            }
+
+            app.CleanReadLaunchParametersTask();
+
+            AppLaunchParameter launchParameter = await readLaunchParametersTask.ConfigureAwait(false);
+            // The task may end on any thread; the tabs are switched on the main thread.
+            Device.BeginInvokeOnMainThread(() => OpenLaunchParameter(launchParameter));
+        }
+
+        private async void OpenLaunchParameter(AppLaunchParameter launchParameter)
+        {
+            try
+            {
+                switch (launchParameter?.AppLaunchParameterType)
+                {
+                    case AppLaunchParameterType.FileStream:
+                        await OpenLaunchFileImport(launchParameter.EncryptedData);
+                        break;
+                    case AppLaunchParameterType.WelrazoCloud:
+                        LogInToWelrazoCloud(launchParameter);
+                        break;
+                    case AppLaunchParameterType.PromoCode:
+                        await RedeemPromoCode(launchParameter.EncryptedData);
+                        break;
+                    case AppLaunchParameterType.LoopShare:
+                        await OpenSharedLoop(launchParameter.AdditionalData);
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                await e.LogException("AppLaunchParameters");
+            }
+        }
+
+        /// <summary>
+        /// A playlist file is imported as the playlists tab's own import does.
+        /// </summary>
+        private async Task OpenLaunchFileImport(byte[] fileData)
+        {
+            if (fileData == null)
+            {
+                await DialogHelpers.ShowSimpleMessageDialog(AppResources.Error, AppResources.ErrorWhileImportingPlaylist);
+                return;
+            }
+
+            SwitchToTab(2);//Playlists
+            await _playlistsPage.ImportPlaylistData(fileData);
+        }
+
+        /// <summary>
+        /// The link carries the encrypted cloud token and the e-mail; after storing them the app
+        /// returns to the place the log in was started from.
+        /// </summary>
+        private void LogInToWelrazoCloud(AppLaunchParameter launchParameter)
+        {
+            if (launchParameter.EncryptedData == null || string.IsNullOrEmpty(launchParameter.AdditionalData))
+            {
+                return;
+            }
+
+            var cloudPortalLaunchParameters = new ExtractedCloudPortalLaunchParameters
+            {
+                Email = launchParameter.AdditionalData,
+                EncryptedAccessToken = launchParameter.EncryptedData
+            };
+            DependencyResolver.LocalGetWelrazoCloudManager().PersistLoggedUserData(cloudPortalLaunchParameters.Email,
+                Convert.ToBase64String(cloudPortalLaunchParameters.EncryptedAccessToken));
+
+            var logInOrigin = StaticValues.Settings.RecentWelrazoCloudLogInOrigin;
+            StaticValues.Settings.RecentWelrazoCloudLogInOrigin = RecentWelrazoCloudLogInOrigin.None;
+            switch (logInOrigin)
+            {
+                case RecentWelrazoCloudLogInOrigin.Playlists:
+                    SwitchToTab(typeof(PlaylistsPage), true);
+                    break;
+                case RecentWelrazoCloudLogInOrigin.Loops:
+                    SwitchToTab(typeof(PracticeLoopsBrowserPage),
+                        new PracticeLoopsBrowserNavigationParameter(default, PracticeLoopsBrowserNavigationOrigin.WelrazoCloudLogin));
+                    break;
+                default:
+                    DependencyResolver.GetToastDisplayer().ShowToast(AppResources.Welcome + ", " + cloudPortalLaunchParameters.Email + ".");
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The link carries the encrypted promo code id: its value is shown, and on confirmation
+        /// the code is redeemed and its reward granted.
+        /// </summary>
+        private async Task RedeemPromoCode(byte[] encryptedPromoCodeId)
+        {
+            if (encryptedPromoCodeId == null
+                || !Guid.TryParse(DependencyResolver.LocalGetAesManager().Decrypt(encryptedPromoCodeId), out Guid promoCodeId))
+            {
+                await DialogHelpers.ShowSimpleMessageDialog(AppResources.Error, AppResources.PracticeLoopsBrowserContentNotFound);
+                return;
+            }
+
+            var settingsProvider = DependencyResolver.LocalGetRestAdsSettingsProvider();
+            var promoCodesApi = RestApiClient.GetPromoCodesApiRequestsManager(CrossPlatformConstants.WelrazoRestBaseUrl, CrossPlatformConstants.IsSslValidationEnabled);
+
+            var valueInfo = await promoCodesApi.GetPromoCodeValueInfo(settingsProvider.JwtToken, promoCodeId);
+            if (valueInfo.StatusCode == HttpStatusCode.Unauthorized)
+            {
+                await RefreshRestApiToken(settingsProvider);
+                valueInfo = await promoCodesApi.GetPromoCodeValueInfo(settingsProvider.JwtToken, promoCodeId);
+            }
+
+            if (!valueInfo.IsSuccessStatusCode || valueInfo.ResponseData == null)
+            {
+                await DialogHelpers.ShowSimpleMessageDialog(AppResources.Error,
+                    valueInfo.StatusCode == HttpStatusCode.NotFound ? AppResources.PracticeLoopsBrowserContentNotFound : AppResources.PleaseCheckYourInternetConnection);
+                return;
+            }
+
+            var promoCode = valueInfo.ResponseData;
+            if (!await DialogHelpers.ShowYesNoMessageDialog(promoCode.VendorName, promoCode.VendorMessage))
+            {
+                return;
+            }
+
+            var redeemResponse = await promoCodesApi.PostRedeemPromoCode(settingsProvider.JwtToken, promoCodeId,
+                new RedeemPromoCodeDTO { ApiClientId = settingsProvider.ApiClientId });
+            if (!redeemResponse.IsSuccessStatusCode)
+            {
+                await DialogHelpers.ShowSimpleMessageDialog(AppResources.Error, AppResources.PleaseCheckYourInternetConnection);
+                return;
+            }
+
+            switch (promoCode.RewardType)
+            {
+                case PromoCodeRewardType.AdFreeTime:
+                    StaticValues.Settings.RemainingOfflineTimeSeconds += promoCode.Value;
+                    break;
+                case PromoCodeRewardType.WelrazoPoints:
+                    DependencyResolver.LocalGetWelrazoPointsManager().AddWelrazoPoints(promoCode.Value);
+                    break;
+            }
+
+            await DialogHelpers.ShowSimpleMessageDialog(AppResources.Success, AppResources.OperationSucceed + ".");
+        }
+
+        private static async Task RefreshRestApiToken(IRestAdsSettingsProvider settingsProvider)
+        {
+            var clientAuthenticator = RestApiClient.GetClientAuthenticator(CrossPlatformConstants.WelrazoRestBaseUrl, CrossPlatformConstants.IsSslValidationEnabled);
+            var authorizationToken = await clientAuthenticator.GetAuthorizationToken(
+                DependencyResolver.LocalGetWelrazoRestApiCredentialsProvider().GetApiCredentials());
+            if (authorizationToken.ResponseData != null)
+            {
+                settingsProvider.JwtToken = authorizationToken.ResponseData.Token;
+            }
+        }
+
+        /// <summary>
+        /// A shared loop opens in the loops browser.
+        /// </summary>
+        private async Task OpenSharedLoop(string loopShareId)
+        {
+            if (string.IsNullOrEmpty(loopShareId))
+            {
+                return;
+            }
+
+            Guid loopId = await DependencyResolver.LocalGetWelrazoLoopsApiManager().GetLoopIdFromShareIdAsync(loopShareId);
+            if (loopId == default)
+            {
+                DependencyResolver.GetToastDisplayer().ShowToast(AppResources.PracticeLoopsBrowserContentNotFound);
+                return;
+            }
+
+            Device.BeginInvokeOnMainThread(() => SwitchToTab(typeof(PracticeLoopsBrowserPage),
+                new PracticeLoopsBrowserNavigationParameter(loopId, PracticeLoopsBrowserNavigationOrigin.LoopShare)));
+        }
+
+        #endregion
 
         private void RefreshToolbarItems(IList<ToolbarItem> toolbarMenu)
         {

@@ -107,7 +107,7 @@ namespace Welrazo.LocalServices
                     continue;
                 }
 
-                string audioTrackPath = Path.Combine(AudioTracksDirectory, $"{Guid.NewGuid()}{fileData.Extension}");
+                string audioTrackPath = Path.Combine(AudioTracksDirectory, $"{Guid.NewGuid()}.{fileData.Extension}");
                 await _localFileManager.CreateDirectoryIfNotExistsAsync(AudioTracksDirectory);
                 await _localFileManager.CopyFileAsync(fileData, audioTrackPath);
 

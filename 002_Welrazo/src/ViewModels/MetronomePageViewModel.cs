@@ -819,6 +819,7 @@ namespace Welrazo.ViewModels
                 _offlineModeTimeManager.StartTimer(IsOfflineTimerFrozen());
             }
 
+            Device.BeginInvokeOnMainThread(() => OnPropertyChanged(nameof(RemainingOfflineTimeString)));
             Device.BeginInvokeOnMainThread(RefreshPlayStopButton);
         }
 
@@ -913,6 +914,21 @@ namespace Welrazo.ViewModels
                     });
                 }
                 return;
+            }
+
+            // A sequence that ends with the last bar hands the next one to the engine at once, so
+            // this bar's first beat is rendered with it; the bound state follows on the main thread.
+            var sequences = _currentMetronome.MetronomeSequences;
+            var index = _currentSequenceIndex;
+            if (_metronome != null && CountInLoops == 0 && sequences != null && index + 1 < sequences.Count
+                && sequences[index].LoopCount != CrossPlatformConstants.InfiniteLoopsCodeValue
+                && _currentSequenceElapsedLoops + 1 >= sequences[index].LoopCount)
+            {
+                var next = sequences[index + 1];
+                _metronome.MeterNumerator = next.MeterNumerator;
+                _metronome.MeterDenominator = next.MeterDenominator;
+                _metronome.BeatPattern = next.BeatPattern;
+                _metronome.Tempo = (int)Math.Round(next.Tempo * TempoMultiplier);
             }
 
             Device.BeginInvokeOnMainThread(AdvancePlaylistMetronomeBar);
@@ -1021,8 +1037,7 @@ namespace Welrazo.ViewModels
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                // The service stopped itself, so only the local state is brought in line.
-                _isForegroundServiceRunning = false;
+                // The service does not stop itself: stopping playback stops it with the rest.
                 StopMetronomeIfWorking();
             });
         }

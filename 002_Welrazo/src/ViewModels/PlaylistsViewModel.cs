@@ -60,6 +60,10 @@ namespace Welrazo.ViewModels
         public ICommand DeletePlaylistCommand { get; }
         public ICommand ShareMetronomesCommand { get; }
         public ICommand ExportMetronomesCommand { get; }
+        public ICommand CloudUploadDataCommand { get; }
+        public ICommand CloudDownloadDataCommand { get; }
+
+        public string CloudLoggedUserCaption => _welrazoCloudBackupService.Value.WelrazoCloudLoggedUserEmail;
 
         private INavigation Navigation => _parent.CurrentPage.Navigation;
 
@@ -81,6 +85,8 @@ namespace Welrazo.ViewModels
             DeletePlaylistCommand = new DelegateCommand(DeletePlaylist);
             ShareMetronomesCommand = new DelegateCommand(o => OpenExportPage(o, ExportPlaylistMode.Share));
             ExportMetronomesCommand = new DelegateCommand(o => OpenExportPage(o, ExportPlaylistMode.FileExport));
+            CloudUploadDataCommand = new DelegateCommand(CloudUploadData);
+            CloudDownloadDataCommand = new DelegateCommand(CloudDownloadData);
         }
 
         #endregion
@@ -118,9 +124,11 @@ namespace Welrazo.ViewModels
             _toastDisplayer.ShowToast(AppResources.Welcome + ", " + _welrazoCloudBackupService.Value.WelrazoCloudLoggedUserEmail + ".");
         }
 
-        public Task<bool> TryConnectToCloud()
+        public async Task<bool> TryConnectToCloud()
         {
-            return _welrazoCloudBackupService.Value.TryConnectToCloudInDialogAsync(RecentWelrazoCloudLogInOrigin.Playlists);
+            bool isConnected = await _welrazoCloudBackupService.Value.TryConnectToCloudInDialogAsync(RecentWelrazoCloudLogInOrigin.Playlists);
+            OnPropertyChanged(nameof(CloudLoggedUserCaption));
+            return isConnected;
         }
 
         /// <summary>
@@ -223,6 +231,21 @@ namespace Welrazo.ViewModels
 
             StaticValues.Database.DeletePlaylist(playlist);
             RefreshPlaylists();
+        }
+
+        private async void CloudUploadData(object parameter)
+        {
+            await _welrazoCloudBackupService.Value.UploadPlaylistsDataAsync(Navigation);
+        }
+
+        /// <summary>
+        /// The list is refreshed on the main thread once the backup has replaced the local
+        /// playlists.
+        /// </summary>
+        private async void CloudDownloadData(object parameter)
+        {
+            await _welrazoCloudBackupService.Value.DownloadPlaylistsDataAsync(Navigation,
+                () => Device.BeginInvokeOnMainThread(RefreshPlaylists));
         }
 
         private async void OpenExportPage(object parameter, ExportPlaylistMode mode)

@@ -45,6 +45,11 @@ namespace FormsHelper.Controls
 				case HideDirection.Left:
 					TranslationX = -Width - LayoutHideMargin;
 					break;
+				case HideDirection.Down:
+				case HideDirection.Bottom:
+				case HideDirection.DownToUp:
+					TranslationY = Height + LayoutHideMargin;
+					break;
 			}
 
 		}
@@ -118,6 +123,11 @@ namespace FormsHelper.Controls
 					break;
 				case HideDirection.Left:
 					await this.TranslateTo(-Width - LayoutHideMargin, 0, animationLength, easing ?? Easing.CubicInOut);
+					break;
+				case HideDirection.Down:
+				case HideDirection.Bottom:
+				case HideDirection.DownToUp:
+					await this.TranslateTo(0, Height + LayoutHideMargin, animationLength, easing ?? Easing.CubicInOut);
 					break;
 			}
 		}

@@ -243,6 +243,21 @@ namespace Welrazo.ApplicationPages.Playlists
 
                 var fileData = await filePicker.PickSingleFileAsync(FilePickerFilesType.CtpCtm);
                 var binaryData = await fileManager.ReadBinaryFileAsync(fileData);
+                await ImportPlaylistData(binaryData);
+            }
+            catch(Exception)
+            {
+                await DialogHelpers.ShowSimpleMessageDialog(Strings.AppResources.Error, Strings.AppResources.ErrorWhileImportingPlaylist);
+            }
+        }
+
+        /// <summary>
+        /// Imports the bytes of a playlist file, picked here or given to the app at launch.
+        /// </summary>
+        public async Task ImportPlaylistData(byte[] binaryData)
+        {
+            try
+            {
                 // The file bytes are decrypted with the same AES manager for every import, so only
                 // files encrypted by that manager's key produce readable data; any failure here
                 // lands in the catch below and shows the import error.

@@ -134,6 +134,8 @@ namespace Welrazo.ApplicationPages.PracticeLoops
 				return;
 			}
 
+			StaticValues.Database.SelectPlaylistMetronomes(playlist);
+
 			MetronomePageViewModel vm = 
 				ViewModelFactory.GetViewModel<MetronomePageViewModel>();
 

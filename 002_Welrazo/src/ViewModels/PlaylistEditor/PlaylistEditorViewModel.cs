@@ -457,7 +457,7 @@ namespace Welrazo.ViewModels.PlaylistEditor
                 }
 
                 var localFileManager = DependencyResolver.GetLocalFileManager();
-                var audioTrackPath = Path.Combine(CrossPlatformConstants.AudioTracksPath, $"{Guid.NewGuid()}{fileData.Extension}");
+                var audioTrackPath = Path.Combine(CrossPlatformConstants.AudioTracksPath, $"{Guid.NewGuid()}.{fileData.Extension}");
                 await localFileManager.CreateDirectoryIfNotExistsAsync(CrossPlatformConstants.AudioTracksPath);
                 await localFileManager.CopyFileAsync(fileData, audioTrackPath);
 
@@ -587,7 +587,7 @@ namespace Welrazo.ViewModels.PlaylistEditor
                 Tempo = last?.Tempo ?? NewSequenceTempo,
                 MeterNumerator = last?.MeterNumerator ?? NewSequenceMeter,
                 MeterDenominator = last?.MeterDenominator ?? NewSequenceMeter,
-                BeatPattern = last?.BeatPattern,
+                BeatPattern = last?.BeatPattern ?? StaticHelpers.CreateStandardBeatPattern(NewSequenceMeter, NewSequenceMeter),
                 LoopCount = 1
             };
 

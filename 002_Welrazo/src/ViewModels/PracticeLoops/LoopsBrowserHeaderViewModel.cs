@@ -84,6 +84,8 @@ namespace Welrazo.ViewModels.PracticeLoops
 				OriginalLocalizedPrice = newLocalizedPrice;
 				ActualLocalizedPrice = newLocalizedPrice;
 				OnPropertyChanged(nameof(OriginalLocalizedPrice));
+				OnPropertyChanged(nameof(ActualLocalizedPrice));
+				OnPropertyChanged(nameof(IsPriceDiscounted));
 			});
 		}
 	}

@@ -147,8 +147,8 @@ namespace Welrazo.ViewModels.Settings
         }
 
         /// <summary>
-        /// One offer per licence tier the store knows, each with the features of its tier; a tier
-        /// the store returns no product for is left out.
+        /// One option per paid licence tier, each with the features of its tier; a tier gets a
+        /// price offer only when the store returns its product.
         /// </summary>
         private async Task LoadStoreProductsAsync(CancellationToken cancellationToken)
         {
@@ -165,14 +165,9 @@ namespace Welrazo.ViewModels.Settings
                 foreach (var offeredProduct in offeredProducts)
                 {
                     var product = products.FirstOrDefault(p => p.ProductId == offeredProduct.ProductId);
-                    if (product == null)
-                    {
-                        continue;
-                    }
-
                     var purchaseOption = new OfflineModeSettingsPurchaseOptionModel
                     {
-                        ProductId = product.ProductId,
+                        ProductId = offeredProduct.ProductId,
                         ProductNameHeader = GetLicenseName(offeredProduct.LicenseKind),
                         LicenseKind = offeredProduct.LicenseKind,
                         WelrazoPointsBonusAmount = offeredProduct.LicenseKind == LicenseKind.WelrazoPremiumUltimate ? CrossPlatformConstants.ForeverUnlockWelrazoPointsBonus : 0,
@@ -182,9 +177,10 @@ namespace Welrazo.ViewModels.Settings
                             .ToList(),
                         DisplayOrder = (short)offeredProduct.LicenseKind
                     };
-                    purchaseOption.PriceOffers = new List<OfflineModeSettingsPriceOfferModel>
+                    purchaseOption.PriceOffers = new List<OfflineModeSettingsPriceOfferModel>();
+                    if (product != null)
                     {
-                        new OfflineModeSettingsPriceOfferModel
+                        purchaseOption.PriceOffers.Add(new OfflineModeSettingsPriceOfferModel
                         {
                             ParentProduct = purchaseOption,
                             OwnedProductId = ownedProductId == product.ProductId ? ownedProductId : null,
@@ -194,12 +190,12 @@ namespace Welrazo.ViewModels.Settings
                             Price = product.FirstOfferPrice,
                             BillingPeriod = offeredProduct.BillingPeriod,
                             HasAnySubscriptionOwned = IsSubscriptionActive && offeredProduct.BillingPeriod == BillingPeriod.Month
-                        }
-                    };
+                        });
+                    }
                     PurchaseOptions.Add(purchaseOption);
                 }
 
-                if (!PurchaseOptions.Any())
+                if (!products.Any())
                 {
                     StoreProductsFetchingError = AppResources.PleaseCheckYourInternetConnection;
                 }

@@ -1,0 +1,236 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Android.StandIn;
+using AndroidHost;
+using Welrazo.ApplicationPages;
+using Welrazo.ApplicationPages.Settings;
+using Welrazo.Helpers;
+using Welrazo.ViewModels;
+using Welrazo.ViewModels.Settings;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Welrazo.Tests
+{
+    /// <summary>
+    /// Jobs 19-22: sounds, hardware keyboard, speech and misc settings, from the program's start.
+    /// </summary>
+    [Collection(nameof(StartTests))]
+    public class SettingsJobsTests
+    {
+        [Fact]
+        public void QuickTogglesSetVolumeAndBalanceAndAPickedSoundSurvivesRestart()
+        {
+            var data = Start();
+            Do("tap [menu]", "tap Settings", "tap Sounds", "tap Woodblock 01", "back", "tap Quick settings");
+            TapUntil("Quick volume change", "Quick volume change: on");
+            TapUntil("Quick balance change", "Quick balance change: on");
+            Do("back", "back", "tap [menu]");
+            TapUntil("Metronome volume", "Metronome volume: 50%");
+            TapUntil("Sounds balance", "Sounds balance: left");
+            Do("tap [menu]");
+            var (left, right) = Peaks("tap ic_play_big.png", "tap ic_stop_big.png");
+            Assert.InRange(left, 8000, 8400); // the click's full-volume peak is 16384
+            Assert.Equal(0, right);
+
+            Program.Start(data, null);
+            Program.Settle();
+            Do("tap [menu]", "tap Settings", "tap Sounds");
+            var sounds = Program.RunOnMainLoop(() => (MetronomeSoundSettingsViewModel)Top().BindingContext);
+            Assert.Equal("Woodblock 01", sounds.PredefinedSounds.Single(s => s.IsSelected).SoundKey);
+            Assert.Contains("\"MetronomeSoundKeyForCowbell\":\"Woodblock 01\"", File.ReadAllText(Path.Combine(data, "shared_prefs", "com.welrazo_preferences.json")));
+        }
+
+        [Fact]
+        public void BoundKeyStartsMetronomeAndFreeLicenceShowsTheGate()
+        {
+            var data = Start();
+            Do("tap [menu]", "tap Settings", "tap Hardware keyboard", "tap Start/stop metronome", "key DpadUp", "back", "back", "wait 0.3", "key DpadUp");
+            Assert.Contains("ic_stop_big.png", Screen());
+            Do("key DpadUp");
+
+            OnFreeLicence(data, () =>
+            {
+                Do("key DpadUp");
+                var screen = Screen();
+                Assert.Contains("[dialog] Premium feature", screen);
+                Assert.Contains("ic_play_big.png", screen);
+                Do("tap Ok");
+            });
+        }
+
+        [Fact]
+        public void SpeechTestIsSpokenAndFreeLicenceDisablesSpeechSettings()
+        {
+            var data = Start();
+            var spoken = Printed(() => Do("tap [menu]", "tap Settings", "tap Speech synthesis", "tap Test speech synthesis"));
+            Assert.Contains("[speech] This is a speech synthesis test.", spoken);
+
+            OnFreeLicence(data, () =>
+            {
+                Do("tap [menu]", "tap Settings", "tap Speech synthesis");
+                Assert.Contains("[dialog] Premium feature", Screen());
+                Do("tap Ok");
+                Assert.Contains("[switch, disabled] Read markers:", Screen());
+            });
+        }
+
+        [Fact]
+        public void LanguageAsksForRestartAndIsAppliedAfterIt()
+        {
+            var data = Start();
+            Do("tap [menu]", "tap Settings", "tap Miscellaneous", "tap Language", "tap Polski");
+            Assert.Contains("[dialog] Restart required", Screen());
+            Do("tap No");
+
+            Program.Start(data, null);
+            Program.Settle();
+            Assert.Equal("pl-PL", Strings.AppResources.Culture.Name);
+            Do("tap [menu]", "tap Settings", "tap Miscellaneous", "tap Language", "tap English", "tap No");
+        }
+
+        [Fact]
+        public void SettingsPageVolumeAndBalanceApplyToTheTestBar()
+        {
+            Start();
+            Do("tap [menu]", "tap Settings", "tap Volume and balance");
+            Program.RunOnMainLoop(() =>
+            {
+                var tabs = (TabbedPage)Top();
+                ((SoundsVolumeSettingsViewModel)tabs.Children[0].BindingContext).MetronomeVolume = 75;
+                return ((SoundsBalanceViewModel)tabs.Children[1].BindingContext).SelectedBalance = (int)Enums.MetronomeSoundBalance.Right;
+            });
+            var (left, right) = Peaks("tap Test metronome volume", "wait 0.1");
+            Assert.Equal(0, left);
+            Assert.InRange(right, 12100, 12500);
+        }
+
+        [Fact]
+        public void RebindingAKeyMovesItToTheNewActionOnly()
+        {
+            Start();
+            Do("tap [menu]", "tap Settings", "tap Hardware keyboard", "tap Start/stop metronome", "key DpadUp", "tap Tap tempo", "key DpadUp");
+            Assert.Contains("Start/stop metronome | None", Screen());
+            Do("back", "back", "wait 0.3", "key DpadUp", "wait 0.3", "key DpadUp");
+            Assert.Contains("ic_play_big.png", Screen());
+            Assert.InRange(Program.RunOnMainLoop(() => ((Page)((MetronomeTabsPage)((MainPage)Application.Current.MainPage).CurrentPage).CurrentTab).BindingContext as MetronomePageViewModel).Tempo, 170, 210);
+        }
+
+        [Fact]
+        public void ReminderIsScheduledWhenMainPageGoesAndCancelledWhenDisabled()
+        {
+            Start();
+            Do("tap [menu]", "tap Settings", "tap Miscellaneous");
+            TapUntil("Practice reminder", "Practice reminder: on");
+            var mainPage = Program.RunOnMainLoop(() => (IPageController)Application.Current.MainPage);
+            var scheduled = Printed(() => Program.RunOnMainLoop(() => { mainPage.SendDisappearing(); mainPage.SendAppearing(); return true; }));
+            Assert.Contains("[alarm] in 1.23:59:59", scheduled);
+
+            Do("tap Practice reminder");
+            var cancelled = Printed(() => Program.RunOnMainLoop(() => { mainPage.SendDisappearing(); mainPage.SendAppearing(); return true; }));
+            Assert.Contains("[alarm cancelled] pl.norvotix.welrazo.practicereminder", cancelled);
+            Do("tap Practice reminder");
+
+            // The reminder as it fires: the same alarm, due at once.
+            Program.RunOnMainLoop(() => { DependencyResolver.GetPracticeReminder().ScheduleNotification(0, Strings.AppResources.PracticeReminderNotificationTitle, ""); return true; });
+            Do("wait 0.3");
+            Assert.Contains("[notification 0] Practice reminder: ", Screen());
+            lock (Host.ShownNotifications)
+            {
+                Host.ShownNotifications.Remove(0);
+            }
+        }
+
+        // The stand-in keeps the preferences and database of the process's first data folder.
+        private static string Start()
+        {
+            var data = Application.Current != null ? Host.DataFolder : Path.Combine(Path.GetTempPath(), "welrazo-settings-" + Guid.NewGuid().ToString("N"));
+            Program.Start(data, null);
+            Program.Settle();
+            return data;
+        }
+
+        // On the free licence: no ad-free (trial) time left; restored afterwards.
+        private static void OnFreeLicence(string data, Action test)
+        {
+            var remaining = StaticValues.Settings.RemainingOfflineTimeSeconds;
+            StaticValues.Settings.RemainingOfflineTimeSeconds = 0;
+            try
+            {
+                Program.Start(data, null);
+                Program.Settle();
+                test();
+            }
+            finally
+            {
+                // Opening Settings stops the ad-free timer, which would write its 0 back.
+                Do("tap [menu]", "tap Settings");
+                StaticValues.Settings.RemainingOfflineTimeSeconds = remaining;
+                Do("back");
+            }
+        }
+
+        private static void TapUntil(string text, string shown)
+        {
+            for (var i = 0; i < 4 && !Screen().Contains(shown); i++)
+            {
+                Do("tap " + text);
+            }
+        }
+
+        private static void Do(params string[] lines)
+        {
+            foreach (var line in lines)
+            {
+                Program.Execute(line);
+                Program.Settle();
+            }
+        }
+
+        private static string Screen() => Printed(() => Program.RunOnMainLoop(PagePrinter.Print));
+
+        private static Page Top() => ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation.NavigationStack.Last();
+
+        private static string Printed(Action action)
+        {
+            var output = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(printed));
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(output);
+            }
+            return printed.ToString();
+        }
+
+        // Plays, stops, and gives each channel's peak in the WAV written; then back to full centred volume.
+        private static (int Left, int Right) Peaks(string start, string stop)
+        {
+            Do(start);
+            Thread.Sleep(1500);
+            Do(stop);
+            string file;
+            lock (Host.AudioTrackFiles)
+            {
+                file = Host.AudioTrackFiles.Last(f => new FileInfo(f).Length > 44);
+            }
+            StaticValues.Settings.MetronomeSoundVolumePercent = 100;
+            StaticValues.Settings.MetronomeSoundBalance = Enums.MetronomeSoundBalance.Center;
+            StaticValues.IsMetronomeSoundSetDirty = true;
+            var wav = File.ReadAllBytes(file);
+            int left = 0, right = 0;
+            for (var i = 44; i + 3 < wav.Length; i += 4)
+            {
+                left = Math.Max(left, Math.Abs((int)BitConverter.ToInt16(wav, i)));
+                right = Math.Max(right, Math.Abs((int)BitConverter.ToInt16(wav, i + 2)));
+            }
+            return (left, right);
+        }
+    }
+}
