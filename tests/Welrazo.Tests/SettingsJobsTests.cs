@@ -111,7 +111,7 @@ namespace Welrazo.Tests
         public void RebindingAKeyMovesItToTheNewActionOnly()
         {
             Start();
-            Do("tap [menu]", "tap Settings", "tap Hardware keyboard", "tap Start/stop metronome", "key DpadUp", "tap Tap tempo", "key DpadUp");
+            Do("tap [menu]", "wait 0.5", "tap Settings", "wait 0.5", "tap Hardware keyboard", "wait 0.5", "tap Start/stop metronome", "key DpadUp", "tap Tap tempo", "key DpadUp");
             Assert.Contains("Start/stop metronome | None", Screen());
             Do("back", "back", "wait 0.3", "key DpadUp", "wait 0.3", "key DpadUp");
             Assert.Contains("ic_play_big.png", Screen());
