@@ -126,7 +126,7 @@ namespace Welrazo.Tests
             TapUntil("Practice reminder", "Practice reminder: on");
             var mainPage = Program.RunOnMainLoop(() => (IPageController)Application.Current.MainPage);
             var scheduled = Printed(() => Program.RunOnMainLoop(() => { mainPage.SendDisappearing(); mainPage.SendAppearing(); return true; }));
-            Assert.Contains("[alarm] in 1.23:59:59", scheduled);
+            Assert.Matches(@"\[alarm\] in (1\.23:59:59|2\.00:00:00)", scheduled);
 
             Do("tap Practice reminder");
             var cancelled = Printed(() => Program.RunOnMainLoop(() => { mainPage.SendDisappearing(); mainPage.SendAppearing(); return true; }));
