@@ -128,10 +128,10 @@ namespace Welrazo.Tests
             var scheduled = Printed(() => Program.RunOnMainLoop(() => { mainPage.SendDisappearing(); mainPage.SendAppearing(); return true; }));
             Assert.Matches(@"\[alarm\] in (1\.23:59:59|2\.00:00:00)", scheduled);
 
-            Do("tap Practice reminder");
+            TapUntil("Practice reminder", "Practice reminder: off");
             var cancelled = Printed(() => Program.RunOnMainLoop(() => { mainPage.SendDisappearing(); mainPage.SendAppearing(); return true; }));
             Assert.Contains("[alarm cancelled] pl.norvotix.welrazo.practicereminder", cancelled);
-            Do("tap Practice reminder");
+            TapUntil("Practice reminder", "Practice reminder: on");
 
             // The reminder as it fires: the same alarm, due at once.
             Program.RunOnMainLoop(() => { DependencyResolver.GetPracticeReminder().ScheduleNotification(0, Strings.AppResources.PracticeReminderNotificationTitle, ""); return true; });
