@@ -1,6 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Android.Content;
+using Android.Provider;
 using AndroidX.DocumentFile.Provider;
 using DroidContextHolder;
 using Shared.FilePicker.Droid;
@@ -27,11 +29,18 @@ namespace Shared.FilePicker.Droid
 
         /// <summary>
         /// Fills the collection before it returns; with no folder picked, the default ones the
-        /// camera control records into (DCIM and Music, in a folder named after the app).
+        /// camera control records into (DCIM and Music, in a folder named after the app): from
+        /// Android 10 (API 29) on, the MediaStore entries it inserted there, with their ids.
         /// </summary>
         public void GetFiles(DirectoryBrowserUri treeDirectory)
         {
             _collection.Clear();
+            if (treeDirectory == null && (int)Android.OS.Build.VERSION.SdkInt >= 29)
+            {
+                AddMediaStoreFiles(MediaStore.Video.Media.ExternalContentUri, Android.OS.Environment.DirectoryDcim);
+                AddMediaStoreFiles(MediaStore.Audio.Media.ExternalContentUri, Android.OS.Environment.DirectoryMusic);
+                return;
+            }
             var directories = treeDirectory != null
                 ? new[] { DocumentFile.FromTreeUri(ContextHolder.FormsContext, UriConverter.ToAndroidUri(treeDirectory)) }
                 : new[] { Android.OS.Environment.DirectoryDcim, Android.OS.Environment.DirectoryMusic }
@@ -46,6 +55,21 @@ namespace Shared.FilePicker.Droid
             }
         }
 
+        private void AddMediaStoreFiles(Android.Net.Uri table, string directory)
+        {
+            var projection = new[] { BaseColumns.Id, MediaStore.IMediaColumns.DisplayName, MediaStore.IMediaColumns.MimeType, MediaStore.IMediaColumns.DateModified };
+            var relativePath = directory + "/" + GetApplicationName() + "/";
+            using (var cursor = ContextHolder.FormsContext.ContentResolver.Query(table, projection, MediaStore.IMediaColumns.RelativePath + "=?", new[] { relativePath }, null))
+            {
+                while (cursor.MoveToNext())
+                {
+                    var fileId = cursor.GetLong(0);
+                    var lastModified = DateTimeOffset.FromUnixTimeSeconds(cursor.GetLong(3)).LocalDateTime;
+                    _collection.Add(new DirectoryBrowserFile(cursor.GetString(1), cursor.GetString(2), lastModified, fileId, UriConverter.ToDirectoryBrowserUri(ContentUris.WithAppendedId(table, fileId))));
+                }
+            }
+        }
+
         /// <summary>
         /// The app's folder name, as the camera control names it.
         /// </summary>
@@ -55,8 +79,15 @@ namespace Shared.FilePicker.Droid
             return string.IsNullOrEmpty(appName) ? "Recordings" : appName;
         }
 
+        /// <summary>
+        /// A MediaStore entry (one with an id) is deleted through the content resolver.
+        /// </summary>
         public bool DeleteFile(DirectoryBrowserUri treeDirectory, DirectoryBrowserFile file)
         {
+            if (file.FileId.HasValue)
+            {
+                return ContextHolder.FormsContext.ContentResolver.Delete(UriConverter.ToAndroidUri(file.Uri), null, null) > 0;
+            }
             var documentFile = DocumentFile.FromSingleUri(ContextHolder.FormsContext, UriConverter.ToAndroidUri(file.Uri));
             return documentFile.Delete();
         }

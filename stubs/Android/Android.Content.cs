@@ -378,7 +378,8 @@ namespace Android.Content
 
     /// <summary>
     /// Media inserted through it become files under the data folder's external dir, at their
-    /// relative path and display name; content URIs map back to those files.
+    /// relative path and display name; queries answer from those folders; content URIs map back
+    /// to the files.
     /// </summary>
     public class ContentResolver : Java.Lang.Object
     {
@@ -396,12 +397,51 @@ namespace Android.Content
             }
             var path = Path.Combine(Host.DataFolder, "external", relativePath ?? string.Empty, displayName ?? Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            lock (_contentFiles)
+            return ContentUris.WithAppendedId(url, IdOf(url, path));
+        }
+
+        /// <summary>
+        /// Answers a query for the media in one folder ("relative_path=?", the folder as its
+        /// argument) from the files there of the table's kind (audio or video), with the columns
+        /// asked for: id, display name, MIME type, date modified (seconds) or relative path.
+        /// </summary>
+        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+        {
+            var cursor = new Android.Database.MatrixCursor(projection);
+            var folder = Path.Combine(Host.DataFolder, "external", selectionArgs[0]);
+            var kind = uri.Path.Split('/')[2] + "/";
+            foreach (var path in Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0])
             {
-                var uri = ContentUris.WithAppendedId(url, _contentFiles.Count + 1);
-                _contentFiles[uri.ToString()] = path;
-                return uri;
+                var type = AndroidX.DocumentFile.Provider.DocumentFile.FromFile(new Java.IO.File(path)).Type;
+                if (!type.StartsWith(kind))
+                {
+                    continue;
+                }
+                var columns = new Dictionary<string, object>
+                {
+                    { Android.Provider.BaseColumns.Id, IdOf(uri, path) },
+                    { Android.Provider.MediaStore.IMediaColumns.DisplayName, Path.GetFileName(path) },
+                    { Android.Provider.MediaStore.IMediaColumns.MimeType, type },
+                    { Android.Provider.MediaStore.IMediaColumns.DateModified, new DateTimeOffset(File.GetLastWriteTimeUtc(path)).ToUnixTimeSeconds() },
+                    { Android.Provider.MediaStore.IMediaColumns.RelativePath, selectionArgs[0] }
+                };
+                cursor.AddRow(projection.Select(column => columns[column]).ToArray());
             }
+            return cursor;
+        }
+
+        /// <summary>
+        /// Deletes the file the URI maps to; 1 if there was one, else 0.
+        /// </summary>
+        public int Delete(Android.Net.Uri url, string where, string[] selectionArgs)
+        {
+            var path = GetFilePath(url);
+            if (!File.Exists(path))
+            {
+                return 0;
+            }
+            File.Delete(path);
+            return 1;
         }
 
         public ParcelFileDescriptor OpenFileDescriptor(Android.Net.Uri uri, string mode)
@@ -428,13 +468,32 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// Inserted media map to their files; file URIs and others name their path.
+        /// Inserted or queried media map to their files; file URIs and others name their path.
         /// </summary>
-        private string GetFilePath(Android.Net.Uri uri)
+        internal string GetFilePath(Android.Net.Uri uri)
         {
             lock (_contentFiles)
             {
                 return _contentFiles.TryGetValue(uri.ToString(), out var path) ? path : uri.Path;
+            }
+        }
+
+        /// <summary>
+        /// The id of a file in a media table: the one it was given before, else a new one.
+        /// </summary>
+        private long IdOf(Android.Net.Uri table, string path)
+        {
+            path = Path.GetFullPath(path);
+            lock (_contentFiles)
+            {
+                var known = _contentFiles.FirstOrDefault(entry => entry.Value == path && entry.Key.StartsWith(table + "/")).Key;
+                if (known != null)
+                {
+                    return long.Parse(known.Substring(known.LastIndexOf('/') + 1));
+                }
+                var id = _contentFiles.Count + 1;
+                _contentFiles[ContentUris.WithAppendedId(table, id).ToString()] = path;
+                return id;
             }
         }
     }

@@ -1,5 +1,5 @@
 // Stand-in for the Android host: the Android.Media types the Android parts call. The recorder
-// writes a content-less file at its output; the extractor reads WAV headers; an AudioTrack's
+// writes silence as long as the recording (a WAV) at its output; the extractor reads WAV headers; an AudioTrack's
 // output goes to a WAV file in the data folder; SoundPool and MediaPlayer play nothing.
 using System;
 using System.Collections.Generic;
@@ -107,8 +107,14 @@ namespace Android.Media
         }
     }
 
+    /// <summary>
+    /// Writes, in place of what it records, silence as long as the recording (a WAV file under
+    /// the name it was given), so players can measure it.
+    /// </summary>
     public class MediaRecorder : Java.Lang.Object
     {
+        private const int SampleRate = 8000;
+        private readonly Stopwatch _recordingTime = new Stopwatch();
         private string _outputPath;
 
         public void SetCamera(Camera camera)
@@ -176,14 +182,12 @@ namespace Android.Media
         public void Start()
         {
             File.WriteAllBytes(_outputPath, new byte[0]);
+            _recordingTime.Restart();
         }
 
         public void Stop()
         {
-            if (!File.Exists(_outputPath))
-            {
-                File.WriteAllBytes(_outputPath, new byte[0]);
-            }
+            SilentWav.Write(_outputPath, SampleRate, (int)_recordingTime.ElapsedMilliseconds);
         }
 
         public void Reset()
@@ -561,6 +565,33 @@ namespace Android.Media
     }
 
     /// <summary>
+    /// Writes 16-bit mono PCM silence of a length, with a 44-byte WAV header.
+    /// </summary>
+    internal static class SilentWav
+    {
+        public static void Write(string path, int sampleRate, int milliseconds)
+        {
+            var dataLength = (int)((long)milliseconds * sampleRate / 1000) * 2;
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write("RIFF".ToCharArray());
+                writer.Write(36 + dataLength);
+                writer.Write("WAVEfmt ".ToCharArray());
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)1);
+                writer.Write(sampleRate);
+                writer.Write(sampleRate * 2);
+                writer.Write((short)2);
+                writer.Write((short)16);
+                writer.Write("data".ToCharArray());
+                writer.Write(dataLength);
+                writer.Write(new byte[dataLength]);
+            }
+        }
+    }
+
+    /// <summary>
     /// Reads the length of WAV files from their header, and of MP3 files from their frame
     /// headers; other files have no known length.
     /// </summary>
@@ -778,7 +809,7 @@ namespace Android.Media
             {
                 throw new ArgumentNullException(nameof(uri));
             }
-            _path = uri.Path;
+            _path = context.ContentResolver.GetFilePath(uri);
         }
 
         public void PrepareAsync()

@@ -1,10 +1,16 @@
 // Stand-in for the Android host: the Android.Provider types the Android parts call.
 namespace Android.Provider
 {
+    public static class BaseColumns
+    {
+        public const string Id = "_id";
+    }
+
     public static class MediaStore
     {
         public static class IMediaColumns
         {
+            public const string DateModified = "date_modified";
             public const string DisplayName = "_display_name";
             public const string MimeType = "mime_type";
             public const string RelativePath = "relative_path";

@@ -93,23 +93,7 @@ namespace Android.Speech.Tts
                 try
                 {
                     _listener?.OnStart(utteranceId);
-                    var dataLength = (text ?? string.Empty).Length * MillisecondsPerCharacter * SampleRate / 1000 * 2;
-                    using (var writer = new BinaryWriter(File.Create(filename)))
-                    {
-                        writer.Write("RIFF".ToCharArray());
-                        writer.Write(36 + dataLength);
-                        writer.Write("WAVEfmt ".ToCharArray());
-                        writer.Write(16);
-                        writer.Write((short)1);
-                        writer.Write((short)1);
-                        writer.Write(SampleRate);
-                        writer.Write(SampleRate * 2);
-                        writer.Write((short)2);
-                        writer.Write((short)16);
-                        writer.Write("data".ToCharArray());
-                        writer.Write(dataLength);
-                        writer.Write(new byte[dataLength]);
-                    }
+                    Android.Media.SilentWav.Write(filename, SampleRate, (text ?? string.Empty).Length * MillisecondsPerCharacter);
                     _listener?.OnDone(utteranceId);
                 }
                 catch (IOException)

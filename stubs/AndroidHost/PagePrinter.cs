@@ -17,6 +17,7 @@ namespace AndroidHost
         private readonly List<Action<string>> _entries = new List<Action<string>>();
         private Action<string> _focusedEntry;
         private static View _openPicker;
+        private static InputView _tappedEntry;
 
         /// <summary>
         /// The page's lines: title, labels, entries, buttons, list rows.
@@ -210,9 +211,10 @@ namespace AndroidHost
                 case Editor _:
                 case SearchBar _:
                     var input = (InputView)view;
-                    _text.AppendLine(indent + "[entry] " + input.Text + (string.IsNullOrEmpty(input.Text) ? "(" + input.Placeholder + ")" : string.Empty));
+                    // Tapping an entry (by its text or placeholder) focuses it: the next `type` goes to it.
+                    AddTap(indent + "[entry] ", input.Text + (string.IsNullOrEmpty(input.Text) ? "(" + input.Placeholder + ")" : string.Empty), () => _tappedEntry = input);
                     _entries.Add(text => input.Text = text);
-                    if (input.IsFocused)
+                    if (input.IsFocused || (input == _tappedEntry && _focusedEntry == null))
                     {
                         _focusedEntry = text => input.Text = text;
                     }
@@ -270,7 +272,9 @@ namespace AndroidHost
             if (tap != null)
             {
                 var text = string.Join(" | ", Texts(view));
-                AddTap(indent + "[tap] ", text.Length > 0 ? text : view.AutomationId ?? view.GetType().Name, () => tap.SendTapped(view));
+                // A frame showing an image alone (the app's image button) is named by the image's file.
+                var image = ((view as Frame)?.Content as Image)?.Source as FileImageSource;
+                AddTap(indent + "[tap] ", text.Length > 0 ? text : view.AutomationId ?? image?.File ?? view.GetType().Name, () => tap.SendTapped(view));
                 ReadButtons(view, indent + "  ");
                 return;
             }

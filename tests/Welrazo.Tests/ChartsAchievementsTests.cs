@@ -14,6 +14,7 @@ using Welrazo.PracticeCharts.Models;
 using Welrazo.ViewModels.PracticeCharts;
 using Xamarin.Forms;
 using Xunit;
+using static Welrazo.Tests.HostSteps;
 
 namespace Welrazo.Tests
 {
@@ -23,57 +24,7 @@ namespace Welrazo.Tests
     [Collection("Server")]
     public class ChartsAchievementsTests
     {
-        /// <summary>
-        /// What the host prints for the command: what the app printed, then the screen.
-        /// </summary>
-        static string Run(string command)
-        {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                Program.Execute(command);
-                Program.Settle();
-                Program.RunOnMainLoop(PagePrinter.Print);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
-
-        /// <summary>
-        /// Runs the command, then lets the app run until the host shows the text (at most 10 s).
-        /// </summary>
-        static string RunUntil(string command, string expected)
-        {
-            var shown = Run(command);
-            for (int i = 0; i < 20 && !shown.Contains(expected); i++)
-            {
-                shown = Run("wait 0.5");
-            }
-            return shown;
-        }
-
         static T Shown<T>() => Program.RunOnMainLoop(() => (T)((MainPage)Application.Current.MainPage).CurrentPage.BindingContext);
-
-        static string Start()
-        {
-            var data = Path.Combine(Path.GetTempPath(), "welrazo-charts-" + Guid.NewGuid().ToString("N"));
-            // The app makes its schema and default settings once per process; a test's new
-            // data folder gets them as a first start would.
-            if (Application.Current != null)
-            {
-                Android.StandIn.Host.DataFolder = data;
-                new GlobalSettings();
-                new Welrazo.Database.DatabaseManager();
-            }
-            Program.Start(data, null);
-            Program.Settle();
-            return data;
-        }
 
         static int TodaySeconds() => DependencyResolver.LocalGetSummedPracticeChartsRepository()
             .SelectSummedPracticeChartsEntriesDetailsForPeriod(DateTime.Now.AsPeriodString(DateTimePeriodResolution.Day)).Result.Sum(e => e.Sum);
@@ -81,9 +32,9 @@ namespace Welrazo.Tests
         [Fact]
         public void PlayingAddsToTodaysChartMonthsSumDaysAndTheChartSharesAsImage()
         {
-            var data = Start();
-            RunUntil("wait 1", "ic_play_big.png");
-            RunUntil("tap ic_play_big.png", "ic_stop_big.png");
+            var data = StartOnFreshFolder();
+            Until("wait 1", "ic_play_big.png");
+            Until("tap ic_play_big.png", "ic_stop_big.png");
             Run("wait 7");
             Run("tap ic_stop_big.png");
             Run("wait 1");
@@ -111,14 +62,14 @@ namespace Welrazo.Tests
         }
 
         [Fact]
-        public async Task WarmupIsAchievedClaimedAndTheServerRefusesARewardItsPointsDoNotCover()
+        public async Task WarmupIsAchievedClaimedAndItsPointsBuyAdFreeHoursOnlyWhenTheServerSaysEligible()
         {
             await using WebApplication server = WelrazoServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0" });
             await server.StartAsync();
             Environment.SetEnvironmentVariable("WELRAZO_SERVER_URL", server.Urls.First());
             try
             {
-                Start();
+                StartOnFreshFolder();
                 await DependencyResolver.LocalGetPendingSynchronizationPracticeChartsRepository()
                     .AddOrUpdateMetronomeTime(DateTime.Now.AsPeriodString(DateTimePeriodResolution.Hour), 120, 1801);
                 await DependencyResolver.LocalGetAchievementsEvaluator().EvaluateAchievements();
@@ -145,10 +96,24 @@ namespace Welrazo.Tests
                 Run("tap Browse rewards");
                 Run("wait 1");
                 Run("tap + 10 h");
-                Assert.Contains("Not enough points", RunUntil("tap Yes", "Not enough points"));
+                Assert.Contains("Not enough points", Until("tap Yes", "Not enough points"));
                 Assert.Equal(hours, StaticValues.Settings.RemainingOfflineTimeSeconds);
                 Assert.Equal(0, points.GetCurrentWelrazoPointsAmount());
 
+                // The same points uploaded: the server says eligible. The hours stay once the
+                // metronome page's ad-free countdown runs again.
+                Until("tap OK", "try again later");
+                Run("tap OK");
+                points.AddWelrazoPoints(400);
+                Run("tap + 10 h");
+                Assert.Contains("10 hours", Until("tap Yes", "Success"));
+                Run("tap OK");
+                Run("back");
+                Run("back");
+                Until("wait 0.5", "ic_play_big.png");
+                Run("wait 6");
+                Assert.Equal(hours + 10 * 3600, StaticValues.Settings.RemainingOfflineTimeSeconds);
+                Assert.Equal(50, points.GetCurrentWelrazoPointsAmount());
             }
             finally
             {
@@ -182,7 +147,7 @@ namespace Welrazo.Tests
         [Fact]
         public async Task MonthSumsKeepTheHoursAtTheMonthEdges()
         {
-            Start();
+            StartOnFreshFolder();
             var pending = DependencyResolver.LocalGetPendingSynchronizationPracticeChartsRepository();
             await pending.AddOrUpdateMetronomeTime("2025013123", 100, 1);
             await pending.AddOrUpdateMetronomeTime("2025020100", 100, 2);
@@ -200,7 +165,7 @@ namespace Welrazo.Tests
         [Fact]
         public void ClaimsMultiplyTheRewardAndSpendingLowersOnlyThePendingPart()
         {
-            Start();
+            StartOnFreshFolder();
             var points = DependencyResolver.LocalGetWelrazoPointsManager();
             points.ResetPendingSynchronizationWelrazoPoints();
             points.UpdateCloudSynchronizedWelrazoPoints(100);

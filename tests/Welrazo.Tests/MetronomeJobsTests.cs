@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Android.StandIn;
 using AndroidHost;
 using Welrazo.ApplicationPages;
@@ -12,6 +11,7 @@ using Welrazo.Timing;
 using Welrazo.ViewModels;
 using Xamarin.Forms;
 using Xunit;
+using static Welrazo.Tests.HostSteps;
 
 namespace Welrazo.Tests
 {
@@ -28,13 +28,11 @@ namespace Welrazo.Tests
             var vm = StartOnTab<SimpleMetronomePage>();
             Program.RunOnMainLoop(() => vm.MeterNumerator = vm.MeterDenominator = 4);
 
-            var bpm = Play("tap ic_play_big.png", 2.2, "tap Stop");
-            Assert.Empty(Host.ShownNotifications);
-            Assert.False(vm.IsPlaying);
-            Assert.Equal(new[] { 120, 120, 120, 120 }, bpm.Take(4));
+            Assert.Equal(new[] { 120, 120, 120, 120 }, Play("tap ic_play_big.png", 4, "tap Stop"));
+            Until(() => !vm.IsPlaying && Host.ShownNotifications.Count == 0);
 
             Do("type 90");
-            Assert.Equal(new[] { 90, 90, 90 }, Play("tap ic_play_big.png", 2.2, "tap ic_stop_big.png").Take(3));
+            Assert.Equal(new[] { 90, 90, 90 }, Play("tap ic_play_big.png", 3, "tap ic_stop_big.png"));
         }
 
         [Fact]
@@ -42,23 +40,16 @@ namespace Welrazo.Tests
         {
             StartOnTab<SimpleMetronomePage>();
             Do("type 90");
-            Do("tap Save metronome");
-            Do("wait 0.5");
+            Until("tap Save metronome", "Sample playlist - simple metronomes");
             Do("tap Sample playlist - simple metronomes");
-            // The host types into the first entry only, so the name goes in as the entry would.
-            Program.RunOnMainLoop(() => Find(Application.Current.MainPage).Text = "Quick 90");
-            Do("tap OK");
+            Do("tap (Metronome name)");
+            Do("type Quick 90");
+            Until("tap OK", "Quick 90", false);
 
+            // The playlists page reads the database again after the restart.
             StartOnTab<SimpleMetronomePage>();
-            var saved = Program.RunOnMainLoop(() =>
-            {
-                var playlist = StaticValues.Database.SelectPlaylists().Single(p => p.Name == "Sample playlist - simple metronomes");
-                StaticValues.Database.SelectPlaylistMetronomes(playlist);
-                var metronome = playlist.Metronomes.Single(m => m.Name == "Quick 90");
-                StaticValues.Database.SelectMetronomeSequences(metronome);
-                return metronome;
-            });
-            Assert.Equal(90, saved.MetronomeSequences.Single().Tempo);
+            Until("tap Playlists", "Sample playlist - simple metronomes");
+            Until("tap Sample playlist - simple metronomes", "Quick 90 | 90 BPM");
         }
 
         [Fact]
@@ -67,40 +58,51 @@ namespace Welrazo.Tests
             StartOnTab<SimpleMetronomePage>();
             Do("tap Practice mode");
             var vm = TabViewModel<PracticeModePage>();
-            var modifier = vm.PracticeModeBeatModifier;
-            // The settings dialog binds these; the fresh install's ad-free time passes the gate.
+            // The tempo wheel is drawn by its renderer: the view model takes the start tempo.
             Program.RunOnMainLoop(() => (vm.MeterNumerator, vm.MeterDenominator, vm.Tempo) = (2, 4, 100));
-            Program.RunOnMainLoop(() => (modifier.TempoModifierUnitIndex, modifier.TempoModifier, modifier.TempoModifierTriggerValue, modifier.IsTempoIncreaseSelected) = (1, 5, 2, true));
-            Do("wait 0.5");
+            // The fresh install's ad-free time passes the licence gate.
+            TapUntil("Practice settings", "Tempo increase: off");
+            Do("tap Tempo increase: off");
+            Do("tap 10");
+            Do("type 5");
+            Do("tap 4");
+            Do("type 2");
+            Do("tap ic_arrow_right.png");
 
-            Assert.Equal(new[] { 100, 100, 100, 100, 105, 105, 105, 105, 110 }, Play("tap ic_play_big.png", 6, "tap ic_stop_big.png").Take(9));
+            Assert.Equal(new[] { 100, 100, 100, 100, 105, 105, 105, 105, 110 }, Play("tap ic_play_big.png", 9, "tap ic_stop_big.png"));
         }
 
         [Fact]
-        public void PlaylistMetronomePlaysSequencesInOrderAndNextSkips()
+        public void PlaylistMetronomePlaysSequencesInOrderAndSkips()
         {
             StartOnTab<SimpleMetronomePage>();
-            var playlist = new Models.PlaylistModel { Name = "Two sequences", TrackCount = 2, Metronomes = new List<Models.MetronomeModel> { Metronome("First", 1, 120, 90), Metronome("Second", 2, 150) } };
+            var first = Metronome("First", 1, 120, 90);
+            first.MetronomeMarkers = new List<Models.MetronomeMarkerModel> { new Models.MetronomeMarkerModel { BarNumber = 3, Name = "Bridge" } };
+            var playlist = new Models.PlaylistModel { Name = "Two sequences", TrackCount = 2, Metronomes = new List<Models.MetronomeModel> { first, Metronome("Second", 2, 150) } };
             Program.RunOnMainLoop(() =>
             {
                 StaticValues.Database.InsertPlaylistWithMetronomes(playlist);
                 return true;
             });
-            Do("tap Playlists");
-            Do("tap Two sequences");
-            Do("wait 1");
-            var vm = Program.RunOnMainLoop(() => (MetronomePageViewModel)((ComplexMetronomePage)((MainPage)Application.Current.MainPage).CurrentPage).BindingContext);
-            Assert.Equal("First", vm.CurrentMetronome.Name);
+            Until("tap Playlists", "Two sequences");
+            Until("tap Two sequences", "[label] 120 BPM");
 
-            Assert.Equal(new[] { 120, 120, 120, 120, 90, 90, 90 }, Play("tap ic_play_big.png", 4, "tap ic_stop_big.png").Take(7));
+            // Bars 1-2 are the first sequence, 3-4 the second; forward and rewind go 3 bars.
+            Until("tap ic_fast_forward_small.png", "[label] 90 BPM");
+            Until("tap ic_rewind_small.png", "[label] 120 BPM");
+            TapUntil("ic_arrow_left.png", "Bridge");
+            Until("tap Bridge", "[label] 90 BPM");
+            Until("tap ic_rewind_small.png", "[label] 120 BPM");
+            Assert.Equal(new[] { 120, 120, 120, 120, 90, 90, 90 }, Play("tap ic_play_big.png", 7, "tap ic_stop_big.png"));
 
-            Program.RunOnMainLoop(() =>
+            Until("tap ic_skip_next.png", "[page] Second");
+            TapUntil("x1.00", "Multiply the tempo");
+            for (var i = 0; i < 10; i++)
             {
-                vm.ForwardCommand.Execute(null);
-                return vm.TempoMultiplier = 0.5;
-            });
-            Assert.Equal("Second", vm.CurrentMetronome.Name);
-            Assert.Equal(75, vm.Tempo);
+                Do("tap -");
+            }
+            Until("tap OK", "[label] 75 BPM");
+            Until("tap ic_skip_previous.png", "[page] First");
         }
 
         [Fact]
@@ -147,14 +149,12 @@ namespace Welrazo.Tests
         };
 
         /// <summary>
-        /// The database keeps the tables of the process's first data folder, so a process that
-        /// has started the app goes on with its folder.
+        /// The database keeps the process's first data folder: a restart goes on with it.
         /// </summary>
         private static MetronomePageViewModel StartOnTab<TPage>()
         {
-            Program.Start(Application.Current != null ? Host.DataFolder : Path.Combine(Path.GetTempPath(), "welrazo-metronome-" + Guid.NewGuid().ToString("N")), null);
-            Program.Settle();
-            Do("wait 0.5");
+            StartOnProcessFolder();
+            Until(() => Program.RunOnMainLoop(() => ((Application.Current?.MainPage as MainPage)?.CurrentPage as MetronomeTabsPage)?.CurrentTab is TPage));
             return TabViewModel<TPage>();
         }
 
@@ -168,47 +168,48 @@ namespace Welrazo.Tests
             });
         }
 
-        private static void Do(string line)
-        {
-            Program.Execute(line);
-            Program.Settle();
-        }
-
-        private static Entry Find(Element root)
-        {
-            if (root is Entry entry && entry.StyleId == "EntryMetronomeName")
-            {
-                return entry;
-            }
-            var children = root is IPageController page ? page.InternalChildren.OfType<Element>() : ((IElementController)root).LogicalChildren;
-            return children.Select(Find).FirstOrDefault(f => f != null);
-        }
-
         /// <summary>
-        /// Plays for the seconds given and returns the tempo of each gap between clicks in its WAV.
+        /// Plays until its new track holds the count of gaps between clicks; returns their tempos.
         /// </summary>
-        private static List<int> Play(string start, double seconds, string stop)
+        private static List<int> Play(string start, int count, string stop)
         {
+            var played = Tracks();
             Do(start);
-            Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            var bpm = new List<int>();
+            Until(() => (bpm = Gaps(Tracks().Except(played).FirstOrDefault())).Count >= count);
             Do(stop);
-            string file;
+            return bpm.Take(count).ToList();
+        }
+
+        private static List<string> Tracks()
+        {
             lock (Host.AudioTrackFiles)
             {
-                // The engine makes its next track when it stops, so the newest one is still empty.
-                file = Host.AudioTrackFiles.Last(f => new FileInfo(f).Length > 44);
+                return Host.AudioTrackFiles.Where(f => new FileInfo(f).Length > 44).ToList();
             }
-            var wav = File.ReadAllBytes(file);
-            var onsets = new List<double>();
-            for (int frame = 0, last = -44100; 44 + frame * 4 + 1 < wav.Length; frame++)
+        }
+
+        private static List<int> Gaps(string file)
+        {
+            if (file == null)
             {
-                if (Math.Abs((int)BitConverter.ToInt16(wav, 44 + frame * 4)) > 2000)
+                return new List<int>();
+            }
+            var onsets = new List<double>();
+            using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                var wav = new byte[stream.Length];
+                stream.Read(wav, 0, wav.Length);
+                for (int frame = 0, last = -44100; 44 + frame * 4 + 1 < wav.Length; frame++)
                 {
-                    if (frame - last > 2205)
+                    if (Math.Abs((int)BitConverter.ToInt16(wav, 44 + frame * 4)) > 2000)
                     {
-                        onsets.Add(frame / 44100.0);
+                        if (frame - last > 2205)
+                        {
+                            onsets.Add(frame / 44100.0);
+                        }
+                        last = frame;
                     }
-                    last = frame;
                 }
             }
             return onsets.Zip(onsets.Skip(1), (a, b) => (int)Math.Round(60 / (b - a))).ToList();

@@ -2,10 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Android.StandIn;
 using AndroidHost;
 using Welrazo.Helpers;
 using Welrazo.MetronomeAudioTrack.Engine.AudioDecoders;
 using Xunit;
+using static Welrazo.Tests.HostSteps;
 
 namespace Welrazo.Tests
 {
@@ -16,113 +18,181 @@ namespace Welrazo.Tests
     [Collection(nameof(StartTests))]
     public class PlaylistJobsTests
     {
-        private static string Run(params string[] commands)
+        private const string LicenceRefused = "Your license does not include this feature.";
+
+        private static void Pick(string path)
         {
-            foreach (var command in commands)
-            {
-                Program.Execute(command);
-                Program.Settle();
-            }
-            return Program.RunOnMainLoop(() => PagePrinter.Read().Text);
+            Until(() => Host.PendingDocumentRequest != null);
+            Do("pick " + path);
         }
 
+        private static int Count(string text) => Screen().Split(text).Length - 1;
+
+        private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "welrazo-i7-" + Guid.NewGuid().ToString("N"))).FullName;
+
         /// <summary>
-        /// Starts on a new data folder; a free user has no ad-free time left.
+        /// Opens a new playlist on a new data folder. The ad-free time (none for a free user) is
+        /// set as the app sets it: with the ad-free timer stopped, which the playlists tab does
+        /// (a running timer writes its own count back).
         /// </summary>
         private static string Start(bool isFree = false)
         {
-            var dataFolder = Path.Combine(Path.GetTempPath(), "welrazo-i7-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(dataFolder, "shared_prefs"));
-            File.WriteAllText(Path.Combine(dataFolder, "shared_prefs", "com.welrazo_preferences.json"), "{\"RemainingOfflineTimeSeconds\":" + (isFree ? 0 : 1800) + "}");
-            // The schema and default settings are made once per process; a new data folder gets
-            // them as on a first start.
-            if (Xamarin.Forms.Application.Current != null)
+            var dataFolder = StartOnFreshFolder();
+            Until("tap Playlists", "ic_fab_add");
+            Program.RunOnMainLoop(() =>
             {
-                Android.StandIn.Host.DataFolder = dataFolder;
-                new GlobalSettings();
-                new Welrazo.Database.DatabaseManager();
-            }
-            Program.Start(dataFolder, null);
-            Program.Settle();
-            Run("tap Playlists", "wait 1", "tap ic_fab_add", "wait 1", "tap X", "tap Yes");
+                // The editor's tutorial is skipped, as its own "Yes" does.
+                StaticValues.Settings.IsEditPlaylistlDialogDisabled = true;
+                return StaticValues.Settings.RemainingOfflineTimeSeconds = isFree ? 0 : 1800;
+            });
+            Until("tap ic_fab_add", "This playlist has no metronomes.");
             return dataFolder;
         }
 
         private static string Dump(string playlistName) => string.Join(";", Program.RunOnMainLoop(() =>
         {
-            var playlist = StaticValues.Database.SelectPlaylists().Last(p => p.Name == playlistName);
-            StaticValues.Database.SelectPlaylistMetronomes(playlist);
+            var db = StaticValues.Database;
+            var playlist = db.SelectPlaylists().Last(p => p.Name == playlistName);
+            db.SelectPlaylistMetronomes(playlist);
             return playlist.Metronomes.Select(m =>
             {
-                StaticValues.Database.SelectMetronomeSequences(m);
-                StaticValues.Database.SelectMetronomeMarkers(m);
+                db.SelectMetronomeSequences(m);
+                db.SelectMetronomeMarkers(m);
                 return m.Name + ":" + string.Join(",", m.MetronomeSequences.Select(s => $"{s.Tempo} {s.MeterNumerator}/{s.MeterDenominator} {s.BeatPattern} x{s.LoopCount}"))
                     + ":" + string.Join(",", m.MetronomeMarkers.Select(k => k.BarNumber + " " + k.Name));
             }).ToList();
         }));
 
+        private static void AddSequence(int count)
+        {
+            Until("tap ic_fab_add", "Edit sequence");
+            TapUntil("OK", $"Sequences: {count} |");
+            Until("wait 0.1", "Edit sequence", false);
+        }
+
+        // "Gig": a metronome with two sequences and a marker, and one with a sequence.
         private static string CreateGig()
         {
             var dataFolder = Start();
-            Run("type Gig", "tap ic_fab_add", "tap ic_fab_add", "tap Unnamed metronome", "tap ic_fab_add", "wait 1", "tap OK", "wait 1",
-                "tap ic_fab_add", "wait 1", "tap OK", "wait 1", "tap Markers", "tap ic_fab_add", "wait 1", "tap OK", "wait 1", "wait 1", "back", "back");
+            Do("type Gig");
+            Until("tap ic_fab_add", "Sequences: 0");
+            Do("tap ic_fab_add");
+            Until(() => Count("Unnamed metronome | Sequences: 0") == 2);
+            Until("tap Unnamed metronome | Sequences: 0", "[button] Markers");
+            AddSequence(1);
+            AddSequence(2);
+            Do("tap Markers");
+            Until("tap ic_fab_add", "Edit marker");
+            TapUntil("OK", "1. | Unnamed marker");
+            Until("wait 0.1", "Edit marker", false);
+            Until("back", "[button] Markers", false);
+            Until("tap Unnamed metronome | Sequences: 0", "[button] Markers");
+            AddSequence(1);
+            Until("back", "[button] Markers", false);
+            Until("back", "[row] Gig | Metronomes: 2");
             return dataFolder;
         }
 
         [Fact]
-        public void ExportedCtpAndCtmImportAsEqualPlaylistAndMetronome()
+        public void PlaylistSurvivesRestartIsRenamedAndDeletedAfterAsking()
+        {
+            var dataFolder = CreateGig();
+            var created = Dump("Gig");
+            Assert.Matches("^Unnamed metronome:[^:,]+,[^:,]+:1 Unnamed marker;Unnamed metronome:[^:,]+:$", created);
+
+            StartOn(dataFolder);
+            Until("tap Playlists", "[row] Gig | Metronomes: 2");
+            Assert.Equal(created, Dump("Gig"));
+
+            Until("tap Edit", "[tap] Unnamed metronome | Sequences: 2");
+            Do("type Live");
+            Until("back", "[row] Live | Metronomes: 2");
+
+            Until("tap Remove", "Do you want to delete this playlist?");
+            Assert.Contains("[row] Live", Until("tap No", "Do you want to delete", false));
+            Until("tap Remove", "Do you want to delete this playlist?");
+            Until("tap Yes", "[row] Live", false);
+        }
+
+        // Opens the export or share page's menu and taps the kind of export.
+        private static string Export(string page, string kind, string shown)
+        {
+            Until("tap " + page, "[page] " + page + " metronomes");
+            TapUntil("[toolbar] " + page, kind);
+            return Until("tap " + kind, shown);
+        }
+
+        [Fact]
+        public void ExportedFilesImportEqualAndSharedOrAudioExportedPlaylistIsSent()
         {
             CreateGig();
-            var folder = Path.Combine(Path.GetTempPath(), "welrazo-i7-export-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Run("tap Export", "wait 1", "tap [toolbar] Export", "wait 1", "tap One playlist file", "wait 1", "pick " + folder, "wait 1", "tap Ok",
-                "tap [toolbar] Export", "wait 1", "tap Separate metronome files", "wait 1", "pick " + folder, "wait 1", "tap Ok", "back", "wait 1");
+            var folder = NewFolder();
+            foreach (var kind in new[] { "One playlist file", "Separate metronome files", "Export as audio tracks" })
+            {
+                Export("Export", kind, "Exporting metronomes");
+                Pick(folder);
+                Until("wait 0.1", "[dialog] Success");
+                Until("tap Ok", "[dialog]", false);
+                Until("back", "[row] Gig");
+            }
+            // Two bars of 4/4 at 120 BPM: 4 s of 16-bit stereo at 44100 Hz.
+            Assert.Equal(44 + 4 * 44100 * 4, new FileInfo(Path.Combine(folder, "Gig", "Unnamed metronome_metronome.wav")).Length);
+            Export("Share", "One playlist file", "[intent] android.intent.action.SEND type=application/ctp");
+            Until("back", "[row] Gig");
             var exported = Dump("Gig");
 
-            Run("tap Import playlist", "wait 1", "pick " + Path.Combine(folder, "Gig", "Gig.ctp"), "wait 1");
-            Assert.Equal(2, Program.RunOnMainLoop(() => StaticValues.Database.SelectPlaylists().Count(p => p.Name == "Gig")));
+            Do("tap Import playlist");
+            Pick(Path.Combine(folder, "Gig", "Gig.ctp"));
+            Until(() => Program.RunOnMainLoop(() => StaticValues.Database.SelectPlaylists().Count(p => p.Name == "Gig")) == 2);
             Assert.Equal(exported, Dump("Gig"));
 
-            Run("tap ic_fab_add", "wait 1", "type Setlist", "tap Import metronome", "wait 1", "pick " + Path.Combine(folder, "Gig", "Unnamed metronome.ctm"), "wait 1", "back");
+            Until("tap ic_fab_add", "This playlist has no metronomes.");
+            Do("type Setlist");
+            Until("tap Import metronome", "[page] Setlist");
+            Pick(Path.Combine(folder, "Gig", "Unnamed metronome.ctm"));
+            Until("wait 0.1", "Sequences: 2");
             Assert.Equal(exported.Split(';')[0], Dump("Setlist"));
         }
 
         [Fact]
-        public void SharedPlaylistGoesToShareIntentAndStudioExportRendersWav()
+        public void UndecodableFileIsReportedAndMp3AttachesWithItsLengthShown()
         {
-            CreateGig();
-            var shown = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(shown);
-            try
-            {
-                Run("tap Share", "wait 1", "tap [toolbar] Share", "wait 1", "tap One playlist file", "wait 2", "back", "wait 1");
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("[intent] android.intent.action.SEND type=application/ctp", shown.ToString());
+            var mp3 = MakeMp3();
+            var text = Path.Combine(Path.GetDirectoryName(mp3), "notes.mp3");
+            File.WriteAllText(text, "not audio");
+            Start();
+            Do("tap ic_fab_music_note");
+            Pick(text);
+            Until("wait 0.1", "the file could not be opened.");
+            Until("tap Ok", "[dialog] Error", false);
 
-            var folder = Path.Combine(Path.GetTempPath(), "welrazo-i7-studio-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Run("tap Export", "wait 1", "tap [toolbar] Export", "wait 1", "tap Export as audio tracks", "wait 1", "pick " + folder, "wait 5");
-
-            // Two bars of 4/4 at 120 BPM: 4 s of 16-bit stereo at 44100 Hz.
-            Assert.Equal(44 + 4 * 44100 * 4, new FileInfo(Path.Combine(folder, "Gig", "Unnamed metronome_metronome.wav")).Length);
+            Do("tap ic_fab_music_note");
+            Pick(mp3);
+            Until("tap tone | Audio track", "[button] Markers");
+            Until("tap Markers", "This metronome has no markers.");
+            Assert.Contains("Edit marker", Until("tap ic_fab_add", "00:03"));
+            Assert.Equal(new[] { "tone" }, Program.RunOnMainLoop(() => StaticValues.Database.SelectAllMetronomes().Where(m => m.AudioTrackFullPath?.EndsWith(".mp3") == true).Select(m => m.Name)));
         }
 
         [Fact]
-        public void Mp3AttachesAsAudioTrackAndItsLengthShows()
+        public void FreeLicenceRefusesSeventhMetronomeAndFourthSequence()
         {
-            var mp3 = MakeMp3();
-            Start();
-            Run("tap ic_fab_music_note", "wait 1", "pick " + mp3, "wait 2", "tap tone", "wait 1", "tap Markers", "wait 1");
+            Start(isFree: true);
+            // A process's first start also stores the sample playlists' four.
+            var stored = Program.RunOnMainLoop(() => StaticValues.Database.SelectAllMetronomes().Count);
+            for (var added = 1; stored + added <= 6; added++)
+            {
+                Do("tap ic_fab_add");
+                Until(() => Count("Unnamed metronome | Sequences: 0") == added);
+            }
+            Until("tap ic_fab_add", LicenceRefused);
+            Until("tap Ok", LicenceRefused, false);
 
-            var screen = Run("tap ic_fab_add", "wait 1");
-            Assert.Contains("Edit marker", screen);
-            Assert.Contains("00:03", screen);
-            Assert.EndsWith(".mp3", Program.RunOnMainLoop(() => StaticValues.Database.SelectAllMetronomes().Last(m => m.Name == "tone").AudioTrackFullPath));
+            Until("tap Unnamed metronome | Sequences: 0", "[button] Markers");
+            AddSequence(1);
+            AddSequence(2);
+            AddSequence(3);
+            Assert.DoesNotContain("Edit sequence", Until("tap ic_fab_add", LicenceRefused));
         }
 
         [Fact]
@@ -145,8 +215,7 @@ namespace Welrazo.Tests
 
         private static string MakeMp3()
         {
-            var path = Path.Combine(Path.GetTempPath(), "welrazo-i7-" + Guid.NewGuid().ToString("N"), "tone.mp3");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var path = Path.Combine(NewFolder(), "tone.mp3");
             Process.Start("sox", $"-n -r 44100 -c 2 {path} synth 3 sine 440 vol 0.5").WaitForExit();
             return path;
         }

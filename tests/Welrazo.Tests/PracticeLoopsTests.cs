@@ -6,10 +6,16 @@ using System.Threading.Tasks;
 using Android.StandIn;
 using AndroidHost;
 using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using Services;
+using Shared.Billing.Abstractions;
 using Welrazo.Helpers;
+using Welrazo.Licensing.Features;
 using Welrazo.PracticeLoops.Models;
 using Welrazo.ViewModels.PracticeLoops;
+using Xamarin.Forms;
 using Xunit;
+using static Welrazo.Tests.HostSteps;
 
 namespace Welrazo.Tests
 {
@@ -20,22 +26,77 @@ namespace Welrazo.Tests
     [Collection("Server")]
     public class PracticeLoopsTests
     {
-        static readonly Guid FreeLoopId = Guid.Parse("a3ff1cfd-0bb8-4cf9-8380-0ada0891cfb7");
         static readonly Guid PaidLoopId = Guid.Parse("5b3c1d2e-1111-4a4a-9b9b-000000000001");
         static readonly Guid PaidFileId = Guid.Parse("5b3c1d2e-2222-4a4a-9b9b-000000000002");
+        static readonly Guid ProLoopId = Guid.Parse("5b3c1d2e-3333-4a4a-9b9b-000000000003");
+        const string Playlist = "Sample playlist - simple metronomes";
+        static readonly string Data = Path.Combine(Path.GetTempPath(), "welrazo-loops-data-" + Guid.NewGuid().ToString("N"));
 
-        static string Run(params string[] commands)
+        /// <summary>
+        /// Tab 3 loaded (it shows the last visit's rows while loading), past its first tutorial.
+        /// </summary>
+        static void OpenLoops()
         {
-            foreach (var command in commands)
+            Until("tap Loops", "[page] Loops");
+            Until(() => !ViewModelFactory.GetViewModel<PracticeLoopsBrowserViewModel>().IsLoading && Shows("[row] Click 120"));
+            if (Shows("Search and filter"))
             {
-                Program.Execute(command);
-                Program.Settle();
+                Until("tap X", "[dialog] Are you sure?");
+                Until("tap Yes", "Search and filter", false);
             }
-
-            return Program.RunOnMainLoop(() => PagePrinter.Read().Text);
         }
 
-        static T Main<T>(Func<T> function) => Program.RunOnMainLoop(function);
+        /// <summary>
+        /// Starts again off tab 3: a start sends the shown tab no Disappearing, so its dialogs
+        /// would stay on the old page.
+        /// </summary>
+        static void Restart(string link)
+        {
+            Until("tap Metronome", "[page] Metronome");
+            Program.Start(Data, link);
+            Program.Settle();
+        }
+
+        /// <summary>
+        /// Taps X until the dialog showing the text is gone (a tap while it opens is lost).
+        /// </summary>
+        static void Close(string shown) => Until(() =>
+        {
+            if (Shows(shown))
+            {
+                Do("tap X", "wait 0.4");
+            }
+            return !Shows(shown);
+        });
+
+        /// <summary>
+        /// Picks the playlist in PlaylistSelectorDialog, confirms, and waits for the outcome.
+        /// </summary>
+        static string AddTo(string outcome)
+        {
+            Until(() =>
+            {
+                if (Shows("Select playlist"))
+                {
+                    Do("tap " + Playlist, "tap OK", "wait 0.4");
+                }
+                return Shows("[dialog] Are you sure?");
+            });
+            return Until("tap Yes", outcome);
+        }
+
+        /// <summary>
+        /// The loop is a metronome of the chosen playlist, at its tempo, with its audio track.
+        /// </summary>
+        static void AssertAdded(string name) => Program.RunOnMainLoop(() =>
+        {
+            var loop = StaticValues.Database.SelectAllMetronomes().Single(m => m.Name == name);
+            StaticValues.Database.SelectMetronomeSequences(loop);
+            Assert.Equal(Playlist, StaticValues.Database.SelectPlaylist(loop.PlaylistId).Name);
+            Assert.Equal(120, loop.MetronomeSequences.Single().Tempo);
+            Assert.True(File.Exists(Path.Combine(Host.DataFolder, "Documents", loop.AudioTrackFullPath)));
+            return true;
+        });
 
         static readonly string Store = Path.Combine(Path.GetTempPath(), "welrazo-loops-store-" + Guid.NewGuid().ToString("N"));
 
@@ -54,101 +115,121 @@ namespace Welrazo.Tests
                 File.Copy(file, Path.Combine(loops, Path.GetFileName(file)));
             }
             File.WriteAllBytes(Path.Combine(loops, "paid.mp3"), Enumerable.Range(0, 150000).Select(i => (byte)i).ToArray());
-            File.WriteAllText(Path.Combine(loops, "paid.json"), "{ \"Id\": \"" + PaidLoopId + "\", \"CreationDate\": \"2024-02-01T00:00:00Z\", \"ShareId\": \"paid\", \"Name\": \"Paid Click\", \"PriceTier\": 1,"
-                + " \"MetronomeConfiguration\": { \"MetronomeSequences\": [ { \"Tempo\": 120, \"MeterNumerator\": 4, \"MeterDenominator\": 4, \"BeatPattern\": \"3121\", \"SequencePosition\": 1, \"LoopCount\": 8 } ] },"
-                + " \"BinaryFileIds\": [ \"" + PaidFileId + "\" ], \"Tags\": [ { \"Id\": \"d13d7f9a-b1bb-41c9-8255-d7e28c853503\", \"DisplayOrder\": 2, \"Name\": \"4/4\" } ] }");
+            File.Copy(Path.Combine(loops, "click-120.mp3"), Path.Combine(loops, "pro.mp3"));
+            // Both paid (tier 1) and tagged 4/4 only, the pro one with the click's audio.
+            foreach (var (name, id, file) in new[] { ("Paid", PaidLoopId, PaidFileId), ("Pro", ProLoopId, Guid.NewGuid()) })
+            {
+                var loop = JObject.Parse(File.ReadAllText(Path.Combine(loops, "click-120.json")));
+                (loop["Id"], loop["ShareId"], loop["Name"], loop["PriceTier"], loop["BinaryFileIds"][0]) = (id, name, name + " Click", 1, file);
+                ((JArray)loop["Tags"]).RemoveAt(0);
+                File.WriteAllText(Path.Combine(loops, name.ToLower() + ".json"), loop.ToString());
+            }
 
             WebApplication server = WelrazoServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--loops", loops, "--store", store });
             await server.StartAsync();
             Environment.SetEnvironmentVariable("WELRAZO_SERVER_URL", server.Urls.First());
             // A free user: no ad-free time left, so no licence discount.
-            string data = Path.Combine(Path.GetTempPath(), "welrazo-loops-data-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(data, "shared_prefs"));
-            File.WriteAllText(Path.Combine(data, "shared_prefs", "com.welrazo_preferences.json"), "{\"RemainingOfflineTimeSeconds\":0}");
-            Program.Start(data, null);
+            Directory.CreateDirectory(Path.Combine(Data, "shared_prefs"));
+            File.WriteAllText(Path.Combine(Data, "shared_prefs", "com.welrazo_preferences.json"), "{\"RemainingOfflineTimeSeconds\":0}");
+            Program.Start(Data, null);
             Program.Settle();
 
             return server;
         }
 
-        [Fact]
-        public async Task LoopsAreListedFilteredPreviewedGotForFreeAndBoughtUnpaid()
-        {
-            string store = Store;
-            Environment.SetEnvironmentVariable("WELRAZO_SERVER_URL", (await Server.Value).Urls.First());
-            var console = new StringWriter();
-            TextWriter output = Console.Out;
-            Console.SetOut(console);
-            try
-            {
-                string screen = Run("tap Loops", "wait 3");
-                if (screen.Contains("Search and filter"))
-                {
-                    Run("tap X", "tap Yes");
-                }
-                screen = Run("wait 1");
-                Assert.Contains("[row] Paid Click", screen);
-                Assert.Contains("[row] Click 120 | A two-second click bar at 120 BPM, made with sox. | Click, 4/4 | FREE", screen);
-
-                screen = Run("tap ic_filter.png", "wait 1", "tap Click: off", "tap X", "wait 2");
-                Assert.DoesNotContain("Paid Click", screen);
-                Run("tap ic_filter.png", "wait 1", "tap Click: on", "tap X", "wait 2");
-
-                int wavs = Host.AudioTrackFiles.Count;
-                Run("tap Click 120", "wait 2", "tap ic_play.png", "wait 3");
-                Assert.True(new FileInfo(Host.AudioTrackFiles.Skip(wavs).First()).Length > 44100 * 8);
-
-                Run("tap Share");
-                Run("tap Download for free", "wait 1", "tap Sample playlist - simple metronomes", "tap OK", "wait 1", "tap Yes", "wait 5", "tap No");
-                Assert.Contains("https://loops.example/click120", console.ToString());
-                Assert.Contains("The loop has been added", console.ToString());
-                var loop = Main(() => StaticValues.Database.SelectAllMetronomes().Single(m => m.Name == "Click 120"));
-                Assert.True(File.Exists(Path.Combine(Host.DataFolder, "Documents", loop.AudioTrackFullPath)));
-                Assert.Equal(120, Main(() =>
-                {
-                    StaticValues.Database.SelectMetronomeSequences(loop);
-                    return loop.MetronomeSequences.Single().Tempo;
-                }));
-                string events = File.ReadAllText(Path.Combine(store, "store.json"));
-                Assert.Contains("\"InteractionType\": 1", events);
-                Assert.Contains("\"InteractionType\": 3", events);
-
-                Run("tap X", "tap Paid Click", "wait 2", "tap Buy for", "wait 1", "tap Yes", "wait 1", "tap Sample playlist - simple metronomes", "tap OK", "wait 1", "tap Yes");
-                Run("wait 3");
-                Assert.Contains("The purchase failed. No payment was taken.", console.ToString());
-                Assert.Contains("[button] Buy for 300 CP", Run("tap Ok"));
-                Assert.Null(await DependencyResolver.LocalGetPracticeLoopsPurchasesRepository().SelectPracticeLoopsPurchaseAsync(PaidLoopId));
-            }
-            finally
-            {
-                Console.SetOut(output);
-                Environment.SetEnvironmentVariable("WELRAZO_SERVER_URL", null);
-            }
-        }
-        [Fact]
-        public async Task LoopsApiRetriesOnceAfter401AndDownloadsIn64KiBChunks()
+        /// <summary>
+        /// Runs the test with the app pointed at the server.
+        /// </summary>
+        static async Task Served(Func<Task> test)
         {
             Environment.SetEnvironmentVariable("WELRAZO_SERVER_URL", (await Server.Value).Urls.First());
             try
             {
-                var tokens = DependencyResolver.LocalGetWelrazoLoopsApiEncryptedJwtTokenStorageProvider();
-                tokens.JwtToken = string.Empty;
-                var loops = DependencyResolver.LocalGetWelrazoLoopsApiManager();
-
-                Assert.Equal(300, (await loops.GetPriceTiersInfoAsync()).Single(tier => tier.PriceTier == 1).WelrazoPointsPrice);
-                Assert.False(string.IsNullOrEmpty(tokens.JwtToken));
-
-                var progress = new List<long>();
-                var target = new MemoryStream();
-                Assert.True(await loops.DownloadLoopBinaryFileAsync(target, PaidFileId, 150000, p => progress.Add(p.DownloadedBytes)));
-                Assert.Equal(new long[] { 65536, 131072, 150000 }, progress);
-                Assert.Equal(Enumerable.Range(0, 150000).Select(i => (byte)i), target.ToArray());
+                await test();
             }
             finally
             {
                 Environment.SetEnvironmentVariable("WELRAZO_SERVER_URL", null);
             }
         }
+
+        [Fact]
+        public Task LoopsAreListedFilteredPreviewedGotForFreeAndBoughtUnpaid() => Served(async () =>
+        {
+            OpenLoops();
+            Assert.Contains("[row] Click 120 | A two-second click bar at 120 BPM, made with sox. | Click, 4/4 | FREE", Screen());
+
+            foreach (var (from, to, paid) in new[] { ("Click: off", "Click: on", false), ("Click: on", "Click: off", true) })
+            {
+                TapUntil("ic_filter.png", from);
+                TapUntil(from, to);
+                Close("[switch]");
+                Until("wait 0", "[row] Paid Click", paid);
+            }
+
+            int wavs = Host.AudioTrackFiles.Count;
+            TapUntil("Click 120", "Download for free");
+            Do("tap ic_play.png");
+            Until(() => Program.RunOnMainLoop(() => Host.AudioTrackFiles.Skip(wavs).Any(file => new FileInfo(file).Length > 44100 * 8)));
+
+            Assert.Contains("https://loops.example/click120", Run("tap Share"));
+            TapUntil("Download for free", "Select playlist");
+            AddTo("The loop has been added");
+            Until("tap No", "[dialog] Success", false);
+            AssertAdded("Click 120");
+            Assert.All(new[] { 1, 3 }, type => Assert.Contains("\"InteractionType\": " + type, File.ReadAllText(Path.Combine(Store, "store.json"))));
+
+            Close("Download for free");
+            TapUntil("Paid Click", "Buy for");
+            TapUntil("Buy for", "[dialog] Warning");
+            Do("tap Yes");
+            AddTo("The purchase failed. No payment was taken.");
+            Assert.Contains("[button] Buy for 300 CP", Until("tap Ok", "[dialog]", false));
+            Assert.Null(await DependencyResolver.LocalGetPracticeLoopsPurchasesRepository().SelectPracticeLoopsPurchaseAsync(PaidLoopId));
+        });
+
+        [Fact]
+        public Task ProUserGetsAPaidLoopForFreeAndTheServerRecordsItsOwnership() => Served(async () =>
+        {
+            var billing = (BillingStandIn)DependencyService.Get<BaseInAppBilling>();
+            billing.AddPurchase(ItemType.Subscription, new InAppBillingPurchase { ProductId = "welrazo.subscription.pro", State = PurchaseState.Purchased, IsAcknowledged = true, PurchaseToken = "pro" });
+            try
+            {
+                Restart("welrazo://login?token=" + Uri.EscapeDataString(Convert.ToBase64String(DependencyResolver.LocalGetAesManager().Encrypt("bob"))) + "&email=bob@example.com");
+                Until(() => DependencyResolver.LocalGetLicenseManager().GetCurrentLicenseKind() == LicenseKind.WelrazoPremiumPro);
+                OpenLoops();
+                TapUntil("Pro Click", "Download for free");
+                TapUntil("Download for free", "Select playlist");
+                AddTo("[dialog] Success");
+                Until("tap No", "[dialog] Success", false);
+                AssertAdded("Pro Click");
+                Assert.Contains(ProLoopId, JObject.Parse(File.ReadAllText(Path.Combine(Store, "store.json")))["Users"]["bob"]["OwnedLoopIds"].ToObject<Guid[]>());
+            }
+            finally
+            {
+                await billing.ConsumePurchaseAsync("welrazo.subscription.pro", "pro");
+                await DependencyResolver.LocalGetWelrazoCloudManager().WipeLoggedUserDataAsync();
+                Restart(null);
+                Until(() => DependencyResolver.LocalGetLicenseManager().GetCurrentLicenseKind() == LicenseKind.Free);
+            }
+        });
+
+        [Fact]
+        public Task LoopsApiRetriesOnceAfter401AndDownloadsIn64KiBChunks() => Served(async () =>
+        {
+            var tokens = DependencyResolver.LocalGetWelrazoLoopsApiEncryptedJwtTokenStorageProvider();
+            tokens.JwtToken = string.Empty;
+            var loops = DependencyResolver.LocalGetWelrazoLoopsApiManager();
+
+            Assert.Equal(300, (await loops.GetPriceTiersInfoAsync()).Single(tier => tier.PriceTier == 1).WelrazoPointsPrice);
+            Assert.False(string.IsNullOrEmpty(tokens.JwtToken));
+
+            var progress = new List<long>();
+            var target = new MemoryStream();
+            Assert.True(await loops.DownloadLoopBinaryFileAsync(target, PaidFileId, 150000, p => progress.Add(p.DownloadedBytes)));
+            Assert.Equal(new long[] { 65536, 131072, 150000 }, progress);
+            Assert.Equal(Enumerable.Range(0, 150000).Select(i => (byte)i), target.ToArray());
+        });
 
         /// <summary>
         /// A discount (Basic, Time, Ultimate) prices a loop one tier lower; all loops available (Pro)

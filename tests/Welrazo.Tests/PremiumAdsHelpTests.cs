@@ -15,6 +15,7 @@ using Welrazo.OfflineMode;
 using Welrazo.ViewModels.Settings;
 using Xamarin.Forms;
 using Xunit;
+using static Welrazo.Tests.HostSteps;
 
 namespace Welrazo.Tests
 {
@@ -24,13 +25,6 @@ namespace Welrazo.Tests
     [Collection("Server")]
     public class PremiumAdsHelpTests
     {
-        static string Run(string command)
-        {
-            Program.Execute(command);
-            Program.Settle();
-            return Program.RunOnMainLoop(() => PagePrinter.Read().Text);
-        }
-
         static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "welrazo-premium-" + Guid.NewGuid().ToString("N"));
 
         /// <summary>
@@ -44,24 +38,21 @@ namespace Welrazo.Tests
                 // No ads are fetched before the test's own server is set.
                 StaticValues.Settings.RemainingOfflineTimeSeconds = 1800;
             }
-            Program.Start(DataFolder, null);
-            Program.Settle();
+            StartOn(DataFolder);
             StaticValues.Settings.RemainingOfflineTimeSeconds = remainingOfflineSeconds;
             DependencyResolver.LocalGetLicenseManager().UpdateCurrentLicenseStatusDetails(new InAppBillingPurchase[0]);
-            Program.Start(DataFolder, null);
-            Program.Settle();
+            StartOn(DataFolder);
         }
 
         [Fact]
         public void PremiumPageListsTiersAndAPurchaseEndsUnpaid()
         {
             Start();
-            Run("tap [menu]");
-            var page = Run("tap Ad-free time");
+            Until("tap [menu]", "Ad-free time remaining");
+            var page = Until("tap Ad-free time", "Please check your internet connection.");
 
             Assert.Contains("Welrazo Premium Basic", page);
             Assert.Contains("Welrazo Premium Ultimate", page);
-            Assert.Contains("Please check your internet connection.", page);
 
             var viewModel = Program.RunOnMainLoop(() => (OfflineModeSettingsViewModel)((MainPage)Application.Current.MainPage).Detail.Navigation.NavigationStack.OfType<OfflineModeSettings>().Last().BindingContext);
             var ultimate = viewModel.PurchaseOptions.Single(o => o.LicenseKind == LicenseKind.WelrazoPremiumUltimate);
@@ -71,14 +62,13 @@ namespace Welrazo.Tests
             try
             {
                 Program.RunOnMainLoop(() => { viewModel.PurchaseProductOfferTappedCommand.Execute(new OfflineModeSettingsPriceOfferModel { ParentProduct = ultimate }); return 0; });
-                Run("wait 1");
+                Until(() => shown.ToString().Contains("The purchase failed. No payment was taken."));
             }
             finally
             {
                 Console.SetOut(console);
             }
 
-            Assert.Contains("The purchase failed. No payment was taken.", shown.ToString());
             Assert.Null(DependencyResolver.LocalGetLicenseManager().GetCurrentLicenseStatusDetails());
         }
 
@@ -86,14 +76,18 @@ namespace Welrazo.Tests
         public void PlayingCountsTheAdFreeTimeDownAndStoppingFreezesIt()
         {
             Start();
-            Run("tap ic_play_big.png");
-            Run("wait 3");
-            Run("tap ic_stop_big.png");
-            var menu = Run("tap [menu]");
+            var played = System.Diagnostics.Stopwatch.StartNew();
+            Until("tap ic_play_big.png", "ic_stop_big.png");
+            var viewModel = Program.RunOnMainLoop(() => (Welrazo.ViewModels.MetronomePageViewModel)((Page)((MetronomeTabsPage)((MainPage)Application.Current.MainPage).CurrentPage).CurrentTab).BindingContext);
+            Until(() => viewModel.RemainingOfflineTimeString.EndsWith("0:29:57"));
+            Until("tap ic_stop_big.png", "ic_play_big.png");
+            played.Stop();
+            var menu = Until("tap [menu]", "Ad-free time remaining: ");
             var left = TimeSpan.Parse(menu.Split('\n').Single(l => l.Contains("Ad-free time remaining: ")).Split(": ")[1]);
-            Run("wait 2");
 
-            Assert.InRange(1800 - left.TotalSeconds, 2, 5);
+            // One second off per second played, and none while stopped.
+            Assert.InRange(1800 - left.TotalSeconds, 3, played.Elapsed.TotalSeconds + 1);
+            Run("wait 2");
             Assert.Equal(menu, Run("wait 0"));
         }
 
@@ -110,14 +104,13 @@ namespace Welrazo.Tests
             try
             {
                 Start(0);
-                Assert.Contains("[tap] First ad", Run("wait 2"));
+                Until("wait 0", "[tap] First ad");
                 // A restarted rotation shows the next ad at once, as the pages' 20-second tick would.
                 _ = Program.RunOnMainLoop(() => StaticValues.RestAdsRotator.StartRotatingAds(50, 60, null));
-                Assert.Contains("[tap] Second ad", Run("wait 1"));
-                Run("wait 1");
+                Until("wait 0", "[tap] Second ad");
 
-                var store = File.ReadAllText(Path.Combine(storeFolder, "store.json"));
-                Assert.All(ids, id => Assert.Contains($"\"{id}\": 1", store));
+                var store = Path.Combine(storeFolder, "store.json");
+                Until(() => ids.All(id => File.ReadAllText(store).Contains($"\"{id}\": 1")));
             }
             finally
             {
@@ -136,13 +129,12 @@ namespace Welrazo.Tests
             });
             try
             {
-                Program.Start(DataFolder, null);
-                Program.Settle();
-                var screen = Run("wait 2");
+                StartOn(DataFolder);
+                Until(() => DependencyResolver.LocalGetLicenseManager().GetCurrentLicenseStatusDetails()?.LicenseKind == LicenseKind.WelrazoPremiumUltimate);
 
-                Assert.Equal(LicenseKind.WelrazoPremiumUltimate, DependencyResolver.LocalGetLicenseManager().GetCurrentLicenseStatusDetails().LicenseKind);
                 Assert.True(StaticHelpers.HasAdsTurnedOff());
-                Assert.DoesNotContain("[overlay]", screen);
+                Until("wait 0", "[page] Metronome");
+                Assert.DoesNotContain("[overlay]", Run("wait 0"));
             }
             finally
             {
@@ -155,22 +147,47 @@ namespace Welrazo.Tests
         public void EachHelpButtonOpensItsTutorial()
         {
             Start();
-            Run("tap [menu]");
-            Run("tap Help");
-            Run("wait 1");
-            foreach (var button in new[] { "Welcome tour", "Playlist editor", "Practice charts", "Practice loops", "Achievements" })
+            Until("tap [menu]", "Ad-free time remaining");
+            Until("tap Help", "[page] Help");
+            // The page builds its tutorials after it shows; a button tapped before that does nothing.
+            foreach (var (button, title) in new[] { ("Welcome tour", "Welcome to Welrazo"), ("Playlist editor", "A playlist holds metronomes."), ("Practice charts", "The practice charts show how long"), ("Practice loops", "Use search to find loops by name"), ("Achievements", "Practise with the metronome to unlock achievements.") })
             {
-                Run("tap " + button);
-                var screen = Run("wait 1");
-                Assert.Contains("[button] X", screen);
-                Assert.Contains("[button] Previous", screen);
-                Run("tap X");
-                Assert.DoesNotContain("[button] Previous", Run("wait 1"));
+                TapUntil(button, title);
+                Assert.Contains("[button] Previous", Until("wait 0", title));
+                Until("tap X", "[button] Previous", false);
             }
         }
 
         [Fact]
-        public async Task EmptyAdFreeTimeReportsElapsed()
+        public void FirstVisitTutorialOpensOnceUntilHintsAreReset()
+        {
+            Start();
+            const string Tutorial = "Practise with the metronome to unlock achievements.";
+            Until("tap [menu]", "Ad-free time remaining");
+            Until("tap Achievements", Tutorial);
+            Until("tap X", "[dialog] Are you sure?");
+            Until("tap Yes", Tutorial, false);
+            Until("back", "[page] Metronome");
+
+            Until("tap [menu]", "Ad-free time remaining");
+            Until("tap Achievements", "[row] Preparation");
+            Run("wait 1");
+            Assert.DoesNotContain(Tutorial, Run("wait 0"));
+            Until("back", "[page] Metronome");
+
+            Until("tap [menu]", "Ad-free time remaining");
+            Until("tap Settings", "Miscellaneous");
+            Until("tap Miscellaneous", "Reset all hints");
+            Until("tap Reset all hints", "[dialog] Success");
+            Until("tap Ok", "[dialog] Success", false);
+            Until("back", "[page] Settings");
+            Until("back", "[page] Metronome");
+            Until("tap [menu]", "Ad-free time remaining");
+            Until("tap Achievements", Tutorial);
+        }
+
+        [Fact]
+        public void EmptyAdFreeTimeReportsElapsed()
         {
             Start(2);
             var manager = new OfflineModeTimeManager();
@@ -178,11 +195,10 @@ namespace Welrazo.Tests
             manager.OnOfflineTimeElapsed += (s, e) => elapsed++;
 
             manager.StartTimer(false);
-            await Task.Delay(3500);
+            Until(() => elapsed >= 1);
             manager.StopTimer();
 
             Assert.Equal(0, StaticValues.Settings.RemainingOfflineTimeSeconds);
-            Assert.True(elapsed >= 1);
         }
 
         [Fact]
@@ -202,8 +218,11 @@ namespace Welrazo.Tests
             Assert.Equal(LicenseKind.WelrazoPremiumPro, licenseManager.GetCurrentLicenseKind());
             Assert.True(licenseManager.GetCurrentLicenseLimits().HasFeature(ProductFeatures.AdsTurnedOff));
 
+            Assert.False(licenseManager.IsWelrazoPremiumLicenseAboutToEnd());
+
             licenseManager.UpdateCurrentLicenseStatusDetails(new InAppBillingPurchase[0]);
             Assert.Equal(LicenseKind.Free, licenseManager.GetCurrentLicenseKind());
+            Assert.True(licenseManager.IsWelrazoPremiumLicenseAboutToEnd());
         }
     }
 }

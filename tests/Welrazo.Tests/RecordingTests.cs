@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using AndroidHost;
 using Welrazo.Helpers;
 using Welrazo.ViewModels.Settings;
 using Xunit;
+using static Welrazo.Tests.HostSteps;
 
 namespace Welrazo.Tests
 {
@@ -15,13 +17,6 @@ namespace Welrazo.Tests
     [Collection(nameof(StartTests))]
     public class RecordingTests
     {
-        private static string Run(string command)
-        {
-            Program.Execute(command);
-            Program.Settle();
-            return Program.RunOnMainLoop(() => PagePrinter.Read().Text);
-        }
-
         // One data folder for the class: a start on a new folder pauses the last app on it.
         private static readonly string Data = Path.Combine(Path.GetTempPath(), "welrazo-rec-" + Guid.NewGuid().ToString("N"));
 
@@ -29,16 +24,14 @@ namespace Welrazo.Tests
         {
             var data = Data;
             var isNew = !Directory.Exists(data);
-            Program.Start(data, null);
-            Program.Settle();
+            StartOn(data);
             if (isNew)
             {
                 // The app's schema is made once per process; a new data folder needs it too, and
                 // the next start then scans the cameras into it.
                 new Welrazo.Database.DatabaseManager();
                 StaticValues.Settings.IsDeviceCameraSetupScanned = false;
-                Program.Start(data, null);
-                Program.Settle();
+                StartOn(data);
             }
             return data;
         }
@@ -49,13 +42,32 @@ namespace Welrazo.Tests
             return Directory.Exists(path) ? Directory.GetFiles(path).Select(Path.GetFileName).ToArray() : new string[0];
         }
 
+        /// <summary>
+        /// Starts the metronome on the practice page and records for two seconds; returns the
+        /// new file's name.
+        /// </summary>
+        private static string Record(string data, string folder)
+        {
+            var before = Files(data, folder);
+            Until("tap Practice mode", "[page] Practice mode");
+            if (!Shows("ic_stop_big.png"))
+            {
+                Until("tap ic_play_big.png", "ic_stop_big.png");
+            }
+            Run("tap button_record_overlay.png");
+            Until(() => Files(data, folder).Length == before.Length + 1);
+            Run("wait 2");
+            Run("tap button_record_overlay.png");
+            return Files(data, folder).Except(before).Single();
+        }
+
         [Fact]
         public void SettingsShowTheScannedCameraWithItsBestSizeChosenAndStoreAChange()
         {
             Start();
             var tab = Program.RunOnMainLoop(() => new RecordingBasicSettingsTabViewModel());
             Program.RunOnMainLoop(() => { tab.OnViewPageAppeared(); return true; });
-            Run("wait 1");
+            Until(() => Program.RunOnMainLoop(() => tab.SelectedRecordingSettings != null));
 
             Assert.Equal("Back camera #1", tab.DeviceCameras.Single().ToString());
             Assert.Contains("1280 x 720 (30 FPS)", tab.PossibleRecordingSettings.Select(p => p.ToString()));
@@ -76,28 +88,18 @@ namespace Welrazo.Tests
             var audios = Files(data, "Music").Length;
             StaticValues.Settings.IsRecordingAudioOnly = false;
             StaticValues.Settings.IsRecordingEnabled = true;
-            Run("tap Practice mode");
-            Run("wait 1");
-            Run("tap ic_play_big.png");
-            Run("tap button_record_overlay.png");
-            Run("wait 2");
-            Run("tap button_record_overlay.png");
 
-            Assert.Equal(videos + 1, Files(data, "DCIM").Length);
-            Assert.Contains(Files(data, "DCIM"), f => System.Text.RegularExpressions.Regex.IsMatch(f, @"^Welrazo_Welrazo_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d\.mp4$"));
+            var video = Record(data, "DCIM");
+            Assert.Matches(@"^Welrazo_Welrazo_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d\.mp4$", video);
 
             StaticValues.Settings.IsRecordingAudioOnly = true;
-            Run("tap [menu]");
-            Run("wait 1");
+            Until("tap [menu]", "Camera:");
             Run("tap Camera:");
-            Run("wait 1");
-            Run("tap button_record_overlay.png");
-            Run("wait 1");
-            Run("tap button_record_overlay.png");
+            var audio = Record(data, "Music");
             Run("tap ic_stop_big.png");
 
+            Assert.EndsWith(".aac", audio);
             Assert.Equal(audios + 1, Files(data, "Music").Length);
-            Assert.All(Files(data, "Music"), f => Assert.EndsWith(".aac", f));
             Assert.Equal(videos + 1, Files(data, "DCIM").Length);
         }
 
@@ -105,47 +107,33 @@ namespace Welrazo.Tests
         public void RecordingsListPlaysSharesAndDeletesOnlyAfterYes()
         {
             var data = Start();
-            var folder = Path.Combine(data, "external", "DCIM", "Welrazo");
-            foreach (var media in new[] { folder, Path.Combine(data, "external", "Music", "Welrazo") }.Where(Directory.Exists))
+            foreach (var media in new[] { "DCIM", "Music" }.Select(f => Path.Combine(data, "external", f, "Welrazo")).Where(Directory.Exists))
             {
                 Directory.Delete(media, true);
             }
-            Directory.CreateDirectory(folder);
-            File.WriteAllBytes(Path.Combine(folder, "Welrazo_Take_2024-03-05_14-07-09.mp4"), new byte[0]);
+            StaticValues.Settings.IsRecordingAudioOnly = true;
+            StaticValues.Settings.IsRecordingEnabled = true;
+            var take = Record(data, "Music");
+            Run("tap ic_stop_big.png");
 
-            Run("tap [menu]");
-            Run("wait 1");
-            Run("tap Recordings");
-            Assert.Contains("[row] Welrazo_Take_2024-03-05_14-07-09.mp4", Run("wait 1"));
+            Until("tap [menu]", "Recordings");
+            Until("tap Recordings", "[row] " + take);
+            Until("tap " + take, "[view] MediaPlayerView");
+            Run("tap MediaPlayerView");
+            // The player shows the take's length (two seconds and more) from the recorded file.
+            Until(() => Regex.IsMatch(Screen(), @"\b00:0[2-9]\b"));
+            Assert.Contains("[button] ic_delete.png", Run("wait 0"));
+            Until("back", "[row] " + take);
 
-            Run("tap Welrazo_Take");
-            Run("wait 1");
-            var player = Run("tap MediaPlayerView");
-            Assert.Contains("00:00", player);
-            Assert.Contains("[button] ic_delete.png", player);
-            Run("back");
-            Run("wait 1");
+            Assert.Contains("type=audio/aac", Run("tap Share"));
 
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                Run("tap Share");
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("type=video/mp4", output.ToString());
-
-            var take = Path.Combine(folder, "Welrazo_Take_2024-03-05_14-07-09.mp4");
+            var file = Path.Combine(data, "external", "Music", "Welrazo", take);
             Run("tap Remove");
             Run("tap No");
-            Assert.True(File.Exists(take));
+            Assert.True(File.Exists(file));
             Run("tap Remove");
-            Assert.DoesNotContain("[row] Welrazo_Take", Run("tap Yes"));
-            Assert.False(File.Exists(take));
+            Until("tap Yes", "[row] " + take, false);
+            Assert.False(File.Exists(file));
         }
     }
 }

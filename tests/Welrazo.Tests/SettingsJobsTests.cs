@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Android.StandIn;
 using AndroidHost;
 using Welrazo.ApplicationPages;
@@ -11,6 +10,7 @@ using Welrazo.ViewModels;
 using Welrazo.ViewModels.Settings;
 using Xamarin.Forms;
 using Xunit;
+using static Welrazo.Tests.HostSteps;
 
 namespace Welrazo.Tests
 {
@@ -23,7 +23,7 @@ namespace Welrazo.Tests
         [Fact]
         public void QuickTogglesSetVolumeAndBalanceAndAPickedSoundSurvivesRestart()
         {
-            var data = Start();
+            var data = StartOnProcessFolder();
             Do("tap [menu]", "tap Settings", "tap Sounds", "tap Woodblock 01", "back", "tap Quick settings");
             TapUntil("Quick volume change", "Quick volume change: on");
             TapUntil("Quick balance change", "Quick balance change: on");
@@ -35,8 +35,7 @@ namespace Welrazo.Tests
             Assert.InRange(left, 8000, 8400); // the click's full-volume peak is 16384
             Assert.Equal(0, right);
 
-            Program.Start(data, null);
-            Program.Settle();
+            StartOn(data);
             Do("tap [menu]", "tap Settings", "tap Sounds");
             var sounds = Program.RunOnMainLoop(() => (MetronomeSoundSettingsViewModel)Top().BindingContext);
             Assert.Equal("Woodblock 01", sounds.PredefinedSounds.Single(s => s.IsSelected).SoundKey);
@@ -46,9 +45,11 @@ namespace Welrazo.Tests
         [Fact]
         public void BoundKeyStartsMetronomeAndFreeLicenceShowsTheGate()
         {
-            var data = Start();
-            Do("tap [menu]", "tap Settings", "tap Hardware keyboard", "tap Start/stop metronome", "key DpadUp", "back", "back", "wait 0.3", "key DpadUp");
-            Assert.Contains("ic_stop_big.png", Screen());
+            var data = StartOnProcessFolder();
+            Do("tap [menu]", "tap Settings", "tap Hardware keyboard", "tap Start/stop metronome", "key DpadUp", "back", "back");
+            Until("wait 0", "[page] Metronome");
+            Do("key DpadUp");
+            Until("wait 0", "ic_stop_big.png");
             Do("key DpadUp");
 
             OnFreeLicence(data, () =>
@@ -64,7 +65,7 @@ namespace Welrazo.Tests
         [Fact]
         public void SpeechTestIsSpokenAndFreeLicenceDisablesSpeechSettings()
         {
-            var data = Start();
+            var data = StartOnProcessFolder();
             var spoken = Printed(() => Do("tap [menu]", "tap Settings", "tap Speech synthesis", "tap Test speech synthesis"));
             Assert.Contains("[speech] This is a speech synthesis test.", spoken);
 
@@ -80,13 +81,12 @@ namespace Welrazo.Tests
         [Fact]
         public void LanguageAsksForRestartAndIsAppliedAfterIt()
         {
-            var data = Start();
+            var data = StartOnProcessFolder();
             Do("tap [menu]", "tap Settings", "tap Miscellaneous", "tap Language", "tap Polski");
             Assert.Contains("[dialog] Restart required", Screen());
             Do("tap No");
 
-            Program.Start(data, null);
-            Program.Settle();
+            StartOn(data);
             Assert.Equal("pl-PL", Strings.AppResources.Culture.Name);
             Do("tap [menu]", "tap Settings", "tap Miscellaneous", "tap Language", "tap English", "tap No");
         }
@@ -94,7 +94,7 @@ namespace Welrazo.Tests
         [Fact]
         public void SettingsPageVolumeAndBalanceApplyToTheTestBar()
         {
-            Start();
+            StartOnProcessFolder();
             Do("tap [menu]", "tap Settings", "tap Volume and balance");
             Program.RunOnMainLoop(() =>
             {
@@ -110,10 +110,17 @@ namespace Welrazo.Tests
         [Fact]
         public void RebindingAKeyMovesItToTheNewActionOnly()
         {
-            Start();
-            Do("tap [menu]", "wait 0.5", "tap Settings", "wait 0.5", "tap Hardware keyboard", "wait 0.5", "tap Start/stop metronome", "key DpadUp", "tap Tap tempo", "key DpadUp");
-            Assert.Contains("Start/stop metronome | None", Screen());
-            Do("back", "back", "wait 0.3", "key DpadUp", "wait 0.3", "key DpadUp");
+            StartOnProcessFolder();
+            Do("tap [menu]");
+            Until("wait 0", "Settings");
+            Do("tap Settings");
+            Until("wait 0", "Hardware keyboard");
+            Do("tap Hardware keyboard");
+            Until("wait 0", "Start/stop metronome");
+            Do("tap Start/stop metronome", "key DpadUp", "tap Tap tempo", "key DpadUp");
+            Until("wait 0", "Start/stop metronome | None");
+            Do("back", "back");
+            Do("wait 0.3", "key DpadUp", "wait 0.3", "key DpadUp");
             Assert.Contains("ic_play_big.png", Screen());
             Assert.InRange(Program.RunOnMainLoop(() => ((Page)((MetronomeTabsPage)((MainPage)Application.Current.MainPage).CurrentPage).CurrentTab).BindingContext as MetronomePageViewModel).Tempo, 170, 210);
         }
@@ -121,7 +128,7 @@ namespace Welrazo.Tests
         [Fact]
         public void ReminderIsScheduledWhenMainPageGoesAndCancelledWhenDisabled()
         {
-            Start();
+            StartOnProcessFolder();
             Do("tap [menu]", "tap Settings", "tap Miscellaneous");
             TapUntil("Practice reminder", "Practice reminder: on");
             var mainPage = Program.RunOnMainLoop(() => (IPageController)Application.Current.MainPage);
@@ -135,21 +142,11 @@ namespace Welrazo.Tests
 
             // The reminder as it fires: the same alarm, due at once.
             Program.RunOnMainLoop(() => { DependencyResolver.GetPracticeReminder().ScheduleNotification(0, Strings.AppResources.PracticeReminderNotificationTitle, ""); return true; });
-            Do("wait 0.3");
-            Assert.Contains("[notification 0] Practice reminder: ", Screen());
+            Until("wait 0", "[notification 0] Practice reminder: ");
             lock (Host.ShownNotifications)
             {
                 Host.ShownNotifications.Remove(0);
             }
-        }
-
-        // The stand-in keeps the preferences and database of the process's first data folder.
-        private static string Start()
-        {
-            var data = Application.Current != null ? Host.DataFolder : Path.Combine(Path.GetTempPath(), "welrazo-settings-" + Guid.NewGuid().ToString("N"));
-            Program.Start(data, null);
-            Program.Settle();
-            return data;
         }
 
         // On the free licence: no ad-free (trial) time left; restored afterwards.
@@ -159,8 +156,7 @@ namespace Welrazo.Tests
             StaticValues.Settings.RemainingOfflineTimeSeconds = 0;
             try
             {
-                Program.Start(data, null);
-                Program.Settle();
+                StartOn(data);
                 test();
             }
             finally
@@ -172,57 +168,28 @@ namespace Welrazo.Tests
             }
         }
 
-        private static void TapUntil(string text, string shown)
-        {
-            for (var i = 0; i < 4 && !Screen().Contains(shown); i++)
-            {
-                Do("tap " + text);
-            }
-        }
-
-        private static void Do(params string[] lines)
-        {
-            foreach (var line in lines)
-            {
-                Program.Execute(line);
-                Program.Settle();
-            }
-        }
-
-        private static string Screen() => Printed(() => Program.RunOnMainLoop(PagePrinter.Print));
-
         private static Page Top() => ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation.NavigationStack.Last();
-
-        private static string Printed(Action action)
-        {
-            var output = Console.Out;
-            var printed = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(printed));
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(output);
-            }
-            return printed.ToString();
-        }
 
         // Plays, stops, and gives each channel's peak in the WAV written; then back to full centred volume.
         private static (int Left, int Right) Peaks(string start, string stop)
         {
+            long Written()
+            {
+                lock (Host.AudioTrackFiles)
+                {
+                    return Host.AudioTrackFiles.Sum(f => new FileInfo(f).Length);
+                }
+            }
+            var before = Written();
             Do(start);
-            Thread.Sleep(1500);
+            // Until a second of stereo 16-bit output more is written.
+            Until(() => Written() - before >= 176400);
             Do(stop);
             string file;
             lock (Host.AudioTrackFiles)
             {
                 file = Host.AudioTrackFiles.Last(f => new FileInfo(f).Length > 44);
             }
-            StaticValues.Settings.MetronomeSoundVolumePercent = 100;
-            StaticValues.Settings.MetronomeSoundBalance = Enums.MetronomeSoundBalance.Center;
-            StaticValues.IsMetronomeSoundSetDirty = true;
             var wav = File.ReadAllBytes(file);
             int left = 0, right = 0;
             for (var i = 44; i + 3 < wav.Length; i += 4)
@@ -230,6 +197,9 @@ namespace Welrazo.Tests
                 left = Math.Max(left, Math.Abs((int)BitConverter.ToInt16(wav, i)));
                 right = Math.Max(right, Math.Abs((int)BitConverter.ToInt16(wav, i + 2)));
             }
+            StaticValues.Settings.MetronomeSoundVolumePercent = 100;
+            StaticValues.Settings.MetronomeSoundBalance = Enums.MetronomeSoundBalance.Center;
+            StaticValues.IsMetronomeSoundSetDirty = true;
             return (left, right);
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using AndroidHost;
@@ -7,6 +6,7 @@ using Welrazo.ApplicationPages.Metronomes;
 using Welrazo.Helpers;
 using Xamarin.Forms;
 using Xunit;
+using static Welrazo.Tests.HostSteps;
 
 namespace Welrazo.Tests
 {
@@ -24,12 +24,9 @@ namespace Welrazo.Tests
         [Fact]
         public void FirstStartShowsSimpleMetronomeAndWritesSamplePlaylistsOnce()
         {
-            var dataFolder = Path.Combine(Path.GetTempPath(), "welrazo-start-" + Guid.NewGuid().ToString("N"));
+            var dataFolder = StartOnFreshFolder();
 
-            Program.Start(dataFolder, null);
-            Program.Settle();
-
-            var screen = Program.RunOnMainLoop(() => PagePrinter.Read().Text);
+            var screen = Screen();
             Assert.Contains("[menu] Welrazo", screen);
             Assert.Contains("[button] Playlists", screen);
             var tabs = Program.RunOnMainLoop(() => ((MainPage)Application.Current.MainPage).CurrentPage as MetronomeTabsPage);
@@ -38,10 +35,9 @@ namespace Welrazo.Tests
             Assert.Equal(2, firstPlaylists.Count);
             Assert.True(File.Exists(Path.Combine(dataFolder, "Documents", "ctpdb.sqlite")));
 
-            Program.Start(dataFolder, null);
-            Program.Settle();
+            StartOn(dataFolder);
 
-            Assert.Contains("[button] Playlists", Program.RunOnMainLoop(() => PagePrinter.Read().Text));
+            Assert.Contains("[button] Playlists", Screen());
             Assert.Equal(firstPlaylists, Program.RunOnMainLoop(() => StaticValues.Database.SelectPlaylists().Select(p => p.Name).ToList()));
         }
     }

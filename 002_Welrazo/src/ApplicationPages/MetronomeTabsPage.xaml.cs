@@ -20,6 +20,7 @@ using ApiClient;
 using ApiClient.DTO.Enums;
 using ApiClient.DTO.PromoCodes;
 using Welrazo.Enums;
+using Welrazo.Models;
 using Welrazo.RestAds.Providers;
 using Welrazo.WelrazoCloud.Models;
 
@@ -414,13 +415,23 @@ namespace Welrazo.ApplicationPages
         }
 
         /// <summary>
-        /// A playlist file is imported as the playlists tab's own import does.
+        /// A metronome file opens the simple metronome's import dialog to choose its playlist; a
+        /// playlist file is imported as the playlists tab's own import does.
         /// </summary>
         private async Task OpenLaunchFileImport(byte[] fileData)
         {
             if (fileData == null)
             {
                 await DialogHelpers.ShowSimpleMessageDialog(AppResources.Error, AppResources.ErrorWhileImportingPlaylist);
+                return;
+            }
+
+            var exportedMetronome = StaticHelpers.DeserializeObject<ExportMetronomeModel>(
+                DependencyResolver.LocalGetAesManager().Decrypt(fileData), m => m.MetronomeSequences != null);
+            if (exportedMetronome != null)
+            {
+                SwitchToTab(0);//Simple Metronome
+                await _simpleMetronomePage.ShowImportQuickSaveMetronomeDialog(exportedMetronome);
                 return;
             }
 
@@ -512,6 +523,8 @@ namespace Welrazo.ApplicationPages
             {
                 case PromoCodeRewardType.AdFreeTime:
                     StaticValues.Settings.RemainingOfflineTimeSeconds += promoCode.Value;
+                    // The running ad-free timer takes the new time, or it would write its own over it.
+                    MessagingCenter.Send(_simpleMetronomePage, MessagingCenterMessageNames.OnAdFreeTimeGranted);
                     break;
                 case PromoCodeRewardType.WelrazoPoints:
                     DependencyResolver.LocalGetWelrazoPointsManager().AddWelrazoPoints(promoCode.Value);

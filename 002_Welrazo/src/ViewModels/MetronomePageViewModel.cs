@@ -567,18 +567,7 @@ namespace Welrazo.ViewModels
                     return;
                 }
                 _speechEngine.SetLocale(AppResources.Culture?.Name ?? "en-US");
-                switch (StaticValues.Settings.MetronomeSoundBalance)
-                {
-                    case MetronomeSoundBalance.Left:
-                        _speechEngine.Pan = -1;
-                        break;
-                    case MetronomeSoundBalance.Right:
-                        _speechEngine.Pan = 1;
-                        break;
-                    default:
-                        _speechEngine.Pan = 0;
-                        break;
-                }
+                _speechEngine.PanAsMetronome(StaticValues.Settings.MetronomeSoundBalance);
                 _speechEngine.Volume = StaticValues.Settings.SpeechSynthesisVolumePercent;
                 _speechEngine.Initialize();
             }

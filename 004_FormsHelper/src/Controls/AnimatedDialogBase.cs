@@ -24,7 +24,8 @@ namespace FormsHelper.Controls
 
 		public AnimatedDialogBase(HideDirection hideDirection = HideDirection.Right)
 		{
-			_hideDirection = hideDirection;
+			// A random direction is drawn once, so the dialog opens and hides along the same edge.
+			_hideDirection = hideDirection == HideDirection.Random ? (HideDirection)new Random().Next((int)HideDirection.Down + 1) : hideDirection;
 
 			SetBaseTranslation();
 
@@ -48,6 +49,8 @@ namespace FormsHelper.Controls
 				case HideDirection.Down:
 				case HideDirection.Bottom:
 				case HideDirection.DownToUp:
+				case HideDirection.Y:
+				case HideDirection.None:
 					TranslationY = Height + LayoutHideMargin;
 					break;
 			}
@@ -127,6 +130,8 @@ namespace FormsHelper.Controls
 				case HideDirection.Down:
 				case HideDirection.Bottom:
 				case HideDirection.DownToUp:
+				case HideDirection.Y:
+				case HideDirection.None:
 					await this.TranslateTo(0, Height + LayoutHideMargin, animationLength, easing ?? Easing.CubicInOut);
 					break;
 			}

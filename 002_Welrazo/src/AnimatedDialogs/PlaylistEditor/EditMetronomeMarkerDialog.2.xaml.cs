@@ -116,19 +116,7 @@ namespace Welrazo.AnimatedDialogs.PlaylistEditor
             _speechEngine = DependencyResolver.GetSpeechEngine();
             _speechEngine.SetLocale(AppResources.Culture.Name);
 
-            // Pan follows the metronome's balance: -1 left, 1 right, 0 for anything else.
-            switch (StaticValues.Settings.MetronomeSoundBalance)
-            {
-                case MetronomeSoundBalance.Left:
-                    _speechEngine.Pan = -1;
-                    break;
-                case MetronomeSoundBalance.Right:
-                    _speechEngine.Pan = 1;
-                    break;
-                default:
-                    _speechEngine.Pan = 0;
-                    break;
-            }
+            _speechEngine.PanAsMetronome(StaticValues.Settings.MetronomeSoundBalance);
 
             _speechEngine.Initialize();
         }

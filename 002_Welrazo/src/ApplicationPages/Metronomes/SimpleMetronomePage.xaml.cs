@@ -382,10 +382,23 @@ namespace Welrazo.ApplicationPages.Metronomes
 
         private async void BarQuickSave_Clicked(object sender, EventArgs e)
         {
+            await ShowImportQuickSaveMetronomeDialog(null);
+        }
+
+        /// <summary>
+        /// Opens the dialog to quick-save the current settings (null) or to import the metronome
+        /// of a file into a chosen playlist.
+        /// </summary>
+        public async Task ShowImportQuickSaveMetronomeDialog(ExportMetronomeModel importedMetronome)
+        {
+            // A file given at launch can come before the controls that appearing builds in the
+            // background; the dialog is built here then (InstantineQuickSaveDialog builds only once).
+            InstantineQuickSaveDialog();
             if (_importQuickSaveMetronomeDialog != null)
             {
                 BoundViewModel.StopMetronomeIfWorking();
                 _importQuickSaveMetronomeViewModel.RefreshPlaylists();
+                _importQuickSaveMetronomeViewModel.ImportedMetronome = importedMetronome;
                 await _importQuickSaveMetronomeDialog.OpenDialog(300);
             }
         }

@@ -13,9 +13,10 @@ using Xamarin.Forms;
 namespace Welrazo.ViewModels.FileImportExport
 {
     /// <summary>
-    /// Binding context of ImportQuickSaveMetronomeDialog when the simple metronome is quick-saved:
+    /// Binding context of ImportQuickSaveMetronomeDialog. When the simple metronome is quick-saved
     /// the user picks a playlist (or creates one), names the metronome, and the current tempo,
-    /// meter and beat pattern are stored as one endless sequence.
+    /// meter and beat pattern are stored as one endless sequence; when a metronome file is
+    /// imported, only the playlist is picked and the file's metronome is stored.
     /// </summary>
     public class ImportQuickSaveMetronomeViewModel : ViewModelBase
     {
@@ -23,10 +24,26 @@ namespace Welrazo.ViewModels.FileImportExport
         private readonly INavigation _navigation;
         private ImportQuickSaveMetronomePlaylistModel _selectedPlaylist;
         private string _metronomeName;
+        private ExportMetronomeModel _importedMetronome;
 
-        public string DialogTitle => AppResources.QuickSaveMetronome;
+        public string DialogTitle => IsQuickSavingMetronome ? AppResources.QuickSaveMetronome : AppResources.ImportMetronome;
 
-        public bool IsQuickSavingMetronome => true;
+        public bool IsQuickSavingMetronome => _importedMetronome == null;
+
+        /// <summary>
+        /// The metronome of an imported file; null when quick-saving.
+        /// </summary>
+        public ExportMetronomeModel ImportedMetronome
+        {
+            get => _importedMetronome;
+            set
+            {
+                _importedMetronome = value;
+                OnPropertyChanged(nameof(DialogTitle));
+                OnPropertyChanged(nameof(IsQuickSavingMetronome));
+                OnFormChanged();
+            }
+        }
 
         public ObservableCollection<ImportQuickSaveMetronomePlaylistModel> Playlists { get; }
 
@@ -43,7 +60,7 @@ namespace Welrazo.ViewModels.FileImportExport
             }
         }
 
-        public bool IsFormCorrect => _selectedPlaylist != null && !string.IsNullOrWhiteSpace(_metronomeName);
+        public bool IsFormCorrect => _selectedPlaylist != null && (!IsQuickSavingMetronome || !string.IsNullOrWhiteSpace(_metronomeName));
 
         public double OkButtonOpacity => IsFormCorrect ? 1.0 : 0.5;
 
@@ -141,11 +158,10 @@ namespace Welrazo.ViewModels.FileImportExport
             }
 
             var playlist = _selectedPlaylist.Playlist;
-            var metronome = new MetronomeModel
+            var metronome = IsQuickSavingMetronome ? new MetronomeModel
             {
                 Name = _metronomeName.Trim(),
                 SequenceCount = 1,
-                PositionOnPlaylist = playlist.TrackCount,
                 MetronomeSequences = new List<MetronomeSequenceModel>
                 {
                     new MetronomeSequenceModel
@@ -158,7 +174,8 @@ namespace Welrazo.ViewModels.FileImportExport
                         LoopCount = CrossPlatformConstants.InfiniteLoopsCodeValue,
                     },
                 },
-            };
+            } : PlaylistsViewModel.CreateMetronomeModel(_importedMetronome);
+            metronome.PositionOnPlaylist = playlist.TrackCount;
 
             StaticValues.Database.InsertMetronomeToPlaylist(metronome, playlist);
             playlist.TrackCount++;

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Welrazo.Enums;
 using Welrazo.Helpers;
@@ -54,71 +55,43 @@ namespace Welrazo.ViewModels.PlaylistEditing
         public int BarNumber
         {
             get => _barNumber;
-            set
-            {
-                _barNumber = value;
-                OnPropertyChanged(nameof(BarNumber));
-            }
+            set => StoreAndNotify(() => _barNumber = value);
         }
 
         public int Tempo
         {
             get => Sequence.Tempo;
-            set
-            {
-                Sequence.Tempo = value;
-                OnPropertyChanged(nameof(Tempo));
-            }
+            set => StoreAndNotify(() => Sequence.Tempo = value);
         }
 
         public int MeterNumerator
         {
             get => Sequence.MeterNumerator;
-            set
-            {
-                Sequence.MeterNumerator = value;
-                OnPropertyChanged(nameof(MeterNumerator));
-            }
+            set => StoreAndNotify(() => Sequence.MeterNumerator = value);
         }
 
         public int MeterDenominator
         {
             get => Sequence.MeterDenominator;
-            set
-            {
-                Sequence.MeterDenominator = value;
-                OnPropertyChanged(nameof(MeterDenominator));
-            }
+            set => StoreAndNotify(() => Sequence.MeterDenominator = value);
         }
 
         public string BeatPattern
         {
             get => Sequence.BeatPattern;
-            set
-            {
-                Sequence.BeatPattern = value;
-                OnPropertyChanged(nameof(BeatPattern));
-            }
+            set => StoreAndNotify(() => Sequence.BeatPattern = value);
         }
 
         public int LoopCount
         {
             get => Sequence.LoopCount;
-            set
-            {
-                Sequence.LoopCount = value;
-                OnPropertyChanged(nameof(LoopCount));
-            }
+            set => StoreAndNotify(() => Sequence.LoopCount = value);
         }
 
         public string MarkerName
         {
             get => Marker.Name;
-            set
-            {
-                Marker.Name = value;
-                OnPropertyChanged(nameof(MarkerName));
-            }
+            set => StoreAndNotify(() => Marker.Name = value);
         }
 
         /// <summary>
@@ -127,31 +100,19 @@ namespace Welrazo.ViewModels.PlaylistEditing
         public int MarkerPosition
         {
             get => Marker.BarNumber;
-            set
-            {
-                Marker.BarNumber = value;
-                OnPropertyChanged(nameof(MarkerPosition));
-            }
+            set => StoreAndNotify(() => Marker.BarNumber = value);
         }
 
         public int TrackLength
         {
             get => _trackLength;
-            set
-            {
-                _trackLength = value;
-                OnPropertyChanged(nameof(TrackLength));
-            }
+            set => StoreAndNotify(() => _trackLength = value);
         }
 
         public int TrackPosition
         {
             get => _trackPosition;
-            set
-            {
-                _trackPosition = value;
-                OnPropertyChanged(nameof(TrackPosition));
-            }
+            set => StoreAndNotify(() => _trackPosition = value);
         }
 
         public ICommand DeleteCommand { get; }
@@ -199,6 +160,15 @@ namespace Welrazo.ViewModels.PlaylistEditing
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// Stores a property's value, then tells the bindings the property changed.
+        /// </summary>
+        private void StoreAndNotify(Action store, [CallerMemberName] string propertyName = null)
+        {
+            store();
+            OnPropertyChanged(propertyName);
+        }
 
         /// <summary>
         /// A marker copy detached from the stored marker, so the dialog's edits touch nothing until

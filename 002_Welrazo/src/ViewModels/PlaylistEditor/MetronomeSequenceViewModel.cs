@@ -10,7 +10,7 @@ namespace Welrazo.ViewModels.PlaylistEditor
     /// One sequence row of a metronome in the playlist editor, and the edited copy the sequence
     /// dialog binds. Values are held here and written to the model only by ApplyTo.
     /// </summary>
-    public class MetronomeSequenceViewModel : ViewModelBase
+    public class MetronomeSequenceViewModel : MetronomeSequenceValuesViewModel
     {
         /// <summary>
         /// Loop counts above this value read as infinite; infinite is stored as
@@ -18,112 +18,11 @@ namespace Welrazo.ViewModels.PlaylistEditor
         /// </summary>
         private const int InfiniteLoopCountThreshold = 999;
 
-        #region Fields
-
-        private int _barNumber;
-        private int _tempo;
-        private int _meterNumerator;
-        private int _meterDenominator;
-        private string _beatPattern;
-        private int _loopCount;
-        private bool _isInfinite;
-
-        #endregion
-
         #region Properties
 
         public MetronomeSequenceModel Sequence { get; }
 
         public MetronomeModel SourceMetronome { get; }
-
-        public int BarNumber
-        {
-            get => _barNumber;
-            set
-            {
-                _barNumber = value;
-                OnPropertyChanged(nameof(BarNumber));
-                OnPropertyChanged(nameof(RepeatUntil));
-            }
-        }
-
-        public int Tempo
-        {
-            get => _tempo;
-            set
-            {
-                _tempo = value;
-                OnPropertyChanged(nameof(Tempo));
-            }
-        }
-
-        public int MeterNumerator
-        {
-            get => _meterNumerator;
-            set
-            {
-                _meterNumerator = value;
-                OnPropertyChanged(nameof(MeterNumerator));
-            }
-        }
-
-        public int MeterDenominator
-        {
-            get => _meterDenominator;
-            set
-            {
-                _meterDenominator = value;
-                OnPropertyChanged(nameof(MeterDenominator));
-            }
-        }
-
-        public string BeatPattern
-        {
-            get => _beatPattern;
-            set
-            {
-                _beatPattern = value;
-                OnPropertyChanged(nameof(BeatPattern));
-            }
-        }
-
-        public int LoopCount
-        {
-            get => _loopCount;
-            set
-            {
-                _loopCount = value;
-                OnPropertyChanged(nameof(LoopCount));
-                OnPropertyChanged(nameof(RepeatUntil));
-            }
-        }
-
-        /// <summary>
-        /// The bar this sequence repeats until, one past its last bar: BarNumber 5 with 3 loops
-        /// gives 8. Setting it changes the loop count.
-        /// </summary>
-        public int RepeatUntil
-        {
-            get => BarNumber + LoopCount;
-            set => LoopCount = value - BarNumber;
-        }
-
-        public bool IsInfinite
-        {
-            get => _isInfinite;
-            set
-            {
-                _isInfinite = value;
-                OnPropertyChanged(nameof(IsInfinite));
-                OnPropertyChanged(nameof(RepeatUntilFontColor));
-            }
-        }
-
-        /// <summary>
-        /// The loop fields are dimmed while the sequence loops forever.
-        /// </summary>
-        public Color RepeatUntilFontColor =>
-            (Color)Application.Current.Resources[IsInfinite ? "SecondaryText" : "FontWhite"];
 
         public ICommand DeleteCommand { get; }
 
@@ -136,13 +35,13 @@ namespace Welrazo.ViewModels.PlaylistEditor
             Sequence = sequence;
             SourceMetronome = sourceMetronome;
 
-            _barNumber = barNumber;
-            _tempo = sequence.Tempo;
-            _meterNumerator = sequence.MeterNumerator;
-            _meterDenominator = sequence.MeterDenominator;
-            _beatPattern = sequence.BeatPattern;
-            _loopCount = sequence.LoopCount;
-            _isInfinite = sequence.LoopCount > InfiniteLoopCountThreshold;
+            BarNumber = barNumber;
+            Tempo = sequence.Tempo;
+            MeterNumerator = sequence.MeterNumerator;
+            MeterDenominator = sequence.MeterDenominator;
+            BeatPattern = sequence.BeatPattern;
+            LoopCount = sequence.LoopCount;
+            IsInfinite = sequence.LoopCount > InfiniteLoopCountThreshold;
 
             DeleteCommand = new DelegateCommand(Delete);
         }

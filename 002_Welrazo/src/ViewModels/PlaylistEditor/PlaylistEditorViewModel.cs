@@ -13,6 +13,7 @@ using Welrazo.Enums;
 using Welrazo.Helpers;
 using Welrazo.Licensing;
 using Welrazo.Licensing.Features;
+using Welrazo.MetronomeAudioTrack.Engine;
 using Welrazo.Models;
 using Welrazo.Strings;
 using FormsHelper.Mvvm;
@@ -443,8 +444,8 @@ namespace Welrazo.ViewModels.PlaylistEditor
 
         /// <summary>
         /// Lets the user pick an audio file and copies it into the app's audio tracks folder.
-        /// Returns an audio-track metronome named after the file, or null when nothing was picked
-        /// or the copy failed (an error is shown then).
+        /// Returns an audio-track metronome named after the file, or null when nothing was picked,
+        /// the copy failed or the file cannot be decoded (an error is shown then).
         /// </summary>
         public static async Task<MetronomeModel> PickAudioTrackMetronomeAsync()
         {
@@ -460,6 +461,13 @@ namespace Welrazo.ViewModels.PlaylistEditor
                 var audioTrackPath = Path.Combine(CrossPlatformConstants.AudioTracksPath, $"{Guid.NewGuid()}.{fileData.Extension}");
                 await localFileManager.CreateDirectoryIfNotExistsAsync(CrossPlatformConstants.AudioTracksPath);
                 await localFileManager.CopyFileAsync(fileData, audioTrackPath);
+
+                // The decoders take 44100 Hz stereo MP3 or 16-bit WAV only; a file they cannot read
+                // throws on reading, and either is reported below as a file that cannot be opened.
+                if (!DependencyResolver.LocalGetAudioTrackAudioParametersReader().ReadAudioParameters(audioTrackPath).IsSupported())
+                {
+                    throw new InvalidDataException(fileData.FileName);
+                }
 
                 return new MetronomeModel
                 {
