@@ -21,7 +21,7 @@ namespace Welrazo.Tests
 
         /// <summary>
         /// Runs the command lines, each until the main loop settles. A tap waits until its target
-        /// shows: one on a page still opening would be lost.
+        /// shows, and typing until an entry does: on a page still opening either would be lost.
         /// </summary>
         public static void Do(params string[] lines)
         {
@@ -30,6 +30,10 @@ namespace Welrazo.Tests
                 if (line.StartsWith("tap "))
                 {
                     Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Tap(line.Substring("tap ".Length))));
+                }
+                else if (line.StartsWith("type "))
+                {
+                    Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Type(line.Substring("type ".Length))));
                 }
                 else
                 {

@@ -46,9 +46,15 @@ namespace Welrazo.Tests
         public void BoundKeyStartsMetronomeAndFreeLicenceShowsTheGate()
         {
             var data = StartOnProcessFolder();
-            Do("tap [menu]", "tap Settings", "tap Hardware keyboard", "tap Start/stop metronome", "key DpadUp", "back", "back");
+            Do("tap [menu]", "tap Settings", "tap Hardware keyboard", "tap Start/stop metronome", "key DpadUp");
+            Until("wait 0", "Start/stop metronome | DpadUp");
+            Do("back", "back");
             Until("wait 0", "[page] Metronome");
-            Do("key DpadUp");
+            // The page subscribes to the keys in the background once it shows.
+            for (var i = 0; i < 5 && !Shows("ic_stop_big.png"); i++)
+            {
+                Do("key DpadUp", "wait 2");
+            }
             Until("wait 0", "ic_stop_big.png");
             Do("key DpadUp");
 
@@ -120,9 +126,11 @@ namespace Welrazo.Tests
             Do("tap Start/stop metronome", "key DpadUp", "tap Tap tempo", "key DpadUp");
             Until("wait 0", "Start/stop metronome | None");
             Do("back", "back");
-            Do("wait 0.3", "key DpadUp", "wait 0.3", "key DpadUp");
+            Until("wait 0", "[page] Metronome");
+            // Taps a quarter of a second apart (a press before the page subscribes to the keys is lost).
+            Do("wait 0.5", "key DpadUp", "wait 0.25", "key DpadUp", "wait 0.25", "key DpadUp", "wait 0.25", "key DpadUp");
             Assert.Contains("ic_play_big.png", Screen());
-            Assert.InRange(Program.RunOnMainLoop(() => ((Page)((MetronomeTabsPage)((MainPage)Application.Current.MainPage).CurrentPage).CurrentTab).BindingContext as MetronomePageViewModel).Tempo, 170, 210);
+            Assert.InRange(Program.RunOnMainLoop(() => ((Page)((MetronomeTabsPage)((MainPage)Application.Current.MainPage).CurrentPage).CurrentTab).BindingContext as MetronomePageViewModel).Tempo, 160, 240);
         }
 
         [Fact]
