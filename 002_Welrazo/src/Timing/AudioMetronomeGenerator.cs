@@ -159,12 +159,7 @@ namespace Welrazo.Timing
         {
             _speechEngine.SetLocale(AppResources.Culture.Name);
             _speechEngine.Volume = StaticValues.Settings.SpeechSynthesisVolumePercent;
-            switch (StaticValues.Settings.MetronomeSoundBalance)
-            {
-                case MetronomeSoundBalance.Left: _speechEngine.Pan = -1; break;
-                case MetronomeSoundBalance.Right: _speechEngine.Pan = 1; break;
-                default: _speechEngine.Pan = 0; break;
-            }
+            _speechEngine.PanAsMetronome(StaticValues.Settings.MetronomeSoundBalance);
 
             _speechEngine.Initialize();
         }
