@@ -33,22 +33,13 @@ namespace Welrazo.Tests
 
         static readonly Guid PromoCodeId = Guid.Parse("5d1f3c3e-8b0a-4f4e-9d55-2f7d7c1b9a01");
 
-        // The process's data folder, as StartOnProcessFolder takes it.
-        static string DataFolder => Application.Current != null ? Android.StandIn.Host.DataFolder : NewFolder();
-
         static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "welrazo-cloud-" + Guid.NewGuid().ToString("N"))).FullName;
-
-        static void StartWith(string fileOrLink)
-        {
-            Program.Start(DataFolder, fileOrLink);
-            Program.Settle();
-        }
 
         static void StartWithFile(string name, object model)
         {
             var file = Path.Combine(NewFolder(), name);
             File.WriteAllBytes(file, DependencyResolver.LocalGetAesManager().Encrypt(StaticHelpers.SerializeObject(model)));
-            StartWith(file);
+            StartOnProcessFolder(file);
         }
 
         static string Encrypted(string text) => Uri.EscapeDataString(Convert.ToBase64String(DependencyResolver.LocalGetAesManager().Encrypt(text)));
@@ -70,7 +61,7 @@ namespace Welrazo.Tests
         static async Task<WebApplication> Start(string storeFolder, string link)
         {
             WebApplication server = await Serve(storeFolder);
-            StartWith(link);
+            StartOnProcessFolder(link);
             Do("wait 1");
             return server;
         }
@@ -154,7 +145,7 @@ namespace Welrazo.Tests
                 Do("tap Ok");
             }
 
-            StartWith(PromoLink);
+            StartOnProcessFolder(PromoLink);
             Until("wait 0.1", "Please check your internet connection");
             Do("tap Ok");
         }
@@ -215,13 +206,13 @@ namespace Welrazo.Tests
         public async Task StoredLogsAreSentAtStartAndWithoutLoginTheServerAsksForTheAccount()
         {
             string store = NewFolder();
-            StartWith(null);
+            StartOnProcessFolder();
             await new InvalidOperationException("stored").LogException("CloudJobsTest");
 
             await using var server = await Start(store, null);
 
             Assert.Contains("CloudJobsTest", Store(store));
-            Assert.DoesNotContain("CloudJobsTest", File.ReadAllText(Path.Combine(DataFolder, "Documents", "exceptions.json")));
+            Assert.DoesNotContain("CloudJobsTest", File.ReadAllText(Path.Combine(Android.StandIn.Host.DataFolder, "Documents", "exceptions.json")));
             Cloud.PersistLoggedUserData(null, null);
             Assert.Equal(CloudConnectionStatus.MissingWelrazoCloudAccountOrTokenExpired, await Cloud.TryConnect());
         }
@@ -232,7 +223,7 @@ namespace Welrazo.Tests
         [Fact]
         public void BackupMappingKeepsPlaylistsMetronomesSequencesAndMarkersBothWays()
         {
-            StartWith(null);
+            StartOnProcessFolder();
             var mapper = DependencyResolver.LocalGetBidirectionalWelrazoDataToDtoMapper();
             var stored = Program.RunOnMainLoop(() => Cloud.DeepReadDatabasePlaylists());
 

@@ -120,11 +120,12 @@ namespace Welrazo.Tests
         }
 
         /// <summary>
-        /// Starts the program on the data folder and lets it settle.
+        /// Starts the program on the data folder, with the file or link when one is given, and lets
+        /// it settle.
         /// </summary>
-        public static string StartOn(string dataFolder)
+        public static string StartOn(string dataFolder, string fileOrLink = null)
         {
-            Program.Start(dataFolder, null);
+            Program.Start(dataFolder, fileOrLink);
             Program.Settle();
             return dataFolder;
         }
@@ -133,7 +134,7 @@ namespace Welrazo.Tests
         /// Starts on the process's data folder (the stand-in keeps the preferences and database of
         /// the first one), a new one on the process's first start.
         /// </summary>
-        public static string StartOnProcessFolder() => StartOn(Application.Current != null ? Host.DataFolder : NewFolder());
+        public static string StartOnProcessFolder(string fileOrLink = null) => StartOn(Application.Current != null ? Host.DataFolder : NewFolder(), fileOrLink);
 
         /// <summary>
         /// Starts on a new data folder. The app makes its schema and default settings once per

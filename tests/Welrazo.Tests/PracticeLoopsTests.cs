@@ -53,8 +53,7 @@ namespace Welrazo.Tests
         static void Restart(string link)
         {
             Until("tap Metronome", "[page] Metronome");
-            Program.Start(Data, link);
-            Program.Settle();
+            StartOn(Data, link);
         }
 
         /// <summary>
@@ -131,8 +130,7 @@ namespace Welrazo.Tests
             // A free user: no ad-free time left, so no licence discount.
             Directory.CreateDirectory(Path.Combine(Data, "shared_prefs"));
             File.WriteAllText(Path.Combine(Data, "shared_prefs", "com.welrazo_preferences.json"), "{\"RemainingOfflineTimeSeconds\":0}");
-            Program.Start(Data, null);
-            Program.Settle();
+            StartOn(Data);
 
             return server;
         }
