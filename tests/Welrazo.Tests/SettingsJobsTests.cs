@@ -50,17 +50,13 @@ namespace Welrazo.Tests
             Until("wait 0", "Start/stop metronome | DpadUp");
             Do("back", "back");
             Until("wait 0", "[page] Metronome");
-            // The page subscribes to the keys in the background once it shows.
-            for (var i = 0; i < 5 && !Shows("ic_stop_big.png"); i++)
-            {
-                Do("key DpadUp", "wait 2");
-            }
-            Until("wait 0", "ic_stop_big.png");
+            PressUntilShown("DpadUp", "ic_stop_big.png");
             Do("key DpadUp");
+            Until("wait 0", "ic_play_big.png");
 
             OnFreeLicence(data, () =>
             {
-                Do("key DpadUp");
+                PressUntilShown("DpadUp", "[dialog] Premium feature");
                 var screen = Screen();
                 Assert.Contains("[dialog] Premium feature", screen);
                 Assert.Contains("ic_play_big.png", screen);
@@ -158,10 +154,20 @@ namespace Welrazo.Tests
         }
 
         // On the free licence: no ad-free (trial) time left; restored afterwards.
+        // The page subscribes to the keys in the background once it shows: a press before that is lost.
+        private static void PressUntilShown(string key, string text)
+        {
+            for (var i = 0; i < 5 && !Shows(text); i++)
+            {
+                Do("key " + key, "wait 2");
+            }
+            Until("wait 0", text);
+        }
+
         private static void OnFreeLicence(string data, Action test)
         {
             var remaining = StaticValues.Settings.RemainingOfflineTimeSeconds;
-            StaticValues.Settings.RemainingOfflineTimeSeconds = 0;
+            SetAdFreeTime(0);
             try
             {
                 StartOn(data);
@@ -169,11 +175,16 @@ namespace Welrazo.Tests
             }
             finally
             {
-                // Opening Settings stops the ad-free timer, which would write its 0 back.
-                Do("tap [menu]", "tap Settings");
-                StaticValues.Settings.RemainingOfflineTimeSeconds = remaining;
-                Do("back");
+                SetAdFreeTime(remaining);
             }
+        }
+
+        // Opening Settings stops the running ad-free timer, which would write its own count over the new time.
+        private static void SetAdFreeTime(int seconds)
+        {
+            Do("tap [menu]", "tap Settings");
+            StaticValues.Settings.RemainingOfflineTimeSeconds = seconds;
+            Do("back");
         }
 
         private static Page Top() => ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation.NavigationStack.Last();
