@@ -6,6 +6,7 @@ using AndroidHost;
 using Welrazo.ApplicationPages;
 using Welrazo.ApplicationPages.Settings;
 using Welrazo.Helpers;
+using Welrazo.Licensing.Features;
 using Welrazo.ViewModels;
 using Welrazo.ViewModels.Settings;
 using Xamarin.Forms;
@@ -56,6 +57,7 @@ namespace Welrazo.Tests
 
             OnFreeLicence(data, () =>
             {
+                Until(() => !DependencyResolver.LocalGetLicenseManager().GetCurrentLicenseLimits(false).HasFeature(ProductFeatures.RemoteController));
                 PressUntilShown("DpadUp", "[dialog] Premium feature");
                 var screen = Screen();
                 Assert.Contains("[dialog] Premium feature", screen);
