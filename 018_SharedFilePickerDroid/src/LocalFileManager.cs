@@ -20,6 +20,9 @@ namespace Shared.FilePicker.Droid
     {
         private readonly HashSet<string> _tempFiles = new HashSet<string>();
 
+        // Writers of one file (errors logged at once) take turns, so none leaves another's tail in it.
+        private static readonly object _writeLock = new object();
+
         private static string RootPath => Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
         private static string TempPath => Path.GetTempPath();
@@ -109,7 +112,10 @@ namespace Shared.FilePicker.Droid
         {
             var path = Path.Combine(RootPath, subdirectory, fileName);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
+            lock (_writeLock)
+            {
+                File.WriteAllText(path, text);
+            }
             return Task.CompletedTask;
         }
 

@@ -90,10 +90,12 @@ namespace Welrazo.Tests
             // Bars 1-2 are the first sequence, 3-4 the second; forward and rewind go 3 bars.
             Until("tap ic_fast_forward_small.png", "[label] 90 BPM");
             Until("tap ic_rewind_small.png", "[label] 120 BPM");
+            Assert.Equal(new[] { 120, 120, 120, 120, 90, 90, 90 }, Play("tap ic_play_big.png", 7, "tap ic_stop_big.png"));
+            // A bar sought while stopped is where Play starts.
+            Until("tap ic_rewind_small.png", "[label] 120 BPM");
             TapUntil("ic_arrow_left.png", "Bridge");
             Until("tap Bridge", "[label] 90 BPM");
-            Until("tap ic_rewind_small.png", "[label] 120 BPM");
-            Assert.Equal(new[] { 120, 120, 120, 120, 90, 90, 90 }, Play("tap ic_play_big.png", 7, "tap ic_stop_big.png"));
+            Assert.Equal(new[] { 90, 90, 90 }, Play("tap ic_play_big.png", 3, "tap ic_stop_big.png"));
 
             Until("tap ic_skip_next.png", "[page] Second");
             TapUntil("x1.00", "Multiply the tempo");

@@ -136,7 +136,10 @@ namespace Welrazo.Tests
                 Until("back", "[row] Gig");
             }
             // Two bars of 4/4 at 120 BPM: 4 s of 16-bit stereo at 44100 Hz.
-            Assert.Equal(44 + 4 * 44100 * 4, new FileInfo(Path.Combine(folder, "Gig", "Unnamed metronome_metronome.wav")).Length);
+            var wav = File.ReadAllBytes(Path.Combine(folder, "Gig", "Unnamed metronome_metronome.wav"));
+            Assert.Equal(44 + 4 * 44100 * 4, wav.Length);
+            // The header's RIFF and data sizes describe the file.
+            Assert.Equal((wav.Length - 8, wav.Length - 44), (BitConverter.ToInt32(wav, 4), BitConverter.ToInt32(wav, 40)));
             Export("Share", "One playlist file", "[intent] android.intent.action.SEND type=application/ctp");
             Until("back", "[row] Gig");
             var exported = Dump("Gig");
@@ -211,6 +214,46 @@ namespace Welrazo.Tests
                 decoder.ReadSamples(buffer, 0, buffer.Length);
                 Assert.Contains(buffer, sample => Math.Abs(sample) > 0.1f);
             }
+        }
+
+        [Fact]
+        public void WavDecoderStartsOnTheFirstSampleAfterTheHeader()
+        {
+            var path = Path.Combine(NewFolder(), "track.wav");
+            var samples = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+            File.WriteAllBytes(path, AudioDataOperations.CreatePcmDataHeaders(samples.Length, 44100, 16, 2).Concat(samples).ToArray());
+            using (var decoder = new WavPcm16BitAudioDecoder(path))
+            {
+                var buffer = new byte[4];
+                decoder.Seek(0);
+                decoder.ReadSamples(buffer, 0, buffer.Length);
+                Assert.Equal(samples.Take(4), buffer);
+            }
+        }
+
+        /// <summary>
+        /// A metronome added to a sample playlist (its metronomes at places 1 and 2) goes after
+        /// them; only an audio-track metronome shows its settings button.
+        /// </summary>
+        [Fact]
+        public void MetronomeAddedToASamplePlaylistGoesLastAndPlainOnesShowNoAudioTrackSettings()
+        {
+            Start();
+            Until("back", "[row] Sample playlist - complex metronomes");
+            Until("tap Edit", "[tap] Peter Gabriel - Solsbury Hill | Sequences: 1");
+            Until("tap Peter Gabriel - Solsbury Hill | Sequences: 1", "[button] Markers");
+            Assert.DoesNotContain("ic_settings.png", Screen());
+
+            Until("tap Collapse all", "[button] Markers", false);
+            Do("tap ic_fab_add");
+            Until(() => Count("Unnamed metronome") > 0);
+            var places = Program.RunOnMainLoop(() =>
+            {
+                var playlist = StaticValues.Database.SelectPlaylists().First(p => p.Name == "Sample playlist - complex metronomes");
+                StaticValues.Database.SelectPlaylistMetronomes(playlist);
+                return playlist.Metronomes.Select(m => m.PositionOnPlaylist).ToList();
+            });
+            Assert.Equal(3, places.Distinct().Count());
         }
 
         private static string MakeMp3()

@@ -213,6 +213,27 @@ namespace Welrazo.Tests
         });
 
         [Fact]
+        public Task SigningInFromALoopReopensThatLoop() => Served(async () =>
+        {
+            OpenLoops();
+            TapUntil("Paid Click", "Buy for");
+            TapUntil("Buy for", "[dialog] Warning");
+            Until("tap Sign in", "[dialog] Warning", false);
+            Close("Buy for");
+            try
+            {
+                Restart("welrazo://login?token=" + Uri.EscapeDataString(Convert.ToBase64String(DependencyResolver.LocalGetAesManager().Encrypt("ann"))) + "&email=ann@example.com");
+                Until("wait 0.1", "Buy for");
+            }
+            finally
+            {
+                Close("Buy for");
+                await DependencyResolver.LocalGetWelrazoCloudManager().WipeLoggedUserDataAsync();
+                Restart(null);
+            }
+        });
+
+        [Fact]
         public Task LoopsApiRetriesOnceAfter401AndDownloadsIn64KiBChunks() => Served(async () =>
         {
             var tokens = DependencyResolver.LocalGetWelrazoLoopsApiEncryptedJwtTokenStorageProvider();

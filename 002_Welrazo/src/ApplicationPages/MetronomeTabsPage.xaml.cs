@@ -467,7 +467,7 @@ namespace Welrazo.ApplicationPages
                     break;
                 case RecentWelrazoCloudLogInOrigin.Loops:
                     SwitchToTab(typeof(PracticeLoopsBrowserPage),
-                        new PracticeLoopsBrowserNavigationParameter(default, PracticeLoopsBrowserNavigationOrigin.WelrazoCloudLogin));
+                        new PracticeLoopsBrowserNavigationParameter(StaticValues.Settings.RecentWelrazoLoopsCloudLogInLoopId, PracticeLoopsBrowserNavigationOrigin.WelrazoCloudLogin));
                     break;
                 default:
                     DependencyResolver.GetToastDisplayer().ShowToast(AppResources.Welcome + ", " + cloudPortalLaunchParameters.Email + ".");

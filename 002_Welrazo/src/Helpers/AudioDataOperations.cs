@@ -11,8 +11,8 @@ namespace Welrazo.Helpers
     public static class AudioDataOperations
     {
         /// <summary>
-        /// Returns the header bytes alone; pcmDataLength is the whole file length including these
-        /// 44 bytes.
+        /// Returns the header bytes alone; pcmDataLength is the length of the PCM data that follows
+        /// these 44 bytes.
         /// </summary>
         public static byte[] CreatePcmDataHeaders(int pcmDataLength, int sampleRate, int bitDepth, int channelsCount)
         {
@@ -37,9 +37,9 @@ namespace Welrazo.Helpers
 
             var encoding = Encoding.UTF8;
             stream.Write(encoding.GetBytes("RIFF"), 0, 4);
-            // RIFF chunk size excludes the "RIFF" tag and this size field, hence total length
-            // minus 8.
-            stream.Write(BitConverter.GetBytes(pcmDataLength - 8), 0, 4);
+            // RIFF chunk size excludes the "RIFF" tag and this size field: the 36 header bytes after
+            // them plus the data.
+            stream.Write(BitConverter.GetBytes(pcmDataLength + 36), 0, 4);
             stream.Write(encoding.GetBytes("WAVE"), 0, 4);
             stream.Write(encoding.GetBytes("fmt "), 0, 4);
             // Size of the fmt chunk body that follows; 16 bytes fits the plain PCM layout written
@@ -53,8 +53,7 @@ namespace Welrazo.Helpers
             stream.Write(BitConverter.GetBytes((short)blockAlign), 0, 2);
             stream.Write(BitConverter.GetBytes((short)bitDepth), 0, 2);
             stream.Write(encoding.GetBytes("data"), 0, 4);
-            // Data chunk size is the total length minus the 44-byte header.
-            stream.Write(BitConverter.GetBytes(pcmDataLength - 44), 0, 4);
+            stream.Write(BitConverter.GetBytes(pcmDataLength), 0, 4);
         }
 
         /// <summary>

@@ -720,10 +720,7 @@ namespace Welrazo.ViewModels
 
             if (_currentMetronome != null)
             {
-                // A playlist metronome always starts from its first bar, after the count-in.
-                _currentSequenceIndex = 0;
-                _currentSequenceElapsedLoops = 0;
-                CurrentPosition = 1;
+                // A playlist metronome starts from the bar shown, after the count-in.
                 CountInLoops = StaticValues.Settings.ComplexMetronomeCountInLoops;
                 ApplyCurrentSequence();
             }

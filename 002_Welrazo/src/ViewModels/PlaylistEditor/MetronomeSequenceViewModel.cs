@@ -75,7 +75,10 @@ namespace Welrazo.ViewModels.PlaylistEditor
             Tempo = edited.Tempo;
             MeterNumerator = edited.MeterNumerator;
             MeterDenominator = edited.MeterDenominator;
-            BeatPattern = edited.BeatPattern;
+            // A pattern that no longer fits the meter is rebuilt for it.
+            BeatPattern = !string.IsNullOrEmpty(edited.BeatPattern) && StaticHelpers.IsBeatPatternCorrect(edited.BeatPattern, MeterNumerator)
+                ? edited.BeatPattern
+                : StaticHelpers.CreateStandardBeatPattern(MeterNumerator, MeterDenominator);
             IsInfinite = edited.IsInfinite;
             LoopCount = System.Math.Max(edited.IsInfinite ? CrossPlatformConstants.InfiniteLoopsCodeValue : edited.LoopCount, 1);
 

@@ -517,7 +517,7 @@ namespace Welrazo.ViewModels.PlaylistEditor
 
             SavePlaylist();
 
-            metronome.PositionOnPlaylist = Metronomes.Count;
+            metronome.PositionOnPlaylist = Metronomes.Count == 0 ? 0 : Metronomes.Last().MetronomeModel.PositionOnPlaylist + 1;
             StaticValues.Database.InsertMetronomeToPlaylist(metronome, _playlist);
             _playlist.Metronomes.Add(metronome);
 

@@ -38,8 +38,8 @@ namespace Welrazo.MetronomeAudioTrack.Engine.AudioDecoders
 
         public void Seek(long targetSamplePosition)
         {
-            // Seek works in raw stream bytes. A position of 0 lands on the header, not on audio.
-            if (targetSamplePosition > _fileStream.Length)
+            // Seek works in bytes of the PCM data, which starts after the header.
+            if (targetSamplePosition > _fileStream.Length - WavMetadataLength)
             {
                 _negativePositionSilenceSamplesCount = 0;
 
@@ -51,13 +51,13 @@ namespace Welrazo.MetronomeAudioTrack.Engine.AudioDecoders
                 //  Otherwise we will get misfire to the left stereo speaker, for example when we set negative position which is not even.
                 _negativePositionSilenceSamplesCount = Math.Abs(targetSamplePosition) / FrameSize;
 
-                _fileStream.Position = 0L;
+                _fileStream.Position = WavMetadataLength;
             }
             else
             {
                 _negativePositionSilenceSamplesCount = 0;
 
-                _fileStream.Position = targetSamplePosition;
+                _fileStream.Position = WavMetadataLength + targetSamplePosition;
             }
         }
 
