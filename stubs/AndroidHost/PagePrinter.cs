@@ -191,7 +191,9 @@ namespace AndroidHost
             switch (view)
             {
                 case Button button:
-                    AddTap(indent + (button.IsEnabled ? "[button] " : "[button, disabled] "), string.IsNullOrEmpty(button.Text) ? (button.ImageSource as FileImageSource)?.File : button.Text, () => ((IButtonController)button).SendClicked());
+                    // A FormattedTextButton shows its formatted text in place of Text.
+                    var buttonText = string.IsNullOrEmpty(button.Text) ? (button as Shared.CustomRenderers.FormattedTextButton)?.FormattedText?.ToString() : button.Text;
+                    AddTap(indent + (button.IsEnabled ? "[button] " : "[button, disabled] "), string.IsNullOrEmpty(buttonText) ? (button.ImageSource as FileImageSource)?.File : buttonText, () => ((IButtonController)button).SendClicked());
                     return;
                 case ImageButton imageButton:
                     AddTap(indent + "[image button] ", (imageButton.Source as FileImageSource)?.File, () => ((IButtonController)imageButton).SendClicked());

@@ -1,8 +1,12 @@
-// Stand-in for the store's billing client: it has no purchases and no products, and every
-// purchase fails, so the app stays unpaid. Only a test's own call (AddPurchase) gives it one.
+// Stand-in for the store's billing client: it has no purchases, answers product queries from
+// its catalogue (storeProducts.json, copied beside it), and every purchase fails, so the app
+// stays unpaid. Only a test's own call (AddPurchase) gives it a purchase.
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Services;
 using Shared.Billing.Abstractions;
 
@@ -32,9 +36,24 @@ namespace Services
             }
         }
 
+        /// <summary>
+        /// The catalogue's products of the type among the ids, read at each query, priced in US
+        /// dollars.
+        /// </summary>
         public override Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
         {
-            return Task.FromResult(Enumerable.Empty<InAppBillingProduct>());
+            var catalogue = Path.Combine(Path.GetDirectoryName(typeof(BillingStandIn).Assembly.Location), "storeProducts.json");
+            var products = JArray.Parse(File.ReadAllText(catalogue))
+                .Where(p => (string)p["Type"] == itemType.ToString() && productIds.Contains((string)p["Id"]))
+                .Select(p => new InAppBillingProduct
+                {
+                    ProductId = (string)p["Id"],
+                    FirstOfferPrice = (decimal)p["Price"],
+                    FirstOfferLocalizedPrice = "$" + ((decimal)p["Price"]).ToString("0.00", CultureInfo.InvariantCulture),
+                    FirstOfferCurrencyCode = "USD"
+                })
+                .ToList();
+            return Task.FromResult<IEnumerable<InAppBillingProduct>>(products);
         }
 
         /// <summary>

@@ -178,8 +178,8 @@ namespace Welrazo.Tests
             Assert.All(new[] { 1, 3 }, type => Assert.Contains("\"InteractionType\": " + type, File.ReadAllText(Path.Combine(Store, "store.json"))));
 
             Close("Download for free");
-            TapUntil("Paid Click", "Buy for");
-            TapUntil("Buy for", "[dialog] Warning");
+            TapUntil("Paid Click", "[button] Buy for $0.99");
+            TapUntil("Buy for $0.99", "[dialog] Warning");
             Do("tap Yes");
             AddTo("The purchase failed. No payment was taken.");
             Assert.Contains("[button] Buy for 300 CP", Until("tap Ok", "[dialog]", false));

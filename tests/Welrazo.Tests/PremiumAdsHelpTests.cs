@@ -7,12 +7,9 @@ using Microsoft.AspNetCore.Builder;
 using Services;
 using Shared.Billing.Abstractions;
 using Welrazo.ApplicationPages;
-using Welrazo.ApplicationPages.Settings;
 using Welrazo.Helpers;
 using Welrazo.Licensing.Features;
-using Welrazo.Models;
 using Welrazo.OfflineMode;
-using Welrazo.ViewModels.Settings;
 using Xamarin.Forms;
 using Xunit;
 using static Welrazo.Tests.HostSteps;
@@ -45,30 +42,18 @@ namespace Welrazo.Tests
         }
 
         [Fact]
-        public void PremiumPageListsTiersAndAPurchaseEndsUnpaid()
+        public void PremiumPageShowsTheStoresOffersAndAPurchaseEndsUnpaid()
         {
             Start();
             Until("tap [menu]", "Ad-free time remaining");
-            var page = Until("tap Ad-free time", "Please check your internet connection.");
+            var page = Until("tap Ad-free time", "[button] $29.99 one-time purchase");
 
             Assert.Contains("Welrazo Premium Basic", page);
-            Assert.Contains("Welrazo Premium Ultimate", page);
+            Assert.Contains("[button] $2.99 / month", page);
+            Assert.Contains("[button] $4.99 / month", page);
+            Assert.DoesNotContain("Please check your internet connection.", page);
 
-            var viewModel = Program.RunOnMainLoop(() => (OfflineModeSettingsViewModel)((MainPage)Application.Current.MainPage).Detail.Navigation.NavigationStack.OfType<OfflineModeSettings>().Last().BindingContext);
-            var ultimate = viewModel.PurchaseOptions.Single(o => o.LicenseKind == LicenseKind.WelrazoPremiumUltimate);
-            var shown = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(shown);
-            try
-            {
-                Program.RunOnMainLoop(() => { viewModel.PurchaseProductOfferTappedCommand.Execute(new OfflineModeSettingsPriceOfferModel { ParentProduct = ultimate }); return 0; });
-                Until(() => shown.ToString().Contains("The purchase failed. No payment was taken."));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-
+            Until("tap $29.99", "The purchase failed. No payment was taken.");
             Assert.Null(DependencyResolver.LocalGetLicenseManager().GetCurrentLicenseStatusDetails());
         }
 

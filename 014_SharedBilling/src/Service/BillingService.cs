@@ -26,7 +26,8 @@ namespace Shared.Billing.Service
                     return Enumerable.Empty<InAppBillingProduct>();
                 }
 
-                return await _inAppBilling.GetProductInfoAsync(ItemType.InAppPurchase, productIds);
+                var products = await _inAppBilling.GetProductInfoAsync(ItemType.InAppPurchase, productIds);
+                return products.Concat(await _inAppBilling.GetProductInfoAsync(ItemType.Subscription, productIds)).ToList();
             }
             finally
             {

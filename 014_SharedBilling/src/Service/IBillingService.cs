@@ -7,7 +7,8 @@ namespace Shared.Billing.Service
     public interface IBillingService
     {
         /// <summary>
-        /// The store's details of the given in-app products; empty when the store cannot be connected.
+        /// The store's details of the given in-app products and subscriptions; empty when the store
+        /// cannot be connected.
         /// </summary>
         Task<IEnumerable<InAppBillingProduct>> GetInAppBillingPurchaseProductsAsync(string[] productIds);
 
