@@ -61,7 +61,21 @@ namespace Welrazo.AnimatedDialogs
             // and the current balance setting.
             this._speechEngine.SetLocale(Strings.AppResources.Culture.Name);
 
-            this._speechEngine.PanAsMetronome(StaticValues.Settings.MetronomeSoundBalance);
+            switch (StaticValues.Settings.MetronomeSoundBalance)
+            {
+                case MetronomeSoundBalance.Left:
+                    // Pan ranges from -1 (full left) through 0 (centre) to 1 (full right),
+                    // matching the metronome's sound balance.
+                    this._speechEngine.Pan = -1;
+                    break;
+                case MetronomeSoundBalance.Right:
+                    this._speechEngine.Pan = 1;
+                    break;
+                default:
+                    // Any balance other than Left or Right speaks centred.
+                    this._speechEngine.Pan = 0;
+                    break;
+            }
             this._speechEngine.Initialize();
         }
 

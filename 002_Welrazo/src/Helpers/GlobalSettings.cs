@@ -150,9 +150,9 @@ namespace Welrazo.Helpers
         }
 
         /// <summary>
-        /// Not stored: offline (ad-free) mode is on while some offline time remains.
+        /// Not stored: offline (ad-free) mode is on with Welrazo premium.
         /// </summary>
-        public bool IsOfflineModeEnabled => RemainingOfflineTimeSeconds > 0;
+        public bool IsOfflineModeEnabled => StaticHelpers.HasWelrazoPremium();
 
         public RecordingStoreUri RecordingPathUri
         {

@@ -9,8 +9,8 @@ namespace Welrazo.LocalServices
         #region Fields
 
         /// <summary>
-        /// "welrazo.android" / "welrazo.android.restapi" and "welrazo.ios" / "welrazo.ios.restapi",
-        /// encrypted with AesManager. The same static arrays are returned to every caller.
+        /// The same static array is returned to every caller, so a caller that writes to it changes
+        /// it for all.
         /// </summary>
         private static readonly byte[] AndroidLogin =
         {

@@ -159,7 +159,12 @@ namespace Welrazo.Timing
         {
             _speechEngine.SetLocale(AppResources.Culture.Name);
             _speechEngine.Volume = StaticValues.Settings.SpeechSynthesisVolumePercent;
-            _speechEngine.PanAsMetronome(StaticValues.Settings.MetronomeSoundBalance);
+            switch (StaticValues.Settings.MetronomeSoundBalance)
+            {
+                case MetronomeSoundBalance.Left: _speechEngine.Pan = -1; break;
+                case MetronomeSoundBalance.Right: _speechEngine.Pan = 1; break;
+                default: _speechEngine.Pan = 0; break;
+            }
 
             _speechEngine.Initialize();
         }

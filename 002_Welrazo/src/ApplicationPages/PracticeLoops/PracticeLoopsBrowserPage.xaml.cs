@@ -143,7 +143,7 @@ namespace Welrazo.ApplicationPages.PracticeLoops
 			vm.SelectedPlaylist = playlist;
 			vm.PracticeModeBeatModifier = null;
 
-			// The last metronome in the playlist becomes the current one; an empty or null list
+			// The last metronome in the playlist becomes the current one; an empty list
 			// leaves the current metronome as it is.
 			var vmMetronome = playlist.Metronomes?.LastOrDefault();
 

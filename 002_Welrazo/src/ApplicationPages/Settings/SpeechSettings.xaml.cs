@@ -39,7 +39,20 @@ namespace Welrazo.ApplicationPages.Settings
 
             this.speechEngine?.SetLocale(AppResources.Culture.Name);
             this.speechEngine.Volume = StaticValues.Settings.SpeechSynthesisVolumePercent;
-            this.speechEngine.PanAsMetronome(StaticValues.Settings.MetronomeSoundBalance);
+            // Speech is panned to match the metronome balance: Left gives -1, Right gives 1, any
+            // other value gives 0 (centre).
+            switch (StaticValues.Settings.MetronomeSoundBalance)
+            {
+                case Enums.MetronomeSoundBalance.Left:
+                    this.speechEngine.Pan = -1;
+                    break;
+                case Enums.MetronomeSoundBalance.Right:
+                    this.speechEngine.Pan = 1;
+                    break;
+                default:
+                    this.speechEngine.Pan = 0;
+                    break;
+            }
             this.speechEngine?.Initialize();
             // Set only after setup, so toggle events raised while bindings first apply do not
             // broadcast a menu change.

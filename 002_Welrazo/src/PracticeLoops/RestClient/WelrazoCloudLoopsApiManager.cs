@@ -123,7 +123,7 @@ namespace Welrazo.PracticeLoops.RestClient
 			}
 
 			loopOwnershipInfo.LoopId = loopOwnershipResponse.ResponseData.LoopId;
-			// A null IsOwned counts as Unowned.
+			// A null IsOwned counts as NotOwned.
 			loopOwnershipInfo.LoopOwnershipStatus = loopOwnershipResponse.ResponseData.IsOwned == true ? LoopOwnershipStatus.Owned : LoopOwnershipStatus.NotOwned;
 
 			return loopOwnershipInfo;

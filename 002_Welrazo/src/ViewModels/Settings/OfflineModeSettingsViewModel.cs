@@ -217,7 +217,7 @@ namespace Welrazo.ViewModels.Settings
         /// <summary>
         /// Buys the offer's product; the licence is rebuilt from the store's purchases only when the
         /// store reports it bought and acknowledged. The one-time Ultimate product is never
-        /// consumed, as App's purchases check expects.
+        /// consumed: App's purchases check (on start and resume) grants its ad-free time.
         /// </summary>
         private async Task PurchaseProductOfferAsync(OfflineModeSettingsPriceOfferModel offer)
         {
@@ -274,7 +274,6 @@ namespace Welrazo.ViewModels.Settings
 
             if (licenseKind == LicenseKind.WelrazoPremiumUltimate)
             {
-                StaticValues.Settings.RemainingOfflineTimeSeconds = CrossPlatformConstants.ForeverUnlockHours * 60 * 60;
                 MessagingCenter.Send(this, "OnAdFreeTimeForeverPurchased");
             }
 

@@ -131,7 +131,20 @@ namespace Welrazo.ViewModels.Settings
                 _speechEngine = DependencyResolver.GetSpeechEngine();
                 _speechEngine.SetLocale(AppResources.Culture.Name);
                 _speechEngine.Volume = StaticValues.Settings.SpeechSynthesisVolumePercent;
-                _speechEngine.PanAsMetronome(Helpers.StaticValues.Settings.MetronomeSoundBalance);
+                // The speech pan follows the metronome balance: -1 for left, 1 for right, 0 for
+                // every other value.
+                switch (Helpers.StaticValues.Settings.MetronomeSoundBalance)
+                {
+                    case MetronomeSoundBalance.Left:
+                        _speechEngine.Pan = -1;
+                        break;
+                    case MetronomeSoundBalance.Right:
+                        _speechEngine.Pan = 1;
+                        break;
+                    default: /* MetronomeSoundBalance.Balance */
+                        _speechEngine.Pan = 0;
+                        break;
+                }
                 _speechEngine.Initialize();
             }
         }
