@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Input;
 using Welrazo.Helpers;
 using Welrazo.Licensing;
-using Welrazo.Licensing.Features;
 using Welrazo.Models;
 using Welrazo.Strings;
-using Welrazo.ViewModels.PlaylistEditor;
 using FormsHelper.Mvvm;
 
 namespace Welrazo.ViewModels.PlaylistEditing
@@ -17,7 +14,7 @@ namespace Welrazo.ViewModels.PlaylistEditing
     /// <summary>
     /// The grouped playlist editor: each metronome is a group whose rows are its sequences or its
     /// markers. Editing a row is handed to the page through the two dialog request events. The
-    /// licence caps the number of metronomes and of sequences per metronome.
+    /// licence caps the number of metronomes.
     /// </summary>
     public class AddEditPlaylistPageViewModel : ViewModelBase
     {
@@ -41,23 +38,6 @@ namespace Welrazo.ViewModels.PlaylistEditing
 
         public ObservableCollection<MetronomeListGroupViewModel> Metronomes { get; }
 
-        public string PlaylistName
-        {
-            get => PlaylistModel.Name;
-            set
-            {
-                PlaylistModel.Name = value;
-
-                // A blank name is kept in memory only.
-                if (!string.IsNullOrWhiteSpace(value))
-                {
-                    SavePlaylist();
-                }
-
-                OnPropertyChanged(nameof(PlaylistName));
-            }
-        }
-
         public int PlaylistTrackCount
         {
             get => PlaylistModel.TrackCount;
@@ -68,10 +48,6 @@ namespace Welrazo.ViewModels.PlaylistEditing
             }
         }
 
-        public bool HasRecords => Metronomes.Any();
-
-        public bool CanAddAudioTrack => !IsInReorderMode && _licenseManager.GetCurrentLicenseLimits().HasFeature(ProductFeatures.AudioTrackSupport);
-
         public bool IsInReorderMode
         {
             get => _isInReorderMode;
@@ -79,7 +55,6 @@ namespace Welrazo.ViewModels.PlaylistEditing
             {
                 _isInReorderMode = value;
                 OnPropertyChanged(nameof(IsInReorderMode));
-                OnPropertyChanged(nameof(CanAddAudioTrack));
             }
         }
 
@@ -87,18 +62,12 @@ namespace Welrazo.ViewModels.PlaylistEditing
 
         public bool IsAnyGroupOpenedOrTappedForReorder => Metronomes.Any(m => m.IsExpanded || m.IsMarkedForReorder);
 
-        public ICommand ItemTappedCommand { get; }
-        public ICommand AddEntityCommand { get; }
-        public ICommand AddAudioTrackCommand { get; }
-        public ICommand MoveUpCommand { get; }
-        public ICommand MoveDownCommand { get; }
-
         #endregion
 
         #region Constructor
 
         /// <summary>
-        /// A null playlist starts a new one, stored once it gets a name or its first metronome.
+        /// A null playlist starts a new one, stored once it gets its first metronome.
         /// </summary>
         public AddEditPlaylistPageViewModel(PlaylistModel playlist)
         {
@@ -113,12 +82,6 @@ namespace Welrazo.ViewModels.PlaylistEditing
 
             Metronomes = new ObservableCollection<MetronomeListGroupViewModel>(
                 PlaylistModel.Metronomes.Select(m => new MetronomeListGroupViewModel(m, this)));
-
-            ItemTappedCommand = new DelegateCommand(ItemTapped);
-            AddEntityCommand = new DelegateCommand(AddEntity);
-            AddAudioTrackCommand = new DelegateCommand(AddAudioTrack);
-            MoveUpCommand = new DelegateCommand(o => MoveMarkedMetronome(-1));
-            MoveDownCommand = new DelegateCommand(o => MoveMarkedMetronome(1));
         }
 
         #endregion
@@ -141,152 +104,23 @@ namespace Welrazo.ViewModels.PlaylistEditing
             }
         }
 
+        /// <summary>
+        /// The licence caps the metronomes of all playlists together.
+        /// </summary>
         public async Task AddImportedMetronome(ExportMetronomeModel exportedMetronome)
         {
-            if (await CheckMetronomesCountLimit())
+            if (StaticValues.Database.SelectAllMetronomes().Count >= _licenseManager.GetCurrentLicenseLimits().MaxTotalMetronomesCount)
             {
-                AddMetronome(PlaylistsViewModel.CreateMetronomeModel(exportedMetronome));
-            }
-        }
-
-        #endregion
-
-        #region Commands handling
-
-        /// <summary>
-        /// A tapped row opens its edit dialog; in reorder mode a tapped metronome is marked for
-        /// moving.
-        /// </summary>
-        private void ItemTapped(object item)
-        {
-            if (item is MetronomeListItemViewModel listItem)
-            {
-                if (listItem.IsContainingMarker)
-                {
-                    OnShowEditMarkerDialogRequest?.Invoke(this, listItem);
-                }
-                else
-                {
-                    OnShowEditMetronomeSequenceDialogRequest?.Invoke(this, listItem);
-                }
-            }
-            else if (item is MetronomeListGroupViewModel group && IsInReorderMode)
-            {
-                UntapOtherGroups(group);
-                group.TapForReorder();
-            }
-        }
-
-        /// <summary>
-        /// Adds a sequence or marker to the expanded metronome, whichever it shows, and opens its
-        /// dialog; with nothing expanded, adds a metronome.
-        /// </summary>
-        private async void AddEntity(object obj)
-        {
-            var expandedMetronome = ExpandedMetronome;
-
-            if (expandedMetronome == null)
-            {
-                if (await CheckMetronomesCountLimit())
-                {
-                    AddMetronome(new MetronomeModel
-                    {
-                        Name = AppResources.UnnamedMetronome,
-                        MetronomeSequences = new List<MetronomeSequenceModel>(),
-                        MetronomeMarkers = new List<MetronomeMarkerModel>()
-                    });
-                }
-            }
-            else if (expandedMetronome.HasSequencesSelected)
-            {
-                var limits = _licenseManager.GetCurrentLicenseLimits();
-                if (expandedMetronome.MetronomeSequences.Count >= limits.MaxSequencesCountInMetronome)
-                {
-                    await ShowMissingLicenseDialog();
-                    return;
-                }
-
-                var last = expandedMetronome.MetronomeSequences.LastOrDefault();
-                expandedMetronome.AddSequence(new MetronomeSequenceModel
-                {
-                    Tempo = last?.Tempo ?? 120,
-                    MeterNumerator = last?.MeterNumerator ?? 4,
-                    MeterDenominator = last?.MeterDenominator ?? 4,
-                    BeatPattern = last?.BeatPattern,
-                    LoopCount = 1
-                });
-                expandedMetronome.RefreshSequenceBarNumbers();
-                OnShowEditMetronomeSequenceDialogRequest?.Invoke(this, expandedMetronome.Last());
-            }
-            else if (expandedMetronome.HasMarkersSelected)
-            {
-                expandedMetronome.AddNewMarker();
-                OnShowEditMarkerDialogRequest?.Invoke(this, expandedMetronome.Last());
-            }
-        }
-
-        private async void AddAudioTrack(object obj)
-        {
-            if (CanAddAudioTrack && await CheckMetronomesCountLimit())
-            {
-                var metronome = await PlaylistEditorViewModel.PickAudioTrackMetronomeAsync();
-                if (metronome != null)
-                {
-                    AddMetronome(metronome);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Moves the metronome marked in reorder mode one place up (-1) or down (1).
-        /// </summary>
-        private void MoveMarkedMetronome(int offset)
-        {
-            var marked = Metronomes.FirstOrDefault(m => m.IsMarkedForReorder);
-            if (marked == null)
-            {
+                await DialogHelpers.ShowSimpleMessageDialog(AppResources.LicenseInfoDialogHeader, AppResources.LicenseInfoMissingFeature);
                 return;
             }
 
-            var newIndex = Metronomes.IndexOf(marked) + offset;
-            if (newIndex >= 0 && newIndex < Metronomes.Count)
-            {
-                Metronomes.Move(Metronomes.IndexOf(marked), newIndex);
-
-                for (var i = 0; i < Metronomes.Count; i++)
-                {
-                    Metronomes[i].MetronomeModel.PositionOnPlaylist = i;
-                    StaticValues.Database.UpdateMetronome(Metronomes[i].MetronomeModel);
-                }
-            }
-        }
-
-        #endregion
-
-        #region Private methods
-
-        private void AddMetronome(MetronomeModel metronome)
-        {
+            var metronome = PlaylistsViewModel.CreateMetronomeModel(exportedMetronome);
             if (string.IsNullOrWhiteSpace(PlaylistModel.Name))
             {
                 PlaylistModel.Name = AppResources.UnnamedPlaylist;
-                OnPropertyChanged(nameof(PlaylistName));
             }
 
-            SavePlaylist();
-
-            metronome.PositionOnPlaylist = Metronomes.Count;
-            StaticValues.Database.InsertMetronomeToPlaylist(metronome, PlaylistModel);
-            PlaylistModel.Metronomes.Add(metronome);
-            PlaylistTrackCount = PlaylistModel.Metronomes.Count;
-            StaticValues.Database.UpdatePlaylist(PlaylistModel);
-
-            Metronomes.Add(new MetronomeListGroupViewModel(metronome, this));
-            OnPropertyChanged(nameof(HasRecords));
-        }
-
-        private void SavePlaylist()
-        {
             if (PlaylistModel.Id > 0)
             {
                 StaticValues.Database.UpdatePlaylist(PlaylistModel);
@@ -296,25 +130,14 @@ namespace Welrazo.ViewModels.PlaylistEditing
                 PlaylistModel.TrackCount = PlaylistModel.Metronomes.Count;
                 StaticValues.Database.InsertPlaylistWithMetronomes(PlaylistModel);
             }
-        }
 
-        /// <summary>
-        /// The licence caps the metronomes of all playlists together.
-        /// </summary>
-        private async Task<bool> CheckMetronomesCountLimit()
-        {
-            if (StaticValues.Database.SelectAllMetronomes().Count >= _licenseManager.GetCurrentLicenseLimits().MaxTotalMetronomesCount)
-            {
-                await ShowMissingLicenseDialog();
-                return false;
-            }
+            metronome.PositionOnPlaylist = Metronomes.Count;
+            StaticValues.Database.InsertMetronomeToPlaylist(metronome, PlaylistModel);
+            PlaylistModel.Metronomes.Add(metronome);
+            PlaylistTrackCount = PlaylistModel.Metronomes.Count;
+            StaticValues.Database.UpdatePlaylist(PlaylistModel);
 
-            return true;
-        }
-
-        private Task ShowMissingLicenseDialog()
-        {
-            return DialogHelpers.ShowSimpleMessageDialog(AppResources.LicenseInfoDialogHeader, AppResources.LicenseInfoMissingFeature);
+            Metronomes.Add(new MetronomeListGroupViewModel(metronome, this));
         }
 
         #endregion

@@ -13,7 +13,8 @@ using Xamarin.Forms;
 namespace Welrazo.ViewModels.PlaylistEditing
 {
     /// <summary>
-    /// One row of an expanded metronome group: a sequence or a marker. A marker copy made for
+    /// One row of an expanded metronome group: a sequence or a marker (the row template binds the
+    /// values of both, so the other kind reads as empty). A marker copy made for
     /// editing an audio-track marker carries an audio player, so the position can be picked by
     /// ear; ReleaseAudioPlayer frees it.
     /// </summary>
@@ -60,19 +61,19 @@ namespace Welrazo.ViewModels.PlaylistEditing
 
         public int Tempo
         {
-            get => Sequence.Tempo;
+            get => Sequence?.Tempo ?? 0;
             set => StoreAndNotify(() => Sequence.Tempo = value);
         }
 
         public int MeterNumerator
         {
-            get => Sequence.MeterNumerator;
+            get => Sequence?.MeterNumerator ?? 0;
             set => StoreAndNotify(() => Sequence.MeterNumerator = value);
         }
 
         public int MeterDenominator
         {
-            get => Sequence.MeterDenominator;
+            get => Sequence?.MeterDenominator ?? 0;
             set => StoreAndNotify(() => Sequence.MeterDenominator = value);
         }
 
@@ -84,13 +85,13 @@ namespace Welrazo.ViewModels.PlaylistEditing
 
         public int LoopCount
         {
-            get => Sequence.LoopCount;
+            get => Sequence?.LoopCount ?? 0;
             set => StoreAndNotify(() => Sequence.LoopCount = value);
         }
 
         public string MarkerName
         {
-            get => Marker.Name;
+            get => Marker?.Name;
             set => StoreAndNotify(() => Marker.Name = value);
         }
 
@@ -99,7 +100,7 @@ namespace Welrazo.ViewModels.PlaylistEditing
         /// </summary>
         public int MarkerPosition
         {
-            get => Marker.BarNumber;
+            get => Marker?.BarNumber ?? 0;
             set => StoreAndNotify(() => Marker.BarNumber = value);
         }
 
