@@ -13,8 +13,8 @@ using Xunit;
 namespace Welrazo.Tests
 {
     /// <summary>
-    /// 001's own managers against a one-request HttpListener on 127.0.0.1. All use of
-    /// WELRAZO_SERVER_URL stays in this class, whose tests do not run in parallel with each other.
+    /// 001's own managers against a one-request HttpListener on 127.0.0.1; in the Server
+    /// collection, since another class's WELRAZO_SERVER_URL would redirect them.
     /// </summary>
     [Collection("Server")]
     public class HttpServiceTests
@@ -121,29 +121,6 @@ namespace Welrazo.Tests
             Assert.IsAssignableFrom<OperationCanceledException>(canceled.CallingException);
             Assert.False(canceled.HasNonOperationCanceledException);
             Assert.False(canceled.IsSuccessStatusCode);
-        }
-
-        [Fact]
-        public async Task ServerUrlVariableReplacesSchemeAndHostButKeepsPath()
-        {
-            string previous = Environment.GetEnvironmentVariable("WELRAZO_SERVER_URL");
-
-            try
-            {
-                var exchange = await Exchange(200, "{\"Token\":\"jwt\"}", baseUrl =>
-                {
-                    Environment.SetEnvironmentVariable("WELRAZO_SERVER_URL", baseUrl);
-                    return WelrazoLoopsApiClient.GetClientAuthenticator("https://apiservice.metronome-app.example", true)
-                        .GetAuthorizationToken(new Credentials("me", "pw"));
-                });
-
-                Assert.Equal("/auth/mobile", exchange.Path);
-                Assert.Equal("jwt", exchange.Result.ResponseData.Token);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("WELRAZO_SERVER_URL", previous);
-            }
         }
     }
 }
