@@ -232,16 +232,22 @@ namespace Welrazo.Tests
         }
 
         /// <summary>
-        /// A metronome added to a sample playlist (its metronomes at places 1 and 2) goes after
-        /// them; only an audio-track metronome shows its settings button.
+        /// A metronome added to a playlist whose metronomes stand at places 1 and 2, as the sample
+        /// playlists' do, goes after them; a plain metronome shows no audio-track settings button.
         /// </summary>
         [Fact]
-        public void MetronomeAddedToASamplePlaylistGoesLastAndPlainOnesShowNoAudioTrackSettings()
+        public void MetronomeAddedAfterPlacesOneAndTwoGoesLastAndPlainOnesShowNoAudioTrackSettings()
         {
             Start();
-            Until("back", "[row] Sample playlist - complex metronomes");
-            Until("tap Edit", "[tap] Peter Gabriel - Solsbury Hill | Sequences: 1");
-            Until("tap Peter Gabriel - Solsbury Hill | Sequences: 1", "[button] Markers");
+            Program.RunOnMainLoop(() =>
+            {
+                var metronomes = new[] { "Plain", "Second" }.Select((name, i) => new Models.MetronomeModel { Name = name, PositionOnPlaylist = i + 1, MetronomeSequences = new(), MetronomeMarkers = new() });
+                StaticValues.Database.InsertPlaylistWithMetronomes(new Models.PlaylistModel { Name = "A setlist", TrackCount = 2, Metronomes = metronomes.ToList() });
+                return true;
+            });
+            Until("back", "[row] A setlist");
+            Until("tap Edit", "[tap] Plain | Sequences: 0");
+            Until("tap Plain | Sequences: 0", "[button] Markers");
             Assert.DoesNotContain("ic_settings.png", Screen());
 
             Until("tap Collapse all", "[button] Markers", false);
@@ -249,7 +255,7 @@ namespace Welrazo.Tests
             Until(() => Count("Unnamed metronome") > 0);
             var places = Program.RunOnMainLoop(() =>
             {
-                var playlist = StaticValues.Database.SelectPlaylists().First(p => p.Name == "Sample playlist - complex metronomes");
+                var playlist = StaticValues.Database.SelectPlaylists().First(p => p.Name == "A setlist");
                 StaticValues.Database.SelectPlaylistMetronomes(playlist);
                 return playlist.Metronomes.Select(m => m.PositionOnPlaylist).ToList();
             });
