@@ -492,14 +492,16 @@ namespace Welrazo.ApplicationPages.Metronomes
                 _practiceModeSettingsDialog = ViewFactory.GetView<PracticeModeSettingsDialog>();
                 _practiceModeSettingsDialog.Margin = new Thickness(3, 0, 3, 3);
                 _practiceModeSettingsDialog.OnPanelClosed += ClosePracticeModeControls;
-                // The modifier is read once at creation. Replacing PracticeModeBeatModifier later
-                // does not update this dialog's context.
-                _practiceModeSettingsDialog.BindingContext = BoundViewModel.PracticeModeBeatModifier;
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     if (_practiceModeSettingsDialog != null)
                     {
+                        // The modifier is read once, when the dialog is added. Replacing
+                        // PracticeModeBeatModifier later does not update this dialog's context. It
+                        // is set on the main thread: its two-way bindings write back to the
+                        // modifier, whose bound views are then updated on the main thread.
+                        _practiceModeSettingsDialog.BindingContext = BoundViewModel.PracticeModeBeatModifier;
                         GridRoot.Children.Add(_practiceModeSettingsDialog);
                         // Spanning both root rows lets the dialog cover the controls area and the
                         // button area.
