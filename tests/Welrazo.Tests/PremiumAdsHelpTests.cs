@@ -29,7 +29,9 @@ namespace Welrazo.Tests
 
         /// <summary>
         /// Starts with no purchased licence and the given ad-free time, restarting so the app
-        /// reads them (one preferences store per process).
+        /// reads them (one preferences store per process). The time is set on the Settings page:
+        /// the metronome page's ad-free timer, which opening Settings stops, would write its own
+        /// count over it.
         /// </summary>
         static void Start(int remainingOfflineSeconds = 1800)
         {
@@ -39,6 +41,8 @@ namespace Welrazo.Tests
                 StaticValues.Settings.RemainingOfflineTimeSeconds = 1800;
             }
             StartOn(DataFolder);
+            Do("tap [menu]");
+            Until("tap Settings", "[page] Settings");
             StaticValues.Settings.RemainingOfflineTimeSeconds = remainingOfflineSeconds;
             DependencyResolver.LocalGetLicenseManager().UpdateCurrentLicenseStatusDetails(new InAppBillingPurchase[0]);
             StartOn(DataFolder);
