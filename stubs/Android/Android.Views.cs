@@ -56,6 +56,7 @@ namespace Android.Views
         DpadDown = 20,
         DpadLeft = 21,
         DpadRight = 22,
+        Enter = 66,
         Menu = 82,
         Escape = 111,
         AppSwitch = 187,

@@ -340,6 +340,11 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         private static void EnablePlatform(Element element)
         {
+            if (element is IScrollViewController scrollView)
+            {
+                scrollView.ScrollToRequested -= ScrollTo;
+                scrollView.ScrollToRequested += ScrollTo;
+            }
             if (element is VisualElement visual)
             {
                 visual.IsPlatformEnabled = true;
@@ -353,6 +358,28 @@ namespace Xamarin.Forms.Platform.Android
             {
                 EnablePlatform(child);
             }
+        }
+
+        /// <summary>
+        /// Scrolls as the ScrollView's renderer does, after the layout queued before: sets the
+        /// scrolled position (an element's, for a scroll to an element; within the content, as
+        /// Android's scroll views keep it), then sends scroll finished, which completes
+        /// ScrollToAsync.
+        /// </summary>
+        private static void ScrollTo(object sender, ScrollToRequestedEventArgs e)
+        {
+            var scrollView = (ScrollView)sender;
+            var controller = (IScrollViewController)scrollView;
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var position = e.Mode == ScrollToMode.Element
+                    ? controller.GetScrollPositionForElement((VisualElement)e.Element, e.Position)
+                    : new Point(e.ScrollX, e.ScrollY);
+                controller.SetScrolledPosition(
+                    Math.Max(0, Math.Min(position.X, scrollView.ContentSize.Width - scrollView.Width)),
+                    Math.Max(0, Math.Min(position.Y, scrollView.ContentSize.Height - scrollView.Height)));
+                controller.SendScrollFinished();
+            });
         }
 
         private static void ForEachShownChild(Page page, Action<Page> action)

@@ -1,8 +1,9 @@
 // The start program's page printer: reads the visible Xamarin.Forms page (with the dialogs and
-// notifications the Android stand-in keeps on top) as lines of text, and taps or types into what
-// it shows.
+// notifications the Android stand-in keeps on top) as lines of text, and taps, types into or
+// slides what it shows.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Android.StandIn;
@@ -14,10 +15,18 @@ namespace AndroidHost
     {
         private readonly StringBuilder _text = new StringBuilder();
         private readonly List<(string Text, string Line, Action Tap)> _taps = new List<(string, string, Action)>();
+        private readonly List<(string Text, string Line, Action<double> Slide)> _slides = new List<(string, string, Action<double>)>();
         private readonly List<Action<string>> _entries = new List<Action<string>>();
+        private readonly HashSet<Action> _entryTaps = new HashSet<Action>();
         private Action<string> _focusedEntry;
+        // While a dialog of the stand-in is open only the taps before this count (its buttons and
+        // the notifications) are reached, and no slider; the open AnimatedDialogBase on top has the
+        // taps from Start to End and the sliders from SlideStart to SlideEnd.
+        private int _reachableTaps = int.MaxValue;
+        private int _reachableSlides = int.MaxValue;
+        private (int Start, int End, int SlideStart, int SlideEnd) _topDialog;
         private static View _openPicker;
-        private static InputView _tappedEntry;
+        private static InputView _focusedInput;
 
         /// <summary>
         /// The page's lines: title, labels, entries, buttons, list rows.
@@ -85,6 +94,15 @@ namespace AndroidHost
                     }
                 }
             }
+            lock (Host.ShownDialogs)
+            {
+                if (Host.ShownDialogs.Count > 0)
+                {
+                    // A dialog is modal: a touch reaches no page under it.
+                    printer._reachableTaps = printer._taps.Count;
+                    printer._reachableSlides = 0;
+                }
+            }
             var mainPage = Application.Current?.MainPage;
             if (mainPage != null)
             {
@@ -98,25 +116,49 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// Taps what shows the text: first what shows exactly it (case aside), else the first line
-        /// that contains it.
+        /// Taps what shows the text, "TEXT #N" the Nth of those. Those that show exactly it (case
+        /// aside) count, else those whose line contains it; as a touch reaches what is on top, the
+        /// topmost dialog's count first, then the rest as printed, and nothing under an alert
+        /// dialog. A tap off the focused entry unfocuses it, as Android does.
         /// </summary>
         public bool Tap(string text)
         {
-            var target = _taps.FirstOrDefault(t => string.Equals(t.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase));
-            if (target.Tap == null)
-            {
-                target = _taps.FirstOrDefault(t => t.Line?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
-            }
-            if (target.Tap == null)
+            var target = Find(_taps, _reachableTaps, _topDialog.Start, _topDialog.End, text);
+            if (target == null)
             {
                 Console.WriteLine("[nothing to tap] " + text);
                 return false;
             }
-            target.Tap();
+            if (!_entryTaps.Contains(target))
+            {
+                Unfocus();
+            }
+            target();
             return true;
         }
 
+        /// <summary>
+        /// Moves the slider found as a tap's target is ("TEXT VALUE") to the value, kept within its
+        /// range as a drag keeps it.
+        /// </summary>
+        public bool Slide(string textAndValue)
+        {
+            var space = textAndValue.LastIndexOf(' ');
+            var text = space < 0 ? string.Empty : textAndValue.Substring(0, space);
+            var target = Find(_slides, _reachableSlides, _topDialog.SlideStart, _topDialog.SlideEnd, text);
+            if (target == null)
+            {
+                Console.WriteLine("[nothing to slide] " + text);
+                return false;
+            }
+            target(double.Parse(textAndValue.Substring(space + 1), CultureInfo.InvariantCulture));
+            return true;
+        }
+
+        /// <summary>
+        /// Types into the focused entry (a dialog's, else the one tapped), else into the first,
+        /// which then takes the focus as a tap gives it.
+        /// </summary>
         public bool Type(string text)
         {
             var entry = _focusedEntry ?? _entries.FirstOrDefault();
@@ -127,6 +169,65 @@ namespace AndroidHost
             }
             entry(text);
             return true;
+        }
+
+        /// <summary>
+        /// The Enter key on a focused entry: as Android's entry does on its Done action, the entry
+        /// gives up the focus and sends Completed; false when no entry has the focus.
+        /// </summary>
+        public static bool Complete()
+        {
+            if (!(_focusedInput is Entry entry))
+            {
+                return false;
+            }
+            Unfocus();
+            ((IEntryController)entry).SendCompleted();
+            return true;
+        }
+
+        /// <summary>
+        /// The target a tap or slide reaches (see Tap): of the first reachable ones, those from
+        /// topStart to topEnd first.
+        /// </summary>
+        private static T Find<T>(List<(string Text, string Line, T Action)> targets, int reachable, int topStart, int topEnd, string text) where T : class
+        {
+            var number = 1;
+            var hash = text.LastIndexOf(" #", StringComparison.Ordinal);
+            if (hash >= 0 && int.TryParse(text.Substring(hash + 2), out var nth))
+            {
+                number = nth;
+                text = text.Substring(0, hash);
+            }
+            var ordered = targets.Take(reachable).Select((t, i) => (t, i))
+                .OrderBy(x => x.i >= topStart && x.i < topEnd ? 0 : 1).Select(x => x.t).ToList();
+            var matches = ordered.Where(t => string.Equals(t.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (matches.Count == 0)
+            {
+                matches = ordered.Where(t => t.Line?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            }
+            return matches.ElementAtOrDefault(number - 1).Action;
+        }
+
+        /// <summary>
+        /// The entry takes the focus (the one that had it loses it), as the platform's entry sets
+        /// IsFocused: its Focused, and the other's Unfocused, handlers run.
+        /// </summary>
+        private static void Focus(InputView input)
+        {
+            if (_focusedInput != input)
+            {
+                Unfocus();
+                _focusedInput = input;
+                ((IElementController)input).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            }
+        }
+
+        private static void Unfocus()
+        {
+            var input = _focusedInput;
+            _focusedInput = null;
+            ((IElementController)input)?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
         private static Android.Widget.EditText FindEditText(Android.Views.View view)
@@ -214,11 +315,18 @@ namespace AndroidHost
                 case SearchBar _:
                     var input = (InputView)view;
                     // Tapping an entry (by its text or placeholder) focuses it: the next `type` goes to it.
-                    AddTap(indent + "[entry] ", input.Text + (string.IsNullOrEmpty(input.Text) ? "(" + input.Placeholder + ")" : string.Empty), () => _tappedEntry = input);
-                    _entries.Add(text => input.Text = text);
-                    if (input.IsFocused || (input == _tappedEntry && _focusedEntry == null))
+                    Action focus = () => Focus(input);
+                    _entryTaps.Add(focus);
+                    AddTap(indent + "[entry] ", input.Text + (string.IsNullOrEmpty(input.Text) ? "(" + input.Placeholder + ")" : string.Empty), focus);
+                    Action<string> type = text =>
                     {
-                        _focusedEntry = text => input.Text = text;
+                        Focus(input);
+                        input.Text = text;
+                    };
+                    _entries.Add(type);
+                    if (input == _focusedInput && _focusedEntry == null)
+                    {
+                        _focusedEntry = type;
                     }
                     return;
                 case ListView list:
@@ -254,6 +362,14 @@ namespace AndroidHost
                 case Shared.CustomRenderers.DiscreteSlider slider:
                     ReadChoices(slider, slider.ItemsSource, slider.SelectedItem, item => slider.SelectedItem = item, indent);
                     return;
+                case Shared.CustomRenderers.Slider slider:
+                    // Named by the label just before it, as a list of choices is.
+                    var sliderSiblings = ((IElementController)slider.Parent)?.LogicalChildren.ToList();
+                    var sliderName = (sliderSiblings?.ElementAtOrDefault(sliderSiblings.IndexOf(slider) - 1) as Label)?.Text;
+                    var sliderText = sliderName + ": " + slider.Value.ToString(CultureInfo.InvariantCulture);
+                    _text.AppendLine(indent + "[slider] " + sliderText);
+                    _slides.Add((sliderText, indent + "[slider] " + sliderText, value => slider.Value = Math.Max(slider.Minimum, Math.Min(slider.Maximum, value))));
+                    return;
             }
             var nativeView = Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(view) != null
                 ? (Xamarin.Forms.Platform.Android.Platform.GetRenderer(view)?.View as Android.Views.ViewGroup)?.GetChildAt(0)
@@ -280,9 +396,15 @@ namespace AndroidHost
                 ReadButtons(view, indent + "  ");
                 return;
             }
+            var start = (Taps: _taps.Count, Slides: _slides.Count);
             foreach (var child in ((IElementController)view).LogicalChildren.OfType<View>())
             {
                 ReadView(child, indent);
+            }
+            // An open dialog read after the others (raised, or inside one) is drawn on top.
+            if (view is FormsHelper.Controls.AnimatedDialogBase dialog && dialog.IsOpened && _topDialog.Start <= start.Taps)
+            {
+                _topDialog = (start.Taps, _taps.Count, start.Slides, _slides.Count);
             }
         }
 

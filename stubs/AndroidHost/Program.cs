@@ -1,6 +1,6 @@
 // The start program that does Android's part: it launches the app's MainLauncher activity with the
 // file or link given on the command line, runs the main loop, prints the visible page and takes
-// typed commands (tap, type, key, back, wait, quit) from standard input.
+// typed commands (tap, type, slide, key, pick, back, wait, quit) from standard input.
 using System;
 using System.Globalization;
 using System.IO;
@@ -115,10 +115,18 @@ namespace AndroidHost
                 case "type":
                     RunOnMainLoop(() => PagePrinter.Read().Type(argument));
                     break;
+                case "slide":
+                    RunOnMainLoop(() => PagePrinter.Read().Slide(argument));
+                    break;
                 case "key":
                     RunOnMainLoop(() =>
                     {
                         var keyCode = (Keycode)Enum.Parse(typeof(Keycode), argument, true);
+                        // The focused entry takes Enter, as Android's focused view does before the activity.
+                        if (keyCode == Keycode.Enter && PagePrinter.Complete())
+                        {
+                            return true;
+                        }
                         Activity.Foreground.OnKeyDown(keyCode, new KeyEvent(KeyEventActions.Down, keyCode));
                         return Activity.Foreground.OnKeyUp(keyCode, new KeyEvent(KeyEventActions.Up, keyCode));
                     });

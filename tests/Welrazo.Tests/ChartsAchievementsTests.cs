@@ -41,18 +41,15 @@ namespace Welrazo.Tests
             int played = TodaySeconds();
             Assert.InRange(played, 6, 9);
 
+            // The summary under the chart shows once the chart has scrolled to the selected period.
+            static string Summary(int seconds) => $"{seconds / 60:00} min {seconds % 60:00} s{Environment.NewLine}  Total practice time";
             Run("tap [menu]");
-            Run("tap Practice charts");
-            Run("wait 1");
-            var charts = Shown<PracticeChartsViewModel>();
-            Assert.Equal(played, charts.SelectedChartValue.Value);
+            Until("tap Practice charts", Summary(played));
 
             var otherDay = DateTime.Now.Day == 1 ? DateTime.Now.AddDays(1) : DateTime.Now.AddDays(-1);
             DependencyResolver.LocalGetPendingSynchronizationPracticeChartsRepository()
                 .AddOrUpdateMetronomeTime(otherDay.AsPeriodString(DateTimePeriodResolution.Hour), 60, 100).Wait();
-            Run("tap Months");
-            Run("wait 1");
-            Assert.Equal(played + 100, charts.SelectedChartValue.Value);
+            Until("tap Months", Summary(played + 100));
 
             Run("tap ic_share.png");
             var shared = Run("wait 1");

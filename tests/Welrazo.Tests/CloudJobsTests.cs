@@ -139,6 +139,8 @@ namespace Welrazo.Tests
                 {
                     Do("tap Playlists");
                     Until("tap ic_cloud_sync.png", "[button] " + job);
+                    // The dialog opens connecting to the server, modal until connected.
+                    Until("wait 0.1", "Connecting...", false);
                 }
 
                 Until("tap " + job, Failed);

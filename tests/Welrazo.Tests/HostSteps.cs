@@ -20,8 +20,8 @@ namespace Welrazo.Tests
         private static readonly TimeSpan Bound = TimeSpan.FromSeconds(30);
 
         /// <summary>
-        /// Runs the command lines, each until the main loop settles. A tap waits until its target
-        /// shows, and typing until an entry does: on a page still opening either would be lost.
+        /// Runs the command lines, each until the main loop settles. A tap or slide waits until its
+        /// target shows, and typing until an entry does: on a page still opening either would be lost.
         /// </summary>
         public static void Do(params string[] lines)
         {
@@ -30,6 +30,10 @@ namespace Welrazo.Tests
                 if (line.StartsWith("tap "))
                 {
                     Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Tap(line.Substring("tap ".Length))));
+                }
+                else if (line.StartsWith("slide "))
+                {
+                    Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Slide(line.Substring("slide ".Length))));
                 }
                 else if (line.StartsWith("type "))
                 {
@@ -125,6 +129,12 @@ namespace Welrazo.Tests
         /// </summary>
         public static string StartOn(string dataFolder, string fileOrLink = null)
         {
+            if (Application.Current != null)
+            {
+                // The rate prompt of a tenth start is modal: it is answered "Do not show again"
+                // beforehand, as a user answers it once, so that it blocks no test's taps.
+                StaticValues.Settings.RateAppReminderLaunchCounter = 11;
+            }
             Program.Start(dataFolder, fileOrLink);
             Program.Settle();
             return dataFolder;

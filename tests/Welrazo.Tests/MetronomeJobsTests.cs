@@ -26,20 +26,36 @@ namespace Welrazo.Tests
         public void SimpleMetronomePlaysTempoAndStopsFromNotification()
         {
             var vm = StartOnTab<SimpleMetronomePage>();
-            Program.RunOnMainLoop(() => vm.MeterNumerator = vm.MeterDenominator = 4);
+            // 8/8 to 5/8: the open time-signature dialog's "-" is tapped, not the tempo's.
+            Until("tap 8 / 8", "Beats per bar");
+            TapUntil("-", "[tap] 5 / 8");
+            Until("tap ic_arrow_right.png", "Beats per bar", false);
 
-            Assert.Equal(new[] { 120, 120, 120, 120 }, Play("tap ic_play_big.png", 4, "tap Stop"));
+            // Eighths at 120 BPM.
+            Assert.Equal(new[] { 240, 240, 240, 240, 240 }, Play("tap ic_play_big.png", 5, "tap Stop"));
             Until(() => !vm.IsPlaying && Host.ShownNotifications.Count == 0);
 
-            Do("type 90");
-            Assert.Equal(new[] { 90, 90, 90 }, Play("tap ic_play_big.png", 3, "tap ic_stop_big.png"));
+            Do("slide [slider] 90");
+            Assert.Equal(new[] { 180, 180, 180 }, Play("tap ic_play_big.png", 3, "tap ic_stop_big.png"));
+        }
+
+        [Fact]
+        public void TempoButtonsStepByTheSettingsStep()
+        {
+            StartOnTab<SimpleMetronomePage>();
+            Do("tap [menu]", "tap Settings", "tap Miscellaneous", "tap 1", "type 10", "key Enter", "back", "back");
+            Until("slide [slider] 120", "[slider] : 120");
+            Until("tap +", "[slider] : 130");
+
+            Do("tap [menu]", "tap Settings", "tap Miscellaneous", "tap 10", "type 1", "key Enter", "back", "back");
+            Until("tap -", "[slider] : 129");
         }
 
         [Fact]
         public void QuickSavedMetronomeIsInItsPlaylistAfterRestart()
         {
             StartOnTab<SimpleMetronomePage>();
-            Do("type 90");
+            Do("slide [slider] 90");
             Until("tap Save metronome", "Sample playlist - simple metronomes");
             Do("tap Sample playlist - simple metronomes");
             Do("tap (Metronome name)");
@@ -57,9 +73,7 @@ namespace Welrazo.Tests
         {
             StartOnTab<SimpleMetronomePage>();
             Do("tap Practice mode");
-            var vm = TabViewModel<PracticeModePage>();
-            // The tempo wheel is drawn by its renderer: the view model takes the start tempo.
-            Program.RunOnMainLoop(() => (vm.MeterNumerator, vm.MeterDenominator, vm.Tempo) = (2, 4, 100));
+            TabViewModel<PracticeModePage>();
             // The fresh install's ad-free time passes the licence gate.
             TapUntil("Practice settings", "Tempo increase: off");
             Do("tap Tempo increase: off");
@@ -67,7 +81,14 @@ namespace Welrazo.Tests
             Do("type 5");
             Do("tap 4");
             Do("type 2");
-            Do("tap ic_arrow_right.png");
+            Until("tap ic_arrow_right.png", "Tempo increase: on", false);
+            // 2/4 through the time-signature dialog, and the tempo by its slider: the wheel is
+            // drawn by its renderer.
+            TapUntil("8 / 8", "Beats per bar");
+            TapUntil("-", "[button] 2 / 8");
+            TapUntil("- #2", "[button] 2 / 4");
+            Until("tap ic_arrow_right.png", "Beats per bar", false);
+            Do("slide [slider] 100");
 
             Assert.Equal(new[] { 100, 100, 100, 100, 105, 105, 105, 105, 110 }, Play("tap ic_play_big.png", 9, "tap ic_stop_big.png"));
         }

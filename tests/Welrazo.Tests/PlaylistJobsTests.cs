@@ -217,6 +217,21 @@ namespace Welrazo.Tests
         }
 
         [Fact]
+        public void SequenceChangedToSevenEighthsGetsASevenBeatPattern()
+        {
+            Start();
+            Do("type Odd");
+            Until("tap ic_fab_add", "Sequences: 0");
+            Until("tap Unnamed metronome | Sequences: 0", "[button] Markers");
+            Until("tap ic_fab_add", "Edit sequence");
+            // The dialog's second and third "+" are the beats per bar and the note value.
+            TapUntil("+ #2", "Beats per bar\n  7\n");
+            TapUntil("+ #3", "Note value\n  8\n");
+            TapUntil("OK", "Sequences: 1 |");
+            Assert.Matches(":[0-9]+ 7/8 [0-3]{7} x", Dump("Odd"));
+        }
+
+        [Fact]
         public void WavDecoderStartsOnTheFirstSampleAfterTheHeader()
         {
             var path = Path.Combine(NewFolder(), "track.wav");

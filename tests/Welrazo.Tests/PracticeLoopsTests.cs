@@ -200,6 +200,7 @@ namespace Welrazo.Tests
                 TapUntil("Download for free", "Select playlist");
                 AddTo("[dialog] Success");
                 Until("tap No", "[dialog] Success", false);
+                Close("Download for free");
                 AssertAdded("Pro Click");
                 Assert.Contains(ProLoopId, JObject.Parse(File.ReadAllText(Path.Combine(Store, "store.json")))["Users"]["bob"]["OwnedLoopIds"].ToObject<Guid[]>());
             }

@@ -58,6 +58,7 @@ namespace Welrazo.Tests
             Assert.DoesNotContain("Please check your internet connection.", page);
 
             Until("tap $29.99", "The purchase failed. No payment was taken.");
+            Until("tap Ok", "The purchase failed", false);
             Assert.Null(DependencyResolver.LocalGetLicenseManager().GetCurrentLicenseStatusDetails());
         }
 
@@ -194,6 +195,9 @@ namespace Welrazo.Tests
         public void TierComesFromTheBiggestPurchaseAndSetsTheLimits()
         {
             Start();
+            // Set with the ad-free timer stopped, as the playlists tab stops it: a running timer
+            // writes its own count back.
+            Until("tap Playlists", "[page] Playlists");
             StaticValues.Settings.RemainingOfflineTimeSeconds = 0;
             var licenseManager = DependencyResolver.LocalGetLicenseManager();
             Assert.Equal((6, 3), (licenseManager.GetCurrentLicenseLimits().MaxTotalMetronomesCount, licenseManager.GetCurrentLicenseLimits().MaxSequencesCountInMetronome));

@@ -72,6 +72,9 @@ namespace Welrazo.Tests
             var data = StartOnProcessFolder();
             var spoken = Printed(() => Do("tap [menu]", "tap Settings", "tap Speech synthesis", "tap Test speech synthesis"));
             Assert.Contains("[speech] This is a speech synthesis test.", spoken);
+            // Off the page, which greets a free licence with a modal dialog when Back returns to it.
+            Do("back", "back");
+            Until("wait 0", "[page] Metronome");
 
             OnFreeLicence(data, () =>
             {
@@ -99,13 +102,8 @@ namespace Welrazo.Tests
         public void SettingsPageVolumeAndBalanceApplyToTheTestBar()
         {
             StartOnProcessFolder();
-            Do("tap [menu]", "tap Settings", "tap Volume and balance");
-            Program.RunOnMainLoop(() =>
-            {
-                var tabs = (TabbedPage)Top();
-                ((SoundsVolumeSettingsViewModel)tabs.Children[0].BindingContext).MetronomeVolume = 75;
-                return ((SoundsBalanceViewModel)tabs.Children[1].BindingContext).SelectedBalance = (int)Enums.MetronomeSoundBalance.Right;
-            });
+            Do("tap [menu]", "tap Settings", "tap Volume and balance", "slide Metronome volume 75");
+            Do("tap Balance", "tap Sounds balance", "tap " + (int)Enums.MetronomeSoundBalance.Right, "tap Volume");
             var (left, right) = Peaks("tap Test metronome volume", "wait 0.1");
             Assert.Equal(0, left);
             Assert.InRange(right, 12100, 12500);

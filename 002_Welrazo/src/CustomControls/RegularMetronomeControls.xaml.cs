@@ -125,7 +125,7 @@ namespace Welrazo.CustomControls
 		#endregion
 
 		#region InnerProps
-		private RegularMetronomeTempoControl _layoutChangeTempo;
+		private Metronomes.RegularMetronomeTempoControl _layoutChangeTempo;
 		private RegularMetronomeTimeSignatureControl _layoutChangeTimeSignature;
 		#endregion
 
@@ -158,8 +158,8 @@ namespace Welrazo.CustomControls
 		{
 			if (_layoutChangeTempo == null)
 			{
-				_layoutChangeTempo = new RegularMetronomeTempoControl();
-				_layoutChangeTempo.SetBinding(RegularMetronomeTempoControl.TempoProperty, "Tempo", BindingMode.TwoWay);
+				_layoutChangeTempo = new Metronomes.RegularMetronomeTempoControl();
+				_layoutChangeTempo.SetBinding(Metronomes.RegularMetronomeTempoControl.TempoProperty, "Tempo", BindingMode.TwoWay);
 				// Adding to the grid is deferred to the main thread, so this method may be called
 				// from any thread. The finished flag is only set after the control is really in
 				// the grid.
