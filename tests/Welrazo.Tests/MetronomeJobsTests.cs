@@ -27,7 +27,7 @@ namespace Welrazo.Tests
         {
             var vm = StartOnTab<SimpleMetronomePage>();
             // 8/8 to 5/8: the open time-signature dialog's "-" is tapped, not the tempo's.
-            Until("tap 8 / 8", "Beats per bar");
+            TapUntil("8 / 8", "Beats per bar");
             TapUntil("-", "[tap] 5 / 8");
             Until("tap ic_arrow_right.png", "Beats per bar", false);
 
@@ -74,6 +74,13 @@ namespace Welrazo.Tests
             StartOnTab<SimpleMetronomePage>();
             Do("tap Practice mode");
             TabViewModel<PracticeModePage>();
+            // 2/4 through the time-signature dialog (the page makes it after it shows), and the
+            // tempo by its slider: the wheel is drawn by its renderer.
+            TapUntil("8 / 8", "Beats per bar");
+            TapUntil("-", "[button] 2 / 8");
+            TapUntil("- #2", "[button] 2 / 4");
+            Until("tap ic_arrow_right.png", "Beats per bar", false);
+            Do("slide [slider] 100");
             // The fresh install's ad-free time passes the licence gate.
             TapUntil("Practice settings", "Tempo increase: off");
             Do("tap Tempo increase: off");
@@ -81,14 +88,7 @@ namespace Welrazo.Tests
             Do("type 5");
             Do("tap 4");
             Do("type 2");
-            Until("tap ic_arrow_right.png", "Tempo increase: on", false);
-            // 2/4 through the time-signature dialog, and the tempo by its slider: the wheel is
-            // drawn by its renderer.
-            TapUntil("8 / 8", "Beats per bar");
-            TapUntil("-", "[button] 2 / 8");
-            TapUntil("- #2", "[button] 2 / 4");
-            Until("tap ic_arrow_right.png", "Beats per bar", false);
-            Do("slide [slider] 100");
+            Do("tap ic_arrow_right.png");
 
             Assert.Equal(new[] { 100, 100, 100, 100, 105, 105, 105, 105, 110 }, Play("tap ic_play_big.png", 9, "tap ic_stop_big.png"));
         }
