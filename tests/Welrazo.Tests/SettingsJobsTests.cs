@@ -62,7 +62,15 @@ namespace Welrazo.Tests
                 var screen = Screen();
                 Assert.Contains("[dialog] Premium feature", screen);
                 Assert.Contains("ic_play_big.png", screen);
-                Do("tap Ok");
+                // Each press that reached the page raised a gate of its own: all are closed.
+                Until(() =>
+                {
+                    if (Shows("[dialog] Premium feature"))
+                    {
+                        Do("tap Ok", "wait 0.4");
+                    }
+                    return !Shows("[dialog] Premium feature");
+                });
             });
         }
 
