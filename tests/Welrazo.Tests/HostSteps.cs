@@ -124,6 +124,19 @@ namespace Welrazo.Tests
         }
 
         /// <summary>
+        /// Taps the button (X by default) until no dialog shows the text: a tap while it opens is
+        /// lost, and each dialog of a kind is closed.
+        /// </summary>
+        public static void Close(string shown, string button = "X") => Until(() =>
+        {
+            if (Shows(shown))
+            {
+                Do("tap " + button, "wait 0.4");
+            }
+            return !Shows(shown);
+        });
+
+        /// <summary>
         /// Starts the program on the data folder, with the file or link when one is given, and lets
         /// it settle.
         /// </summary>

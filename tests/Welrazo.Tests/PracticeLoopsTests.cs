@@ -57,18 +57,6 @@ namespace Welrazo.Tests
         }
 
         /// <summary>
-        /// Taps X until the dialog showing the text is gone (a tap while it opens is lost).
-        /// </summary>
-        static void Close(string shown) => Until(() =>
-        {
-            if (Shows(shown))
-            {
-                Do("tap X", "wait 0.4");
-            }
-            return !Shows(shown);
-        });
-
-        /// <summary>
         /// Picks the playlist in PlaylistSelectorDialog, confirms, and waits for the outcome.
         /// </summary>
         static string AddTo(string outcome)

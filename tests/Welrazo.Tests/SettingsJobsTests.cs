@@ -63,14 +63,7 @@ namespace Welrazo.Tests
                 Assert.Contains("[dialog] Premium feature", screen);
                 Assert.Contains("ic_play_big.png", screen);
                 // Each press that reached the page raised a gate of its own: all are closed.
-                Until(() =>
-                {
-                    if (Shows("[dialog] Premium feature"))
-                    {
-                        Do("tap Ok", "wait 0.4");
-                    }
-                    return !Shows("[dialog] Premium feature");
-                });
+                Close("[dialog] Premium feature", "Ok");
             });
         }
 
