@@ -18,6 +18,10 @@ namespace AndroidHost
         private readonly List<(string Text, string Line, Action<double> Slide)> _slides = new List<(string, string, Action<double>)>();
         private readonly List<Action<string>> _entries = new List<Action<string>>();
         private readonly HashSet<Action> _entryTaps = new HashSet<Action>();
+        // The long press of a tap's target (a tap plane's or the tempo wheel's), by the tap's index.
+        private readonly Dictionary<int, Action> _holds = new Dictionary<int, Action>();
+        // False while the view read lies in a disabled layout: its taps and slides do nothing.
+        private bool _enabled = true;
         private Action<string> _focusedEntry;
         // While a dialog of the stand-in is open only the taps before this count (its buttons and
         // the notifications) are reached, and no slider; the open AnimatedDialogBase on top has the
@@ -133,6 +137,23 @@ namespace AndroidHost
             {
                 Unfocus();
             }
+            target();
+            return true;
+        }
+
+        /// <summary>
+        /// A long press on what a tap finds; only tap planes and the tempo wheel take one.
+        /// </summary>
+        public bool Hold(string text)
+        {
+            var holds = _taps.Select((t, i) => (t.Text, t.Line, _holds.TryGetValue(i, out var hold) ? hold : null)).ToList();
+            var target = Find(holds, _reachableTaps, _topDialog.Start, _topDialog.End, text);
+            if (target == null)
+            {
+                Console.WriteLine("[nothing to hold] " + text);
+                return false;
+            }
+            Unfocus();
             target();
             return true;
         }
@@ -271,6 +292,7 @@ namespace AndroidHost
                     ReadPage(tabbed.CurrentPage);
                     return;
             }
+            _enabled = true;
             _text.AppendLine("[page] " + page.Title);
             foreach (var item in page.ToolbarItems)
             {
@@ -288,6 +310,7 @@ namespace AndroidHost
             {
                 return;
             }
+            _enabled = IsEnabledWithParents(view);
             var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
             switch (view)
             {
@@ -368,7 +391,22 @@ namespace AndroidHost
                     var sliderName = (sliderSiblings?.ElementAtOrDefault(sliderSiblings.IndexOf(slider) - 1) as Label)?.Text;
                     var sliderText = sliderName + ": " + slider.Value.ToString(CultureInfo.InvariantCulture);
                     _text.AppendLine(indent + "[slider] " + sliderText);
-                    _slides.Add((sliderText, indent + "[slider] " + sliderText, value => slider.Value = Math.Max(slider.Minimum, Math.Min(slider.Maximum, value))));
+                    _slides.Add((sliderText, indent + "[slider] " + sliderText, !_enabled ? (Action<double>)(value => { }) : value =>
+                    {
+                        // The finger lifts: the renderer hands the new value to the slider's command.
+                        slider.Value = Math.Max(slider.Minimum, Math.Min(slider.Maximum, value));
+                        if (slider.TappedCommand?.CanExecute(slider.Value) == true)
+                        {
+                            slider.TappedCommand.Execute(slider.Value);
+                        }
+                    }));
+                    return;
+                case Shared.CustomRenderers.WheelPicker wheel:
+                    // Printed as a slider is; a tap on it does nothing, a long press runs its handlers.
+                    var wheelSiblings = ((IElementController)wheel.Parent)?.LogicalChildren.ToList();
+                    var wheelName = (wheelSiblings?.ElementAtOrDefault(wheelSiblings.IndexOf(wheel) - 1) as Label)?.Text;
+                    AddTap(indent + "[wheel] ", wheelName + ": " + wheel.SelectedItem, () => { });
+                    AddHold(wheel.InvokeOnLongTapped);
                     return;
             }
             var nativeView = Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(view) != null
@@ -385,6 +423,11 @@ namespace AndroidHost
             {
                 // A tap plane (its renderer calls InvokeOnTapped) is named by its row's texts.
                 AddTap(indent + "[tap] ", string.Join(" | ", Texts(view.Parent as View, true)), () => invokeOnTapped.Invoke(view, new[] { view.BindingContext }));
+                var invokeOnLongTapped = view.GetType().GetMethod("InvokeOnLongTapped");
+                if (invokeOnLongTapped != null)
+                {
+                    AddHold(() => invokeOnLongTapped.Invoke(view, new[] { view.BindingContext }));
+                }
                 return;
             }
             if (tap != null)
@@ -474,6 +517,7 @@ namespace AndroidHost
                 for (var i = 0; i < rows.Count; i++)
                 {
                     var cell = rows[i];
+                    _enabled = IsEnabledWithParents(list);
                     var groupIndex = list.IsGroupingEnabled ? g : 0;
                     var inGroupIndex = i;
                     var rowText = cell is TextCell textCell
@@ -571,7 +615,15 @@ namespace AndroidHost
         private void AddTap(string prefix, string text, Action tap)
         {
             _text.AppendLine(prefix + text);
-            _taps.Add((text, prefix + text, tap));
+            _taps.Add((text, prefix + text, _enabled ? tap : () => { }));
+        }
+
+        /// <summary>
+        /// The long press of the target added last.
+        /// </summary>
+        private void AddHold(Action hold)
+        {
+            _holds[_taps.Count - 1] = _enabled ? hold : () => { };
         }
     }
 }

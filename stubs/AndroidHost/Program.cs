@@ -1,6 +1,6 @@
 // The start program that does Android's part: it launches the app's MainLauncher activity with the
 // file or link given on the command line, runs the main loop, prints the visible page and takes
-// typed commands (tap, type, slide, key, pick, back, wait, quit) from standard input.
+// typed commands (tap, hold, type, slide, key, pick, back, wait, quit) from standard input.
 using System;
 using System.Globalization;
 using System.IO;
@@ -111,6 +111,9 @@ namespace AndroidHost
                     break;
                 case "tap":
                     RunOnMainLoop(() => PagePrinter.Read().Tap(argument));
+                    break;
+                case "hold":
+                    RunOnMainLoop(() => PagePrinter.Read().Hold(argument));
                     break;
                 case "type":
                     RunOnMainLoop(() => PagePrinter.Read().Type(argument));

@@ -20,8 +20,8 @@ namespace Welrazo.Tests
         private static readonly TimeSpan Bound = TimeSpan.FromSeconds(30);
 
         /// <summary>
-        /// Runs the command lines, each until the main loop settles. A tap or slide waits until its
-        /// target shows, and typing until an entry does: on a page still opening either would be lost.
+        /// Runs the command lines, each until the main loop settles. A tap, hold or slide waits until
+        /// its target shows, and typing until an entry does: on a page still opening either would be lost.
         /// </summary>
         public static void Do(params string[] lines)
         {
@@ -30,6 +30,10 @@ namespace Welrazo.Tests
                 if (line.StartsWith("tap "))
                 {
                     Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Tap(line.Substring("tap ".Length))));
+                }
+                else if (line.StartsWith("hold "))
+                {
+                    Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Hold(line.Substring("hold ".Length))));
                 }
                 else if (line.StartsWith("slide "))
                 {

@@ -75,12 +75,13 @@ namespace Welrazo.Tests
             Do("tap Practice mode");
             TabViewModel<PracticeModePage>();
             // 2/4 through the time-signature dialog (the page makes it after it shows), and the
-            // tempo by its slider: the wheel is drawn by its renderer.
+            // tempo typed after a long press on the wheel.
             TapUntil("8 / 8", "Beats per bar");
             TapUntil("-", "[button] 2 / 8");
             TapUntil("- #2", "[button] 2 / 4");
             Until("tap ic_arrow_right.png", "Beats per bar", false);
-            Do("slide [slider] 100");
+            Do("hold [wheel]", "type 100");
+            Until("tap OK", "[wheel] : 100");
             // The fresh install's ad-free time passes the licence gate.
             TapUntil("Practice settings", "Tempo increase: off");
             Do("tap Tempo increase: off");
@@ -117,6 +118,13 @@ namespace Welrazo.Tests
             TapUntil("ic_arrow_left.png", "Bridge");
             Until("tap Bridge", "[label] 90 BPM");
             Assert.Equal(new[] { 90, 90, 90 }, Play("tap ic_play_big.png", 3, "tap ic_stop_big.png"));
+            // So is a bar the timeline is slid to; the metronome ends with its last bar's 2 beats.
+            Until("tap ic_rewind_small.png", "[label] 120 BPM");
+            Until("slide [slider] 4", "[label] 90 BPM");
+            var played = Tracks();
+            Until("tap ic_play_big.png", "ic_stop_big.png");
+            Until("wait 0.1", "ic_play_big.png");
+            Assert.Equal(new[] { 90 }, Gaps(Tracks().Except(played).First()));
 
             Until("tap ic_skip_next.png", "[page] Second");
             TapUntil("x1.00", "Multiply the tempo");

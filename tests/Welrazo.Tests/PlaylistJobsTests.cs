@@ -106,7 +106,11 @@ namespace Welrazo.Tests
 
             Until("tap Edit", "[tap] Unnamed metronome | Sequences: 2");
             Do("type Live");
+            // A long press on the second metronome marks it for reordering; a tap on the first moves it there.
+            // Back ends the reordering, then leaves.
+            Do("hold Unnamed metronome | Sequences: 1", "tap Unnamed metronome | Sequences: 2", "back");
             Until("back", "[row] Live | Metronomes: 2");
+            Assert.Equal(string.Join(";", created.Split(';').Reverse()), Dump("Live"));
 
             Until("tap Remove", "Do you want to delete this playlist?");
             Assert.Contains("[row] Live", Until("tap No", "Do you want to delete", false));
@@ -158,12 +162,13 @@ namespace Welrazo.Tests
         }
 
         [Fact]
-        public void UndecodableFileIsReportedAndMp3AttachesWithItsLengthShown()
+        public void UndecodableFileIsReportedAndMp3AttachesWithItsLengthShownAndPlaysToItsEnd()
         {
             var mp3 = MakeMp3();
             var text = Path.Combine(Path.GetDirectoryName(mp3), "notes.mp3");
             File.WriteAllText(text, "not audio");
             Start();
+            Do("type Backing");
             Do("tap ic_fab_music_note");
             Pick(text);
             Until("wait 0.1", "the file could not be opened.");
@@ -175,6 +180,16 @@ namespace Welrazo.Tests
             Until("tap Markers", "This metronome has no markers.");
             Assert.Contains("Edit marker", Until("tap ic_fab_add", "00:03"));
             Assert.Equal(new[] { "tone" }, Program.RunOnMainLoop(() => StaticValues.Database.SelectAllMetronomes().Where(m => m.AudioTrackFullPath?.EndsWith(".mp3") == true).Select(m => m.Name)));
+
+            // With a bar of 4/4 it is an audio-track metronome: played to its end, the page stops.
+            Until("tap Cancel", "Edit marker", false);
+            Do("tap Sequences", "tap ic_fab_add");
+            TapUntil("OK", "Audio track metronome | tone");
+            Until("back", "[button] Markers", false);
+            Until("back", "[row] Backing");
+            Until("tap Backing", "[page] tone");
+            Until("tap ic_play_big.png", "Welrazo: tone");
+            Assert.Contains("ic_play_big.png", Until("wait 0.1", "Welrazo: tone", false));
         }
 
         [Fact]

@@ -122,6 +122,14 @@ namespace Welrazo.Tests
             Run("tap MediaPlayerView");
             // The player shows the take's length (two seconds and more) from the recorded file.
             Until(() => Regex.IsMatch(Screen(), @"\b00:0[2-9]\b"));
+            // Rewound, stopped and slid to a second, the player goes on from there.
+            Do("tap ic_rewind.png");
+            if (Shows("ic_stop.png"))
+            {
+                Do("tap ic_stop.png");
+            }
+            Do("slide [slider] 1", "tap ic_play.png");
+            Assert.Contains("[slider] : 1", Run("wait 0.3"));
             Assert.Contains("[button] ic_delete.png", Run("wait 0"));
             Until("back", "[row] " + take);
 

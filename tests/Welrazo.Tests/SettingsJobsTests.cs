@@ -64,6 +64,13 @@ namespace Welrazo.Tests
                 Assert.Contains("ic_play_big.png", screen);
                 // Each press that reached the page raised a gate of its own: all are closed.
                 Close("[dialog] Premium feature", "Ok");
+                // The key settings' layout is disabled: a tap on a row binds no key.
+                Do("tap [menu]", "tap Settings", "tap Hardware keyboard");
+                Until("wait 0.1", "[dialog] Premium feature");
+                Close("[dialog] Premium feature", "Ok");
+                Do("tap Tap tempo", "key DpadDown");
+                Assert.DoesNotContain("DpadDown", Screen());
+                Do("back", "back");
             });
         }
 

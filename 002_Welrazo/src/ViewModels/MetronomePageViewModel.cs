@@ -904,17 +904,25 @@ namespace Welrazo.ViewModels
 
             // A sequence that ends with the last bar hands the next one to the engine at once, so
             // this bar's first beat is rendered with it; the bound state follows on the main thread.
+            // After the metronome's last bar the engine plays a muted bar until the stop arrives.
             var sequences = _currentMetronome.MetronomeSequences;
             var index = _currentSequenceIndex;
-            if (_metronome != null && CountInLoops == 0 && sequences != null && index + 1 < sequences.Count
+            if (_metronome != null && CountInLoops == 0 && sequences != null && index < sequences.Count
                 && sequences[index].LoopCount != CrossPlatformConstants.InfiniteLoopsCodeValue
                 && _currentSequenceElapsedLoops + 1 >= sequences[index].LoopCount)
             {
-                var next = sequences[index + 1];
-                _metronome.MeterNumerator = next.MeterNumerator;
-                _metronome.MeterDenominator = next.MeterDenominator;
-                _metronome.BeatPattern = next.BeatPattern;
-                _metronome.Tempo = (int)Math.Round(next.Tempo * TempoMultiplier);
+                if (index + 1 == sequences.Count)
+                {
+                    _metronome.BeatPattern = new string('0', _metronome.MeterNumerator);
+                }
+                else
+                {
+                    var next = sequences[index + 1];
+                    _metronome.MeterNumerator = next.MeterNumerator;
+                    _metronome.MeterDenominator = next.MeterDenominator;
+                    _metronome.BeatPattern = next.BeatPattern;
+                    _metronome.Tempo = (int)Math.Round(next.Tempo * TempoMultiplier);
+                }
             }
 
             Device.BeginInvokeOnMainThread(AdvancePlaylistMetronomeBar);
@@ -1003,11 +1011,12 @@ namespace Welrazo.ViewModels
 
         /// <summary>
         /// The end of a playlist metronome stops it and, with autostart on, starts the next one of
-        /// the playlist.
+        /// the playlist. An audio track's player has already stopped itself: the page, the service
+        /// and the trackers are stopped all the same.
         /// </summary>
         private void OnMetronomeFinished()
         {
-            StopMetronomeIfWorking();
+            StopPlayback();
 
             if (StaticValues.Settings.IsPlaylistMetronomeAutostartEnabled && ChangeMetronome(1))
             {
