@@ -360,14 +360,12 @@ namespace AndroidHost
                     return;
                 case Switch toggle:
                     var toggleName = ((IElementController)toggle.Parent)?.LogicalChildren.OfType<Label>().FirstOrDefault()?.Text;
-                    var toggleEnabled = IsEnabledWithParents(toggle);
-                    AddTap(indent + (toggleEnabled ? "[switch] " : "[switch, disabled] "), toggleName + ": " + (toggle.IsToggled ? "on" : "off"), () => toggle.IsToggled = toggleEnabled != toggle.IsToggled);
+                    AddTap(indent + (_enabled ? "[switch] " : "[switch, disabled] "), toggleName + ": " + (toggle.IsToggled ? "on" : "off"), () => toggle.IsToggled = !toggle.IsToggled);
                     return;
                 case Picker picker:
                     // Tapping the picker opens it: its items are shown under it until one is tapped.
                     // Without a title it is named by the label just before it.
-                    var pickerSiblings = ((IElementController)picker.Parent)?.LogicalChildren.ToList();
-                    var pickerTitle = picker.Title ?? (pickerSiblings?.ElementAtOrDefault(pickerSiblings.IndexOf(picker) - 1) as Label)?.Text;
+                    var pickerTitle = picker.Title ?? LabelBefore(picker);
                     AddTap(indent + "[picker] ", pickerTitle + ": " + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : string.Empty), () => _openPicker = picker);
                     for (var i = 0; _openPicker == picker && i < picker.Items.Count; i++)
                     {
@@ -387,9 +385,7 @@ namespace AndroidHost
                     return;
                 case Shared.CustomRenderers.Slider slider:
                     // Named by the label just before it, as a list of choices is.
-                    var sliderSiblings = ((IElementController)slider.Parent)?.LogicalChildren.ToList();
-                    var sliderName = (sliderSiblings?.ElementAtOrDefault(sliderSiblings.IndexOf(slider) - 1) as Label)?.Text;
-                    var sliderText = sliderName + ": " + slider.Value.ToString(CultureInfo.InvariantCulture);
+                    var sliderText = LabelBefore(slider) + ": " + slider.Value.ToString(CultureInfo.InvariantCulture);
                     _text.AppendLine(indent + "[slider] " + sliderText);
                     _slides.Add((sliderText, indent + "[slider] " + sliderText, !_enabled ? (Action<double>)(value => { }) : value =>
                     {
@@ -403,9 +399,7 @@ namespace AndroidHost
                     return;
                 case Shared.CustomRenderers.WheelPicker wheel:
                     // Printed as a slider is; a tap on it does nothing, a long press runs its handlers.
-                    var wheelSiblings = ((IElementController)wheel.Parent)?.LogicalChildren.ToList();
-                    var wheelName = (wheelSiblings?.ElementAtOrDefault(wheelSiblings.IndexOf(wheel) - 1) as Label)?.Text;
-                    AddTap(indent + "[wheel] ", wheelName + ": " + wheel.SelectedItem, () => { });
+                    AddTap(indent + "[wheel] ", LabelBefore(wheel) + ": " + wheel.SelectedItem, () => { });
                     AddHold(wheel.InvokeOnLongTapped);
                     return;
             }
@@ -457,9 +451,7 @@ namespace AndroidHost
         /// </summary>
         private void ReadChoices(View view, System.Collections.IList items, object selected, Action<object> select, string indent)
         {
-            var siblings = ((IElementController)view.Parent)?.LogicalChildren.ToList();
-            var title = (siblings?.ElementAtOrDefault(siblings.IndexOf(view) - 1) as Label)?.Text;
-            AddTap(indent + "[picker] ", title + ": " + selected, () => _openPicker = view);
+            AddTap(indent + "[picker] ", LabelBefore(view) + ": " + selected, () => _openPicker = view);
             foreach (var item in _openPicker == view && items != null ? items.Cast<object>() : Enumerable.Empty<object>())
             {
                 AddTap(indent + "  [item] ", item?.ToString(), () =>
@@ -595,6 +587,15 @@ namespace AndroidHost
                 return string.IsNullOrEmpty(input.Text) ? Enumerable.Empty<string>() : new[] { input.Text };
             }
             return ((IElementController)view).LogicalChildren.OfType<View>().SelectMany(child => Texts(child, withEntries));
+        }
+
+        /// <summary>
+        /// The text of the label just before the view in its layout, which names it.
+        /// </summary>
+        private static string LabelBefore(View view)
+        {
+            var siblings = ((IElementController)view.Parent)?.LogicalChildren.ToList();
+            return (siblings?.ElementAtOrDefault(siblings.IndexOf(view) - 1) as Label)?.Text;
         }
 
         /// <summary>

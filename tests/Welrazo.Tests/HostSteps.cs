@@ -27,21 +27,19 @@ namespace Welrazo.Tests
         {
             foreach (var line in lines)
             {
-                if (line.StartsWith("tap "))
+                var space = line.IndexOf(' ');
+                var argument = line.Substring(space + 1);
+                Func<PagePrinter, bool> step = space < 0 ? null : line.Substring(0, space) switch
                 {
-                    Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Tap(line.Substring("tap ".Length))));
-                }
-                else if (line.StartsWith("hold "))
+                    "tap" => printer => printer.Tap(argument),
+                    "hold" => printer => printer.Hold(argument),
+                    "slide" => printer => printer.Slide(argument),
+                    "type" => printer => printer.Type(argument),
+                    _ => null,
+                };
+                if (step != null)
                 {
-                    Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Hold(line.Substring("hold ".Length))));
-                }
-                else if (line.StartsWith("slide "))
-                {
-                    Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Slide(line.Substring("slide ".Length))));
-                }
-                else if (line.StartsWith("type "))
-                {
-                    Until(() => Program.RunOnMainLoop(() => PagePrinter.Read().Type(line.Substring("type ".Length))));
+                    Until(() => Program.RunOnMainLoop(() => step(PagePrinter.Read())));
                 }
                 else
                 {
