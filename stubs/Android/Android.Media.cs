@@ -833,10 +833,22 @@ namespace Android.Media
 
         public void Start()
         {
-            int playCount;
             lock (_playingTime)
             {
                 _playingTime.Start();
+            }
+            TimeCompletion();
+        }
+
+        /// <summary>
+        /// Times the Completion for the end of the file as played on from the position now; a
+        /// later start, pause or seek makes the timing stale.
+        /// </summary>
+        private void TimeCompletion()
+        {
+            int playCount;
+            lock (_playingTime)
+            {
                 playCount = ++_playCount;
             }
             var remaining = Math.Max(0, (long)((Duration - CurrentPosition) / _playbackParams.Speed));
@@ -844,8 +856,14 @@ namespace Android.Media
             {
                 lock (_playingTime)
                 {
-                    if (playCount != _playCount || !_playingTime.IsRunning || CurrentPosition < Duration)
+                    if (playCount != _playCount || !_playingTime.IsRunning)
                     {
+                        return;
+                    }
+                    if (CurrentPosition < Duration)
+                    {
+                        // The delay may end a moment early: the rest is timed again.
+                        TimeCompletion();
                         return;
                     }
                     _playingTime.Reset();
@@ -875,11 +893,13 @@ namespace Android.Media
             lock (_playingTime)
             {
                 _positionAtStart = Math.Max(0, Math.Min(Duration, msec));
-                if (_playingTime.IsRunning)
+                if (!_playingTime.IsRunning)
                 {
-                    _playingTime.Restart();
+                    return;
                 }
+                _playingTime.Restart();
             }
+            TimeCompletion();
         }
 
         public void Reset()

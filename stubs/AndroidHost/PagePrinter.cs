@@ -20,7 +20,8 @@ namespace AndroidHost
         private readonly HashSet<Action> _entryTaps = new HashSet<Action>();
         // The long press of a tap's target (a tap plane's or the tempo wheel's), by the tap's index.
         private readonly Dictionary<int, Action> _holds = new Dictionary<int, Action>();
-        // False while the view read lies in a disabled layout: its taps and slides do nothing.
+        // False while the view read lies in a disabled layout: it is printed disabled, and its taps,
+        // slides and typing do nothing.
         private bool _enabled = true;
         private Action<string> _focusedEntry;
         // While a dialog of the stand-in is open only the taps before this count (its buttons and
@@ -177,8 +178,8 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// Types into the focused entry (a dialog's, else the one tapped), else into the first,
-        /// which then takes the focus as a tap gives it.
+        /// Types into the focused entry (a dialog's, else the one tapped), else into the first
+        /// enabled one, which then takes the focus as a tap gives it.
         /// </summary>
         public bool Type(string text)
         {
@@ -317,7 +318,7 @@ namespace AndroidHost
                 case Button button:
                     // A FormattedTextButton shows its formatted text in place of Text.
                     var buttonText = string.IsNullOrEmpty(button.Text) ? (button as Shared.CustomRenderers.FormattedTextButton)?.FormattedText?.ToString() : button.Text;
-                    AddTap(indent + (button.IsEnabled ? "[button] " : "[button, disabled] "), string.IsNullOrEmpty(buttonText) ? (button.ImageSource as FileImageSource)?.File : buttonText, () => ((IButtonController)button).SendClicked());
+                    AddTap(indent + "[button] ", string.IsNullOrEmpty(buttonText) ? (button.ImageSource as FileImageSource)?.File : buttonText, () => ((IButtonController)button).SendClicked());
                     return;
                 case ImageButton imageButton:
                     AddTap(indent + "[image button] ", (imageButton.Source as FileImageSource)?.File, () => ((IButtonController)imageButton).SendClicked());
@@ -341,6 +342,11 @@ namespace AndroidHost
                     Action focus = () => Focus(input);
                     _entryTaps.Add(focus);
                     AddTap(indent + "[entry] ", input.Text + (string.IsNullOrEmpty(input.Text) ? "(" + input.Placeholder + ")" : string.Empty), focus);
+                    if (!_enabled)
+                    {
+                        // A disabled entry takes no typing.
+                        return;
+                    }
                     Action<string> type = text =>
                     {
                         Focus(input);
@@ -360,7 +366,7 @@ namespace AndroidHost
                     return;
                 case Switch toggle:
                     var toggleName = ((IElementController)toggle.Parent)?.LogicalChildren.OfType<Label>().FirstOrDefault()?.Text;
-                    AddTap(indent + (_enabled ? "[switch] " : "[switch, disabled] "), toggleName + ": " + (toggle.IsToggled ? "on" : "off"), () => toggle.IsToggled = !toggle.IsToggled);
+                    AddTap(indent + "[switch] ", toggleName + ": " + (toggle.IsToggled ? "on" : "off"), () => toggle.IsToggled = !toggle.IsToggled);
                     return;
                 case Picker picker:
                     // Tapping the picker opens it: its items are shown under it until one is tapped.
@@ -386,14 +392,17 @@ namespace AndroidHost
                 case Shared.CustomRenderers.Slider slider:
                     // Named by the label just before it, as a list of choices is.
                     var sliderText = LabelBefore(slider) + ": " + slider.Value.ToString(CultureInfo.InvariantCulture);
-                    _text.AppendLine(indent + "[slider] " + sliderText);
-                    _slides.Add((sliderText, indent + "[slider] " + sliderText, !_enabled ? (Action<double>)(value => { }) : value =>
+                    var sliderLine = Marked(indent + "[slider] ") + sliderText;
+                    _text.AppendLine(sliderLine);
+                    _slides.Add((sliderText, sliderLine, !_enabled ? (Action<double>)(value => { }) : value =>
                     {
-                        // The finger lifts: the renderer hands the new value to the slider's command.
-                        slider.Value = Math.Max(slider.Minimum, Math.Min(slider.Maximum, value));
-                        if (slider.TappedCommand?.CanExecute(slider.Value) == true)
+                        // The finger lifts: the renderer hands the value chosen to the slider's
+                        // command (a binding may have set Value again by then).
+                        var chosen = Math.Max(slider.Minimum, Math.Min(slider.Maximum, value));
+                        slider.Value = chosen;
+                        if (slider.TappedCommand?.CanExecute(chosen) == true)
                         {
-                            slider.TappedCommand.Execute(slider.Value);
+                            slider.TappedCommand.Execute(chosen);
                         }
                     }));
                     return;
@@ -613,8 +622,14 @@ namespace AndroidHost
             return true;
         }
 
+        /// <summary>
+        /// The kind printed for a view in a disabled layout (or disabled itself) says so.
+        /// </summary>
+        private string Marked(string prefix) => _enabled ? prefix : prefix.Substring(0, prefix.Length - 2) + ", disabled] ";
+
         private void AddTap(string prefix, string text, Action tap)
         {
+            prefix = Marked(prefix);
             _text.AppendLine(prefix + text);
             _taps.Add((text, prefix + text, _enabled ? tap : () => { }));
         }

@@ -131,6 +131,8 @@ namespace Welrazo.Tests
             Do("slide [slider] 1", "tap ic_play.png");
             Assert.Contains("[slider] : 1", Run("wait 0.3"));
             Assert.Contains("[button] ic_delete.png", Run("wait 0"));
+            // Slid back while it plays, the take still ends: back at the start with the play icon.
+            Assert.Contains("[slider] : 0", Until("slide [slider] 0", "ic_play.png"));
             Until("back", "[row] " + take);
 
             Assert.Contains("type=audio/aac", Run("tap Share"));
