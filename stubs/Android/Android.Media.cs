@@ -773,11 +773,13 @@ namespace Android.Media
                 {
                     _positionAtStart = CurrentPosition;
                     _playbackParams = value;
-                    if (_playingTime.IsRunning)
+                    if (!_playingTime.IsRunning)
                     {
-                        _playingTime.Restart();
+                        return;
                     }
+                    _playingTime.Restart();
                 }
+                TimeCompletion();
             }
         }
 
