@@ -71,8 +71,8 @@ namespace ApiClient.InterfaceImplementations
             var queryStringBuilder = new StringBuilder();
             if (!string.IsNullOrEmpty(queryParameters.Lang))
             {
-                // Only this parameter opens with '?'; if Lang is null or empty the string begins
-                // with '&', giving e.g. "metadata/loops&skip=20".
+                // Only this parameter opens with '?'; if Lang is null or empty the leading '&' is
+                // replaced with '?' below, giving e.g. "metadata/loops?skip=20".
                 queryStringBuilder.Append($"?lang={queryParameters.Lang}");
             }
 
@@ -103,6 +103,10 @@ namespace ApiClient.InterfaceImplementations
             }
 
             var queryString = queryStringBuilder.ToString();
+            if (queryString.StartsWith("&"))
+            {
+                queryString = "?" + queryString.Substring(1);
+            }
 
             // The conditional adds nothing when the string is empty, since appending "" yields the
             // same path.
