@@ -218,9 +218,9 @@ namespace Welrazo.ApplicationPages
 
                 // View model on OnDisappearing event does not have enough time to work properly
                 // in iOS platform when app switches its state from foreground to background.
-                if (Detail is SimpleMetronomePage)
+                if (_tabHost.CurrentTab is SimpleMetronomePage)
                     _viewModel.SaveSimpleMetronomeSettings();
-                else if (Detail is PracticeModePage)
+                else if (_tabHost.CurrentTab is PracticeModePage)
                     _viewModel.SavePracticeModeSettings();
 
                 _viewModel.DisableLicenseChecking();
