@@ -459,13 +459,13 @@ namespace Welrazo.ApplicationPages.Metronomes
             // Buttons occupy columns 0 and 1 of GridButtons, and the camera view takes column 2.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (_btnRecord != null)
+                if (_btnRecord != null && !GridButtons.Children.Contains(_btnRecord))
                 {
                     GridButtons.Children.Add(_btnRecord);
                     Grid.SetColumn(_btnRecord, 0);
                 }
 
-                if (_btnPlayStop != null)
+                if (_btnPlayStop != null && !GridButtons.Children.Contains(_btnPlayStop))
                 {
                     GridButtons.Children.Add(_btnPlayStop);
                     Grid.SetColumn(_btnPlayStop, 1);
