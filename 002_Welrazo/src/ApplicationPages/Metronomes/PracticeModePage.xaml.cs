@@ -563,17 +563,17 @@ namespace Welrazo.ApplicationPages.Metronomes
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (_btnTap != null)
+                if (_btnTap != null && !GridButtonsFirstRow.Children.Contains(_btnTap))
                 {
                     GridButtonsFirstRow.Children.Add(_btnTap);
                     Grid.SetColumn(_btnTap, 0);
                 }
-                if (_btnPlayStop != null)
+                if (_btnPlayStop != null && !GridButtonsFirstRow.Children.Contains(_btnPlayStop))
                 {
                     GridButtonsFirstRow.Children.Add(_btnPlayStop);
                     Grid.SetColumn(_btnPlayStop, 1);
                 }
-                if (_btnRecord != null)
+                if (_btnRecord != null && !GridButtonsSecondRow.Children.Contains(_btnRecord))
                 {
                     GridButtonsSecondRow.Children.Add(_btnRecord);
                     Grid.SetColumn(_btnRecord, 0);
