@@ -224,9 +224,9 @@ namespace Welrazo.ApplicationPages.Playlists
             // second connection attempt.
             if (!IsCloudBackupDialogOpened && _viewModel != null)
             {
-                // ConfigureAwait(false) means the dialog is opened from whatever thread the
-                // connection task resumes on.
-                var isUserConnected = await _viewModel.TryConnectToCloud().ConfigureAwait(false);
+                // The await resumes on the calling UI context, so the dialog is opened on the
+                // main thread.
+                var isUserConnected = await _viewModel.TryConnectToCloud();
                 if (isUserConnected && _cloudBackupDialog != null)
                 {
                     await _cloudBackupDialog.OpenDialog();
