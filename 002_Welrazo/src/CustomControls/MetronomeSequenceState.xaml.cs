@@ -49,8 +49,8 @@ namespace Welrazo.CustomControls
 
                 OnPropertyChanged("MetronomeLength");
                 // IsInfiniteMetronome is computed from MetronomeLength, so the slider's IsEnabled
-                // binding must be told to re-read it here. IsAudioTrack also feeds it but raises
-                // no such notice.
+                // binding must be told to re-read it here. IsAudioTrack also feeds it and raises
+                // the same notice from the PropertyChanged handler.
                 OnPropertyChanged("IsInfiniteMetronome");
             }
         }
@@ -265,15 +265,17 @@ namespace Welrazo.CustomControls
         /// <param name="metronomeDiodesView"></param>
         public void RemoveMetronomeDiodeView(MetronomeDiodesView metronomeDiodesView)
         {
-            // The view is disposed before removal and synchronously, unlike adding, which is
-            // queued to the main thread. An add still pending for the same view may run after this
-            // removal.
-            metronomeDiodesView?.Dispose();
-
-            if (metronomeDiodesView != null)
+            // Like adding, this is queued to the main thread, so an add still pending for the
+            // same view runs before this removal.
+            Device.BeginInvokeOnMainThread(() =>
             {
-                GridRoot.Children.Remove(metronomeDiodesView);
-            }
+                metronomeDiodesView?.Dispose();
+
+                if (metronomeDiodesView != null)
+                {
+                    GridRoot.Children.Remove(metronomeDiodesView);
+                }
+            });
         }
 
         /// <summary>
@@ -320,6 +322,11 @@ namespace Welrazo.CustomControls
             if (e.PropertyName == "CountInLoops")
             {
                 OnPropertyChanged("LoopsString");
+            }
+
+            if (e.PropertyName == "MetronomeLength" || e.PropertyName == "IsAudioTrack")
+            {
+                OnPropertyChanged("IsInfiniteMetronome");
             }
         }
     }

@@ -262,9 +262,13 @@ namespace Welrazo.CustomControls
 
 		public void RemoveMetronomeDiodeView(MetronomeDiodesView metronomeDiodesView)
 		{
-			metronomeDiodesView?.Dispose();
-			if (metronomeDiodesView != null)
-				GridRoot.Children.Remove(metronomeDiodesView);
+			// Queued like the add, so an add still pending for the same view runs first.
+			Device.BeginInvokeOnMainThread(() =>
+			{
+				metronomeDiodesView?.Dispose();
+				if (metronomeDiodesView != null)
+					GridRoot.Children.Remove(metronomeDiodesView);
+			});
 			// Clears only the local parameter. The caller's reference is left as it was.
 			metronomeDiodesView = null;
 		}
