@@ -190,6 +190,17 @@ namespace Welrazo.Tests
             Until("tap Backing", "[page] tone");
             Until("tap ic_play_big.png", "Welrazo: tone");
             Assert.Contains("ic_play_big.png", Until("wait 0.1", "Welrazo: tone", false));
+
+            // Looped, its one bar shows as repeated endlessly.
+            Until("back", "[row] Backing");
+            Until("tap Edit", "[tap] tone | Audio track metronome");
+            Until("tap tone | Audio track metronome", "[button] ic_settings.png");
+            Until("tap ic_settings.png", "Loop the audio track: off");
+            Until("tap Loop the audio track: off", "Loop the audio track: on");
+            Until("tap OK", "Audio track settings", false);
+            Until("back", "[button] Markers", false);
+            Until("back", "[row] Backing");
+            Until("tap Backing", "1 x (∞)");
         }
 
         [Fact]

@@ -139,13 +139,13 @@ namespace Welrazo.CustomControls.Metronomes
             if (e.PropertyName == nameof(BarBase))
                 OnPropertyChanged(nameof(MeterString));
 
-            if (e.PropertyName == nameof(Loops))
+            if (e.PropertyName == nameof(Loops) || e.PropertyName == nameof(IsLooped))
                 OnPropertyChanged(nameof(LoopsString));
 
             if (e.PropertyName == nameof(CountInLoops))
                 OnPropertyChanged(nameof(LoopsString));
 
-            if (e.PropertyName == nameof(MetronomeLength))
+            if (e.PropertyName == nameof(MetronomeLength) || e.PropertyName == nameof(IsAudioTrack))
                 OnPropertyChanged(nameof(IsInfiniteMetronome));
 
         }
