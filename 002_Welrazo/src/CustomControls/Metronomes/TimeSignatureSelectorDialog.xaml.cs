@@ -18,7 +18,8 @@ namespace Welrazo.CustomControls.Metronomes
 			set { SetValue(BeatsPerBarProperty, value); }
 		}
 
-		public static readonly BindableProperty BarBaseProperty = BindableProperty.Create(nameof(BarBase), typeof(int), typeof(TimeSignatureSelectorDialog), 8);
+		public static readonly BindableProperty BarBaseProperty = BindableProperty.Create(nameof(BarBase), typeof(int), typeof(TimeSignatureSelectorDialog), 8,
+			propertyChanged: (bindable, oldValue, newValue) => ((TimeSignatureSelectorDialog)bindable).OnPropertyChanged(nameof(BarBaseIcon)));
 
 		public int BarBase
 		{
