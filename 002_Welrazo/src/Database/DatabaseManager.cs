@@ -628,16 +628,19 @@ namespace Welrazo.Database
             }
             else
             {
-                // The new row's id is not read back, so audioTrackMetronomeSettings.Id keeps
-                // whatever value it had before.
+                // The new row's id is read back into audioTrackMetronomeSettings.Id, so later
+                // saves update this row.
                 sql =
                     @"insert into AudioTrackMetronomeSettings(MetronomeId, IsLooped, CountInBars, AudioTrackFramesOffset, IsUsingCustomMetronomeVolume, IsUsingCustomMetronomeBalance, AudioTrackVolume, MetronomeVolume,
                                                                        AudioTrackBalance, MetronomeSoundBalance)
                                values(?, ?, ?, ?, ?, ?, ?, ?, ?, ?)";
 
-                ExecuteVoidSqlQuery(sql, metronome.Id, audioTrackMetronomeSettings.IsLooped, audioTrackMetronomeSettings.CountInBars, audioTrackMetronomeSettings.AudioTrackFramesOffset,
+                int lastInsertedRowId;
+                ExecuteVoidSqlQueryWithLastInsertedRowId(out lastInsertedRowId, sql, metronome.Id, audioTrackMetronomeSettings.IsLooped, audioTrackMetronomeSettings.CountInBars, audioTrackMetronomeSettings.AudioTrackFramesOffset,
                     audioTrackMetronomeSettings.IsUsingCustomMetronomeVolume, audioTrackMetronomeSettings.IsUsingCustomMetronomeBalance, audioTrackMetronomeSettings.AudioTrackVolume, audioTrackMetronomeSettings.MetronomeVolume,
                     audioTrackMetronomeSettings.AudioTrackBalance, audioTrackMetronomeSettings.MetronomeSoundBalance);
+
+                audioTrackMetronomeSettings.Id = lastInsertedRowId;
             }
         }
         #endregion
