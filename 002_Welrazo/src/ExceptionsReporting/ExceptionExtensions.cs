@@ -53,10 +53,18 @@ namespace Welrazo.ExceptionsReporting
                 var exceptionsFileContent = await OpenOrCreateExceptionsFile();
 
                 // Deserialize exceptions localFile to ensure we can append our new exception to the list.
-                var exceptionsFile = !string.IsNullOrEmpty(exceptionsFileContent) ? System.Text.Json.JsonSerializer.Deserialize<global::ExceptionsReporting.Models.ExceptionsFile>(exceptionsFileContent, Helpers.StaticValues.CaseInsensitiveJsonSerializationOptions) : null;
+                global::ExceptionsReporting.Models.ExceptionsFile exceptionsFile;
+                try
+                {
+                    exceptionsFile = !string.IsNullOrEmpty(exceptionsFileContent) ? System.Text.Json.JsonSerializer.Deserialize<global::ExceptionsReporting.Models.ExceptionsFile>(exceptionsFileContent, Helpers.StaticValues.CaseInsensitiveJsonSerializationOptions) : null;
+                }
+                catch (System.Text.Json.JsonException)
+                {
+                    exceptionsFile = null;
+                }
 
-                // This covers content that is missing, empty or deserializes to null. Invalid JSON
-                // throws instead, and the entry is then lost without a trace.
+                // This covers content that is missing, empty, invalid JSON or deserializes to null.
+                // Invalid content is replaced by a new file.
                 if (exceptionsFile == null)
                 {
                     exceptionsFile = new global::ExceptionsReporting.Models.ExceptionsFile
