@@ -141,8 +141,9 @@ namespace Welrazo.MetronomeAudioTrack.Engine.AudioDecoders
             if (_floatReadingByteBuffer == null || _floatReadingByteBuffer.Length != buffer.Length * 4)
                 _floatReadingByteBuffer = new byte[buffer.Length * 4];
 
-            // Bytes are read into the scratch buffer and then copied in whole, so a short read at
-            // the end of the file leaves earlier bytes in the tail.
+            // Bytes are read into the scratch buffer and then copied in whole, so the scratch buffer
+            // is cleared first and a short read at the end of the file leaves zeros in the tail.
+            Array.Clear(_floatReadingByteBuffer, 0, _floatReadingByteBuffer.Length);
             int resultBytesRead = _floatStream.Read(_floatReadingByteBuffer, index * FrameSize, count * FrameSize);
             Buffer.BlockCopy(_floatReadingByteBuffer, 0, buffer, 0, _floatReadingByteBuffer.Length);
             
