@@ -46,6 +46,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
         private Thread _audioMixingThread;
         private volatile int _currentSequenceIndex;
         private volatile int _currentSequenceRemainingLoops;
+        private volatile int _playbackGeneration;
         private int _metronomeLength;
 
         // Properties
@@ -375,11 +376,16 @@ namespace Welrazo.MetronomeAudioTrack.Engine
 
             lock (_locker)
             {
+                var generation = ++_playbackGeneration;
                 _audioMixingThread = new Thread(() =>
                 {
                     // The task is not awaited, so the thread ends at the first await while the
-                    // loop continues on pool threads; exceptions in the loop are not observed.
-                    InvokeDecodersAndMetronomeRenderer().ConfigureAwait(false);
+                    // loop continues on pool threads; a failure in the loop stops playback.
+                    InvokeDecodersAndMetronomeRenderer().ContinueWith(t =>
+                    {
+                        if (t.Exception != null && generation == _playbackGeneration)
+                            Stop();
+                    }, TaskContinuationOptions.OnlyOnFaulted);
                 });
 
                 _audioMixingThread.Priority = ThreadPriority.Highest;
@@ -395,6 +401,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
         /// </summary>
         private async Task InvokeDecodersAndMetronomeRenderer()
         {
+            int generation = _playbackGeneration;
             float[] currentAudioDecodingBuffer = new float[_metronomeRenderer.CurrentTickSamplesCount];
             float[] mixedFloatBuffer = new float[_metronomeRenderer.CurrentTickSamplesCount];
             int currentTick = 0;
@@ -407,7 +414,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
 
             await HandleCountInBars();
 
-            while (_isPlaying)
+            while (_isPlaying && generation == _playbackGeneration)
             {
                 // Buffers are reallocated when a sequence change alters the tick length.
                 if (currentAudioDecodingBuffer.Length != _metronomeRenderer.CurrentTickSamplesCount
@@ -462,6 +469,9 @@ namespace Welrazo.MetronomeAudioTrack.Engine
                     .WriteAsync(mixedFloatBuffer, _metronomeRenderer.CurrentTickSamplesCount / (_metronomeRenderer.TargetPlayerSamplesPerFrameChannel * _metronomeRenderer.TargetPlayerChannels), currentTick)
                     .ConfigureAwait(false);
 
+                if (generation != _playbackGeneration)
+                    return;
+
                 if (!_hasFinishedFastForward)
                 {
                     // A tick index of 0 after rendering means a bar has just completed.
@@ -489,6 +499,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
                                 {
                                     Stop();
                                     _currentMetronomeBar = 1;
+                                    _currentSequenceIndex = 0;
                                     OnCurrentTrackEnded?.Invoke(this, null);
                                     return;
                                 }
@@ -519,6 +530,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
             if (_remainingCountInBars <= 0)
                 return;
 
+            int generation = _playbackGeneration;
             float[] transformedFloatBuffer = new float[_metronomeRenderer.CurrentTickSamplesCount];
             int currentTick = 0;
 
@@ -526,7 +538,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
             float metronomeTickOddSamplesMultiplier = 1f;
             (float Even, float Odd) samplesMultipliers;
 
-            while (_isPlaying && _remainingCountInBars > 0)
+            while (_isPlaying && generation == _playbackGeneration && _remainingCountInBars > 0)
             {
                 if (transformedFloatBuffer.Length != _metronomeRenderer.CurrentTickSamplesCount)
                 {
@@ -567,7 +579,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
                     .WriteAsync(transformedFloatBuffer, _metronomeRenderer.CurrentTickSamplesCount / (_metronomeRenderer.TargetPlayerSamplesPerFrameChannel * _metronomeRenderer.TargetPlayerChannels), currentTick)
                     .ConfigureAwait(false);
 
-                if (_isPlaying && _metronomeRenderer.CurrentMetronomeTick == 0)
+                if (_isPlaying && generation == _playbackGeneration && _metronomeRenderer.CurrentMetronomeTick == 0)
                 {
                     _remainingCountInBars--;
                     OnBarLooped?.Invoke(this, null);
@@ -604,9 +616,18 @@ namespace Welrazo.MetronomeAudioTrack.Engine
             _audioMixingThread = null;
             MessagingCenter.Send<IMetronomeDiodeLighter, int>(this, "MetronomeDiodeLit", -1); // Set shared sound beats diodes to deactive
             _soundStreamManager.InitializeRenderingEngine(SoundStreamPcmMode.PcmFloat);
-            _audioDecoder?.Dispose();
-            // Recreates the decoder so a later Play starts from a freshly opened track.
-            InitializeAudioDecoder();
+            _semaphoreSlim.Wait();
+
+            try
+            {
+                _audioDecoder?.Dispose();
+                // Recreates the decoder so a later Play starts from a freshly opened track.
+                InitializeAudioDecoder();
+            }
+            finally
+            {
+                _semaphoreSlim.Release();
+            }
         }
 
         private void SoundStreamManager_OnTickPlayed(object sender, int tickPlayed)
