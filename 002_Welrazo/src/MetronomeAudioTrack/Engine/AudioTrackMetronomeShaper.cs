@@ -17,8 +17,8 @@ namespace Welrazo.MetronomeAudioTrack.Engine
         public Task PlayWithFadeIn(IAudioTrackMetronomePlayer audioTrackMetronomePlayer, uint durationMilliseconds, int targetAudioTrackVolume, int targetMetronomeVolume)
         {
             // A 1000 ms fade gives 30 steps, so a target of 90 goes up 3 per step; the step is at
-            // least 1. A duration under 33 ms makes targetFrames 0 and the division throws.
-            uint targetFrames = durationMilliseconds / FrameLengthMilliseconds;
+            // least 1. A duration under 33 ms counts as a single step.
+            uint targetFrames = Math.Max(durationMilliseconds / FrameLengthMilliseconds, 1u);
             int audioVolumeStep = Math.Max((int)(targetAudioTrackVolume / targetFrames), 1);
             int metronomeVolumeStep = Math.Max((int)(targetMetronomeVolume / targetFrames), 1);
 
@@ -31,9 +31,9 @@ namespace Welrazo.MetronomeAudioTrack.Engine
                 while (audioTrackMetronomePlayer.AudioTrackMetronomeSettings.AudioTrackVolume < targetAudioTrackVolume ||
                     audioTrackMetronomePlayer.AudioTrackMetronomeSettings.MetronomeVolume < targetMetronomeVolume)
                 {
-                    // Capped at 100; if a target is above 100, the loop never ends.
-                    audioTrackMetronomePlayer.AudioTrackMetronomeSettings.AudioTrackVolume = Math.Min(audioTrackMetronomePlayer.AudioTrackMetronomeSettings.AudioTrackVolume + audioVolumeStep, 100);
-                    audioTrackMetronomePlayer.AudioTrackMetronomeSettings.MetronomeVolume = Math.Min(audioTrackMetronomePlayer.AudioTrackMetronomeSettings.MetronomeVolume + metronomeVolumeStep, 100);
+                    // Capped at the target and at 100; if a target is above 100, the loop never ends.
+                    audioTrackMetronomePlayer.AudioTrackMetronomeSettings.AudioTrackVolume = Math.Min(Math.Min(audioTrackMetronomePlayer.AudioTrackMetronomeSettings.AudioTrackVolume + audioVolumeStep, targetAudioTrackVolume), 100);
+                    audioTrackMetronomePlayer.AudioTrackMetronomeSettings.MetronomeVolume = Math.Min(Math.Min(audioTrackMetronomePlayer.AudioTrackMetronomeSettings.MetronomeVolume + metronomeVolumeStep, targetMetronomeVolume), 100);
                     await Task.Delay(FrameLengthMilliseconds);
                 }
             });
@@ -41,7 +41,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
 
         public Task StartFadeOut(IAudioTrackMetronomePlayer audioTrackMetronomePlayer, uint durationMilliseconds)
         {
-            uint targetFrames = durationMilliseconds / FrameLengthMilliseconds;
+            uint targetFrames = Math.Max(durationMilliseconds / FrameLengthMilliseconds, 1u);
             // Steps are sized from the current volumes, so fading from 60 over 990 ms takes 2 per
             // step.
             int audioVolumeStep = Math.Max((int)(audioTrackMetronomePlayer.AudioTrackMetronomeSettings.AudioTrackVolume / targetFrames), 1);
