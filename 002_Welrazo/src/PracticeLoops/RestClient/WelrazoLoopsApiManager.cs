@@ -311,6 +311,11 @@ namespace Welrazo.PracticeLoops.RestClient
 		{
 			HttpResponse<AuthorizationToken> authorizationToken = await ClientAuthenticator.GetAuthorizationToken(RestApiCredentialsProvider.GetApiCredentials()).ConfigureAwait(false);
 
+			if (authorizationToken.ResponseData == null)
+			{
+				return;
+			}
+
 			RestApiEncryptedJwtTokenStorageProvider.JwtToken = authorizationToken.ResponseData.Token;
 		}
 
