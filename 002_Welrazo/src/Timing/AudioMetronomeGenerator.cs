@@ -222,7 +222,7 @@ namespace Welrazo.Timing
             if (currentMarker != null)
             {
                 RenderedUtteranceData speech = await _speechEngine.RenderUtterance(currentMarker.Name).ConfigureAwait(false);
-                _recentUtteranceBuffer = speech.UtteranceBuffer;
+                _recentUtteranceBuffer = speech?.UtteranceBuffer;
                 _utteranceBufferPosition = 0;
             }
 
