@@ -29,6 +29,7 @@ namespace Welrazo.Timing
             set
             {
                 _cowbellSamples = value;
+                _cowbelBytesCache = null;
                 RecreateSilenceSamplesIfNull();
             }
         }
@@ -39,6 +40,7 @@ namespace Welrazo.Timing
             set
             {
                 _accentSamples = value;
+                _accentBytesCache = null;
                 RecreateSilenceSamplesIfNull();
             }
         }
@@ -49,6 +51,7 @@ namespace Welrazo.Timing
             set
             {
                 _helperSamples = value;
+                _helperBytesCache = null;
                 RecreateSilenceSamplesIfNull();
             }
         }
@@ -91,8 +94,9 @@ namespace Welrazo.Timing
 
         public TSamples[] RenderNextTick()
         {
-            // Ticks past the end of the pattern, or with an unknown digit, return the last silence
-            // cache, which is null until a 0 tick has been rendered.
+            // Ticks past the end of the pattern, or with an unknown digit, return the silence
+            // cache, which is built here if it is missing or has the wrong length.
+            RecreateCacheArrayIfNullOrObsolete(_silenceSamples, _currentTickSamplesCount, ref _silenceBytesCache);
             TSamples[] result = _silenceBytesCache;
             if (_currentMetronomeTick < MetronomeSettings.BeatPattern.Length)
             {
@@ -115,9 +119,9 @@ namespace Welrazo.Timing
                         result = _silenceBytesCache;
                         break;
                 }
-
-                _currentMetronomeTick++;
             }
+
+            _currentMetronomeTick++;
 
             // The bar wraps at the meter numerator, not at the pattern length, so a shorter
             // pattern is padded with silence ticks.
@@ -143,8 +147,8 @@ namespace Welrazo.Timing
 
         private void RecreateCacheArrayIfNullOrObsolete(TSamples[] sourceArray, int targetLength, ref TSamples[] cacheArray)
         {
-            // The cache is keyed only by length, so a new sound of the same length is not picked
-            // up until the length changes.
+            // The cache is rebuilt when its length differs; the sound setters clear it so a new
+            // sound is picked up on the next tick.
             if (cacheArray == null || targetLength != cacheArray.Length)
             {
                 cacheArray = sourceArray.RecreateFromIndices(0, targetLength);
