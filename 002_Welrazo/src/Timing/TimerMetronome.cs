@@ -188,9 +188,9 @@ namespace Welrazo.Timing
                         _soundPlayer.Play(MetronomeSoundType.NoSound);
                         break;
                 }
-
-                _currentMetronomeTick++;
             }
+
+            _currentMetronomeTick++;
 
             // The bar wraps at MeterNumerator, so characters past that index are never played.
             if (_currentMetronomeTick >= this.MeterNumerator)
@@ -218,6 +218,12 @@ namespace Welrazo.Timing
 
         public void Dispose()
         {
+            if (_timer != null)
+            {
+                _isWorking = false;
+                _timer.Stop();
+                _timer.OnTimerTicked -= TickMetronome;
+            }
             _soundPlayer?.Dispose();
         }
     }
