@@ -275,7 +275,10 @@ namespace Welrazo.ViewModels.PracticeCharts
                     _pendingClaimAchievementDataRows.Enqueue(dr);
                 }
 
-                _dialogStateManager.OpenDialog(_pendingClaimAchievementDataRows.Dequeue());
+                if (_pendingClaimAchievementDataRows.Any())
+                {
+                    _dialogStateManager.OpenDialog(_pendingClaimAchievementDataRows.Dequeue());
+                }
             }
         }
 
@@ -308,7 +311,7 @@ namespace Welrazo.ViewModels.PracticeCharts
                             .SelectSummedPracticeChartsEntriesDetailsForPeriod(currentDate).ConfigureAwait(false))
                             .Sum(pc => pc.Sum);
 
-                        AchievementDataRows = new ObservableCollection<AchievementBrowserDialogViewModel>
+                        var achievementDataRows = new ObservableCollection<AchievementBrowserDialogViewModel>
                         {
                             new AchievementBrowserDialogViewModel(
                                 _achievementRequirementService,
@@ -409,6 +412,8 @@ namespace Welrazo.ViewModels.PracticeCharts
                                 todaySummedMinutes,
                                 pendingClaimCount: 0),
                         };
+
+                        await Device.InvokeOnMainThreadAsync(() => AchievementDataRows = achievementDataRows);
                     }
                 }
             );
