@@ -593,13 +593,13 @@ namespace Welrazo.ViewModels.PracticeLoops
         }
 
         /// <summary>
-        /// Null tags or headers mean a download failed, so a connection error is shown. An empty
+        /// Null tags, pricing or headers mean a download failed, so a connection error is shown. An empty
         /// header list is a successful query with no matches. In both cases the existing rows are
         /// cleared.
         /// </summary>
         async Task AssignUnskippedLoopHeadersAsync()
         {
-            if (_loopTags is null || _currentLoopHeaders is null)
+            if (_loopTags is null || _currentLoopHeaders is null || _priceTierPricingDetails is null)
             {
                 await Device.InvokeOnMainThreadAsync(() =>
                 {
@@ -777,9 +777,11 @@ namespace Welrazo.ViewModels.PracticeLoops
             IsLoading = true;
             HasError = false;
 
-            // A new token is used for this page. Earlier refreshes keep the token they already
-            // captured.
+            // A new token is used for this page. Earlier work on the previous token is
+            // cancelled.
+            _cts.Cancel();
             RecreateCancellationTokenSource();
+            CancellationToken cancellationToken = _cts.Token;
 
             try
             {
@@ -793,7 +795,7 @@ namespace Welrazo.ViewModels.PracticeLoops
                     await ShowActionNotification();
                 }
 
-                if (!_cts.Token.IsCancellationRequested)
+                if (!cancellationToken.IsCancellationRequested)
                 {
                     await AddMoreLoopBrowserRowsAsync(loopHeaders);
                 }
@@ -802,6 +804,10 @@ namespace Welrazo.ViewModels.PracticeLoops
             {
                 // NOTE: Operation was cancelled, nothing to do about it.
                 return;
+            }
+            catch (Exception ex)
+            {
+                await ex.LogException("WelrazoLoopsBrowser").ConfigureAwait(false);
             }
             finally
             {
