@@ -573,7 +573,7 @@ namespace Welrazo.ViewModels.PracticeLoops
                     // Download preview
                     var binaryDownloaded = await _welrazoLoopsApiManager
                         .DownloadLoopBinaryFileAsync(_previewMemoryStream, _previewLoopFileId, loopBinaryBytesCount, cancellationToken: _cts.Token)
-                        .ConfigureAwait(false);
+                        .ConfigureAwait(true);
                     // Clearing the file id makes the next tap download again, instead of replaying
                     // a stream that is empty or incomplete.
                     if (!binaryDownloaded || _cts.Token.IsCancellationRequested)
