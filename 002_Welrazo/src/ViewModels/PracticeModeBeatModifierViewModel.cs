@@ -68,6 +68,11 @@ namespace Welrazo.ViewModels {
         /// random note muting. Empty means nothing has been captured yet.
         /// </summary>
         private string _baseBeatPattern;
+        /// <summary>
+        /// Last pattern returned by random note muting. Input that differs from it is taken as a
+        /// new base pattern.
+        /// </summary>
+        private string _lastRandomMutedBeatPattern;
         #endregion
 
         #region Events
@@ -492,7 +497,7 @@ namespace Welrazo.ViewModels {
             }
 
             if (_isMetronomeRandomSoundsMuterSelected) {
-                if (_baseBeatPattern == string.Empty) {
+                if (_baseBeatPattern == string.Empty || beatPattern != _lastRandomMutedBeatPattern) {
                     _baseBeatPattern = beatPattern;
                 }
                 // Example: a probability of 25 gives 0.25, so about one note in four is replaced
@@ -512,6 +517,7 @@ namespace Welrazo.ViewModels {
                     }
                 }
                 beatPattern = resultBeatPattern.ToString();
+                _lastRandomMutedBeatPattern = beatPattern;
             }
 
             StaticHelpers.CorrectMaximumMinimumTempoValues(ref tempo);
