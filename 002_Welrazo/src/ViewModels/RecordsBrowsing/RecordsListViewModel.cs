@@ -101,12 +101,8 @@ namespace Welrazo.ViewModels.RecordsBrowsing
 					mediaBrowser.InitializeCollection(DirectoryFiles);
 					mediaBrowser.GetFiles(recordingDirectory);
 
-					// HasRecords is only ever cleared here, never set back to true, within this
-					// view model.
-					if (!DirectoryFiles.Any())
-					{
-						HasRecords = false;
-					}
+					// HasRecords is refreshed here on every load of this view model.
+					HasRecords = DirectoryFiles.Any();
 				}
 				catch (Exception exception)
 				{
