@@ -445,8 +445,8 @@ namespace Welrazo.WelrazoCloud
                         else
                         {
                             // A failed chunk stops the upload, but the download below still runs.
-                            // Its result then replaces this flag, so a later successful refresh
-                            // reports success even though some entries were not uploaded.
+                            // The failure is kept, so a later successful refresh still reports
+                            // the sync as failed.
                             isSucceed = false;
                             break;
                         }
@@ -460,7 +460,7 @@ namespace Welrazo.WelrazoCloud
 
                     cloudSyncProgressDialog.SetProgressMessage(AppResources.CloudSyncChartProgressDownloadingCharts);
                     var refreshResult = await _welrazoCloudManager.RefreshWelrazoCloudSynchronizedPracticeChartsEntries(CloudPracticeChartsExchangeChunkSize);
-                    if (refreshResult)
+                    if (refreshResult && isSucceed)
                     {
                         isSucceed = true;
                     }
