@@ -93,9 +93,8 @@ namespace Welrazo.Droid.Analytics
 
                     foreach (KeyValuePair<string, Object> pair in p0)
                     {
-                        // Values are stored as text; a null value would throw here and end the
-                        // task without logging.
-                        bundle.PutString(pair.Key, pair.Value.ToString());
+                        // Values are stored as text; a null value is stored as a null string.
+                        bundle.PutString(pair.Key, pair.Value?.ToString());
                     }
 
                     _firebaseAnalytics.LogEvent("af_conversion_data_success", bundle);
