@@ -5,6 +5,7 @@ using Welrazo.ExceptionsReporting;
 using Welrazo.Interfaces;
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -29,6 +30,7 @@ namespace Welrazo.Droid.PlatformSpecific
         /// </summary>
         private volatile bool _isOnBeatPlayedThreadWorking;
         private volatile int _nextTick;
+        private int _onBeatLoopId;
         /// <summary>
         /// Last dequeued entry; a failed dequeue resets it to default (0, 0).
         /// </summary>
@@ -78,6 +80,8 @@ namespace Welrazo.Droid.PlatformSpecific
             // Percent scaled to the track maximum, e.g. 50 with a maximum of 1.0 gives 0.5.
             float volumeInMetronomeWay = SoundVolumePercent * maximumVolume / 100;
             _bytesWritten = 0;
+            _audioTrack?.Release();
+            _audioTrack?.Dispose();
 
             // Prepare AudioTrack
             if (pcmMode == SoundStreamPcmMode.Pcm16bit)
@@ -134,7 +138,8 @@ namespace Welrazo.Droid.PlatformSpecific
         /// </summary>
         private async void PropagateOnBeatPlayedThread()
         {
-            while (_isOnBeatPlayedThreadWorking)
+            int loopId = Interlocked.Increment(ref _onBeatLoopId);
+            while (_isOnBeatPlayedThreadWorking && loopId == Volatile.Read(ref _onBeatLoopId))
             {
                 try
                 {
@@ -172,8 +177,8 @@ namespace Welrazo.Droid.PlatformSpecific
             {
                 _audioTrack.Play();
                 _isOnBeatPlayedThreadWorking = true;
-                // Each Play starts a new polling loop; calling it twice while playing runs two
-                // loops on the same queue.
+                // Each Play starts a new polling loop; an earlier loop ends once a newer one
+                // has started.
                 Task.Run(() => PropagateOnBeatPlayedThread());
             }
         }
@@ -213,13 +218,13 @@ namespace Welrazo.Droid.PlatformSpecific
         {
             // The tick entry is queued before the write so the poller can match it as soon as the
             // audio plays.
-            _tickDelays.Enqueue((tickDelaySamples, currentMetronomeTick));
+            _tickDelays?.Enqueue((tickDelaySamples, currentMetronomeTick));
             Write(samples);
         }
 
         public void Write(float[] samples, int tickDelaySamples, int currentMetronomeTick)
         {
-            _tickDelays.Enqueue((tickDelaySamples, currentMetronomeTick));
+            _tickDelays?.Enqueue((tickDelaySamples, currentMetronomeTick));
             Write(samples);
         }
 
@@ -243,13 +248,13 @@ namespace Welrazo.Droid.PlatformSpecific
 
         public async Task WriteAsync(byte[] samples, int tickDelaySamples, int currentMetronomeTick)
         {    
-            _tickDelays.Enqueue((tickDelaySamples, currentMetronomeTick));
+            _tickDelays?.Enqueue((tickDelaySamples, currentMetronomeTick));
             await WriteAsync(samples);
         }
 
         public async Task WriteAsync(float[] samples, int tickDelaySamples, int currentMetronomeTick)
         {
-            _tickDelays.Enqueue((tickDelaySamples, currentMetronomeTick));
+            _tickDelays?.Enqueue((tickDelaySamples, currentMetronomeTick));
             await WriteAsync(samples);
         }
 
