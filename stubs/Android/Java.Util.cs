@@ -28,6 +28,15 @@ namespace Java.Util
             return string.IsNullOrEmpty(Country) ? Language : Language + "_" + Country;
         }
 
+        /// <summary>
+        /// The BCP 47 form, e.g. "en-US"; a locale without a language is "und".
+        /// </summary>
+        public string ToLanguageTag()
+        {
+            var language = string.IsNullOrEmpty(Language) ? "und" : Language;
+            return string.IsNullOrEmpty(Country) ? language : language + "-" + Country;
+        }
+
         private static Locale FromCulture(CultureInfo culture)
         {
             // A specific culture name is "language-REGION" (e.g. "en-US"); the neutral one has no

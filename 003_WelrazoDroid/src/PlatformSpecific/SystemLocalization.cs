@@ -14,9 +14,9 @@ namespace Welrazo.Droid.PlatformSpecific
         {
             var locale = Locale.Default;
 
-            // Java locales use underscores, as in en_US, while CultureInfo expects en-US, so the
-            // separator is swapped.
-            return new CultureInfo(locale.ToString().Replace("_", "-"));
+            // Java locale strings use underscores, as in en_US, while CultureInfo expects en-US, so the
+            // BCP 47 language tag of the locale is used.
+            return new CultureInfo(locale.ToLanguageTag());
         }
 
         public string GetCountryCode()
