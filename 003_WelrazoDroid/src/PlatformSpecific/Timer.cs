@@ -69,7 +69,14 @@ namespace Welrazo.Droid.PlatformSpecific
         /// </summary>
         private void TimerTaskInitialization()
         {
-            while (_isRunning)
+            var taskId = Task.CurrentId;
+
+            // Waits until Start has stored this task, so a loop from an earlier Start exits.
+            lock (_locker)
+            {
+            }
+
+            while (_isRunning && _timerTask?.Id == taskId)
             {
                 var time = JavaSystem.NanoTime();
 
