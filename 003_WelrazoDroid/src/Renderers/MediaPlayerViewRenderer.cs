@@ -455,7 +455,8 @@ namespace Welrazo.Droid.Renderers
             {
                 var builder = new Android.Net.Uri.Builder();
 
-                builder.EncodedPath(view.EncodedPath)
+                builder.Scheme(view.Scheme)
+                       .EncodedPath(view.EncodedPath)
                        .Path(view.Path)
                        .Authority(view.Authority)
                        .EncodedAuthority(view.EncodedAuthority)
@@ -560,6 +561,7 @@ namespace Welrazo.Droid.Renderers
                     _mediaPlayer?.Release();
                 }
                 catch (Exception ex) { }
+                _mediaPlayer = null;
             }
         }
 
