@@ -56,8 +56,8 @@ namespace Welrazo.Droid.Renderers
 
                 _crossPlatformView.OnDisposeCalled += CrossPlatformView_OnDisposeCalled;
 
-                // The drawer is created once and copies its look and pattern from the shared view.
-                if (Control == null)
+                // The drawer is created for each new element and copies its look and pattern from the shared view.
+                if (Control == null || e.OldElement != null)
                 {
                     _imageDrawer = new MetronomeDiodesSurfaceDrawer(base.Context)
                     {
@@ -86,7 +86,7 @@ namespace Welrazo.Droid.Renderers
         {
             base.OnElementPropertyChanged(sender, e);
 
-            if (_crossPlatformView.IsVisible)
+            if (_crossPlatformView?.IsVisible ?? false)
             {
                 // Copies the values across and redraws with -1, which the drawer receives as the
                 // tick number for a redraw outside a tick.
