@@ -55,6 +55,16 @@ namespace Android.Graphics
         public int Y { get; set; }
     }
 
+    /// <summary>
+    /// Shapes are not rasterised here, so the rectangle keeps no coordinates.
+    /// </summary>
+    public class RectF : Java.Lang.Object
+    {
+        public RectF(float left, float top, float right, float bottom)
+        {
+        }
+    }
+
     public class Paint : Java.Lang.Object
     {
         public Color Color { get; set; }
@@ -231,6 +241,10 @@ namespace Android.Graphics
         }
 
         public void DrawRoundRect(float left, float top, float right, float bottom, float rx, float ry, Paint paint)
+        {
+        }
+
+        public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint)
         {
         }
 

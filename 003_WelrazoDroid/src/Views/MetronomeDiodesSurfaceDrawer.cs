@@ -227,7 +227,7 @@ namespace Welrazo.Droid.Views
                 canvas.DrawRect(0, Height / 2, Width, Height, _backgroundPaint);
             }
 
-            canvas.DrawRoundRect(0, 0, Width, Height, _backgroundCornerRadiusBottom > 0 ? _backgroundCornerRadiusBottom : _backgroundCornerRadiusTop, _backgroundCornerRadiusBottom > 0 ? _backgroundCornerRadiusBottom : _backgroundCornerRadiusTop, _backgroundPaint);
+            canvas.DrawRoundRect(new RectF(0, 0, Width, Height), _backgroundCornerRadiusBottom > 0 ? _backgroundCornerRadiusBottom : _backgroundCornerRadiusTop, _backgroundCornerRadiusBottom > 0 ? _backgroundCornerRadiusBottom : _backgroundCornerRadiusTop, _backgroundPaint);
 
             int beatPatternNumber = 3;
             float diodeYStart = 0;
