@@ -278,6 +278,8 @@ namespace FormsHelper.Controls
                 Text = Text,
                 TextFontSize = FontSize,
                 TextColor = TextColor,
+                Command = Command,
+                CommandParameter = CommandParameter,
                 IconTextOrientation = StackOrientation.Horizontal
             };
             iconButton.Clicked += ImageButton_Clicked;
