@@ -82,12 +82,17 @@ namespace FormsHelper.Controls
             {
                 if (IsAlternativeBackgroundColorApplied)
                 {
+                    if (_isStartingColorStored == false)
+                    {
+                        _startingBackgroundColor = BackgroundColor;
+                        _isStartingColorStored = true;
+                    }
                     BackgroundColor = AlternativeBackgroundColor;
                 }
                 else
                 {
                     // Restores the first BackgroundColor recorded. If none was ever set, this is
-                    // the field's default value.
+                    // the color held before the alternative was first applied.
                     BackgroundColor = _startingBackgroundColor;
                 }
                 InvalidateMeasure();
