@@ -61,7 +61,7 @@ namespace FormsHelper.Controls
 
 		private void BindableListView_ItemTapped(object sender, ItemTappedEventArgs e)
 		{
-			if (e.Item != null && ItemClickedCommand != null && ItemClickedCommand.CanExecute(e))
+			if (e.Item != null && ItemClickedCommand != null && ItemClickedCommand.CanExecute(e.Item))
 			{
                 // Unless items are selectable, the selection is cleared so no highlight stays on
                 // the tapped row.
