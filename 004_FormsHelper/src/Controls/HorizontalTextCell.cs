@@ -131,6 +131,10 @@ namespace FormsHelper.Controls
         {
             base.OnBindingContextChanged();
 
+            layout.Children.Clear();
+            textLabel = null;
+            detailLabel = null;
+
             if (BindingContext != null)
             {
                 if (!String.IsNullOrEmpty(Text))
