@@ -229,7 +229,7 @@ namespace FormsHelper.Controls
 
             // The command runs only after the shrink-and-restore has been awaited, so the press
             // feedback finishes before the command acts.
-            Command?.Execute(CommandParameter);
+            if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
             // Raised with null event args after Command, so handlers see the command already
             // executed.
             Clicked?.Invoke(this, null);
