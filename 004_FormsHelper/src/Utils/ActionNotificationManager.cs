@@ -257,11 +257,19 @@ namespace FormsHelper.Utils
 
               // Fixed 300 ms pause after adding the view, independent of the animation length,
               // before the show animation starts.
+              var shownNotification = _actionNotification;
               await Task.Delay(300);
+              if (shownNotification != _actionNotification)
+              {
+                return;
+              }
               await _actionNotification.Show(_animationLengthMilliseconds);
               // The timeout counts from the end of the show animation, so total on-screen time is
               // about the show length plus the timeout plus the hide length.
-              await HideAfterTimeout();
+              if (shownNotification == _actionNotification)
+              {
+                await HideAfterTimeout();
+              }
             }
           });
         }
@@ -305,8 +313,12 @@ namespace FormsHelper.Utils
     /// </summary>
     async Task HideAfterTimeout()
     {
+      var timedNotification = _actionNotification;
       await Task.Delay(_timeoutMilliseconds);
-      await ForceHide();
+      if (timedNotification == _actionNotification)
+      {
+        await ForceHide();
+      }
     }
     #endregion
   }
