@@ -62,6 +62,7 @@ namespace Android.Media
     {
         WiredHeadset = 3,
         WiredHeadphones = 4,
+        BluetoothSco = 7,
         UsbDevice = 11,
         UsbAccessory = 12,
         BuiltinMic = 15,

@@ -237,7 +237,7 @@ namespace Shared.CameraControl.Droid.Renderers
                         case Shared.CameraControl.Enums.PreferredMicrophoneSelection.BUSBUILTIN:
                             return audioDevices.FirstOrDefault(ai => ai.Type == Android.Media.AudioDeviceType.UsbHeadset);
                         case Shared.CameraControl.Enums.PreferredMicrophoneSelection.BLUETOOTH:
-                            return audioDevices.FirstOrDefault(ai => ai.Type == Android.Media.AudioDeviceType.UsbAccessory || ai.Type == Android.Media.AudioDeviceType.UsbDevice);
+                            return audioDevices.FirstOrDefault(ai => ai.Type == Android.Media.AudioDeviceType.BluetoothSco);
                         default:
                             return null;
                     }
@@ -266,16 +266,20 @@ namespace Shared.CameraControl.Droid.Renderers
                     RegisterRecordedMedia();
                 }
                 Control.Camera?.Release();
-                // _isCameraInitialized stays true if Stop or Release throws, so ReleaseCamera can
-                // run again on the next disappearing or sleep message.
+                // If Stop or Release throws, the catch block below releases the camera and clears
+                // _isCameraInitialized instead.
                 this._isCameraInitialized = false;
             }
 
             //Handle scenario when Camera is damaged/locked by another process and camMediaRecorder throws an exception trying to stop recording.
-            catch (Exception)
+            catch (Exception ex)
             {
-                _mediaRecorder.Release();
+                _crossPlatformView.OnCameraExceptionCommand?.Execute(ex);
+                _mediaRecorder?.Release();
+                Control.IsRecording = false;
                 Control.Camera?.Lock();
+                Control.Camera?.Release();
+                this._isCameraInitialized = false;
             }
         }
 
