@@ -17,7 +17,7 @@ namespace Shared.CustomRenderers.Effects
         /// <summary>
         /// RoutingEffect looks up the platform effect by this name.
         /// </summary>
-        public RoundedCornersEffect() : base("RoundedCornersEffect")
+        public RoundedCornersEffect() : base("Welrazo.RoundedCornersEffect")
         {
 
         }
@@ -44,7 +44,7 @@ namespace Shared.CustomRenderers.Effects
             }
 
             var cornerRadius = (int)newValue;
-            var existingEffect = view.Effects.OfType<RoundedCornersEffect>().FirstOrDefault();
+            var existingEffect = view.Effects.FirstOrDefault(e => e is RoundedCornersEffect || e.ResolveId == "Welrazo.RoundedCornersEffect");
 
             // A positive radius attaches an effect only when none is present, so repeated changes
             // never stack effects.
