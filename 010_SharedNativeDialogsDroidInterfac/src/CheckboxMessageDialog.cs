@@ -41,6 +41,10 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
         /// <inheritdoc />
         public Task<bool> ShowAsync()
         {
+            if (_textEnterCompletion.Task.IsCompleted)
+            {
+                _textEnterCompletion = new TaskCompletionSource<bool>();
+            }
 
             ContextHolder.FormsContext?.RunOnUiThread(() =>
             {
