@@ -342,7 +342,8 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
                         if (defaultNumber < _minValues[tag].Value)
                         {
                             defaultNumber = _minValues[tag].Value;
-                            editText.Text = defaultNumber.ToString();
+                            if (!editText.HasFocus)
+                                editText.Text = defaultNumber.ToString();
                         }
 
                         // The change callback runs only for inputs with both limits set, and
@@ -361,8 +362,8 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
         }
 
         /// <summary>
-        /// On losing focus, an empty field is refilled from the model, so the number shown matches
-        /// what was stored.
+        /// On losing focus, an empty field or one that differs from the model is refilled from the
+        /// model, so the number shown matches what was stored.
         /// </summary>
         private void EditText_FocusChange(object sender, View.FocusChangeEventArgs e)
         {
@@ -370,7 +371,7 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
             {
                 var editText = sender as EditText;
                 var tag = editText.Tag.ToString();
-                if (string.IsNullOrEmpty(editText.Text))
+                if (string.IsNullOrEmpty(editText.Text) || editText.Text != _modelType?.GetProperty(tag).GetValue(Model)?.ToString())
                 {
                     var defaultValue = _modelType?.GetProperty(tag).GetValue(Model);
                     editText.Text = defaultValue.ToString();

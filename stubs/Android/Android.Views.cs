@@ -247,6 +247,11 @@ namespace Android.Views
 
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
+        /// <summary>
+        /// The stand-in gives no view the input focus.
+        /// </summary>
+        public bool HasFocus => false;
+
         public bool HasOnClickListeners => Click != null;
 
         public bool PerformClick()
