@@ -93,11 +93,11 @@ namespace Shared.PlatformComponents.Droid.GenericTasksLauncher
         public void ShareFileTask(string shareSubject, string mimeType, IDictionary<string, object> fileAccessMetadata)
         {
             Uri fileUri = null;
-            // Returns null unless both Path and EncodedPath are present, and Scheme is then
-            // dereferenced.
+            // Returns null unless both Path and EncodedPath are present, and Scheme may be
+            // absent.
             Uri uriPath = CreateUriFromMetadataDictionary(fileAccessMetadata);
 
-            if (uriPath.Scheme.ToLower().StartsWith("file"))
+            if (uriPath?.Scheme != null && uriPath.Scheme.ToLower().StartsWith("file"))
             {
                 string fileProviderAuthority = ContextHolder.FormsContext.PackageName + ".fileprovider";
                 Java.IO.File sharedFileJavaFile = new Java.IO.File(uriPath.Path);
