@@ -21,6 +21,8 @@ namespace Shared.PlatformComponents.Droid.HardwareKeyboardManager
 
         private Keycode? _pressedKeycode = null;
 
+        private int _pressId = 0;
+
         private volatile bool _hasLongPressedEventFired = false;
         /// <summary>
         /// To rate limit long press events (avoid overlapping)
@@ -57,7 +59,8 @@ namespace Shared.PlatformComponents.Droid.HardwareKeyboardManager
                 _pressedKeycode = keycode;
                 _hasLongPressedEventFired = false;
                 // The callback returns false, so the timer fires once, 750 ms after key down.
-                Device.StartTimer(TimeSpan.FromMilliseconds(LongPressTriggerTime), LongPressedTimerCallback);
+                int pressId = ++_pressId;
+                Device.StartTimer(TimeSpan.FromMilliseconds(LongPressTriggerTime), () => pressId == _pressId && LongPressedTimerCallback());
             }
         }
 
