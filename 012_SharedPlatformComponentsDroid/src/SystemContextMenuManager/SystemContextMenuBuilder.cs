@@ -158,6 +158,13 @@ namespace Shared.PlatformComponents.Droid.SystemContextMenuManager
 
         public Task<SystemContextMenuActionResult> ShowContextMenu()
         {
+            // An earlier menu still open is closed first, resolving its result as null, while the
+            // items for the new menu are kept.
+            var menuItemsToCreate = _menuItemsToCreate;
+            _menuItemsToCreate = null;
+            _supportActionMode?.Finish();
+            _menuItemsToCreate = menuItemsToCreate;
+
             _taskCompletionSource = new TaskCompletionSource<SystemContextMenuActionResult>();
 
             // Needs the AppCompat activity, because only it provides StartSupportActionMode.
