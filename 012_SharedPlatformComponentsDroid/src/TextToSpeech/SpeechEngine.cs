@@ -36,6 +36,7 @@ namespace Shared.PlatformComponents.Droid.TextToSpeech
         /// A rendering that reports neither done nor error within 10 seconds is treated as failed.
         /// </summary>
         private const int SpeechRenderingTimeoutMilliseconds = 10000;
+        private const string RenderingUtteranceId = "render";
 
         #endregion
 
@@ -111,8 +112,8 @@ namespace Shared.PlatformComponents.Droid.TextToSpeech
                     _speakParameters.Add("pan", Pan.ToString());
                 }
 
-                // Every utterance shares this id, so OnDone cannot tell a spoken utterance from a
-                // rendered one.
+                // Spoken utterances share this id; renderings use their own id, so OnDone can tell
+                // them apart.
                 _speakParameters.Add("utteranceId", "Welrazo");
                 _engine.SetOnUtteranceProgressListener(this);
                 _isInitialized = true;
@@ -198,7 +199,9 @@ namespace Shared.PlatformComponents.Droid.TextToSpeech
             // Only one rendering can be awaited at a time; a new call replaces the source an
             // earlier one is waiting on.
             _utteranceRenderingToFileTask = new TaskCompletionSource<bool>();
-            _engine?.SynthesizeToFile(text, _speakParameters, tempFilePath);
+            var renderParameters = new Dictionary<string, string>(_speakParameters);
+            renderParameters["utteranceId"] = RenderingUtteranceId;
+            _engine?.SynthesizeToFile(text, renderParameters, tempFilePath);
             RunTimeoutTask();
 
             return _utteranceRenderingToFileTask.Task;
@@ -253,15 +256,15 @@ namespace Shared.PlatformComponents.Droid.TextToSpeech
 
         public override void OnDone(string utteranceId)
         {
-            if (_utteranceRenderingToFileTask == null) return;
-            // Also fires after plain Speak calls; TrySetResult makes a repeat on a completed
+            if (_utteranceRenderingToFileTask == null || utteranceId != RenderingUtteranceId) return;
+            // Plain Speak calls are ignored; TrySetResult makes a repeat on a completed
             // source harmless.
             _utteranceRenderingToFileTask.TrySetResult(true);
         }
 
         public override void OnError(string utteranceId)
         {
-            if (_utteranceRenderingToFileTask == null) return;
+            if (_utteranceRenderingToFileTask == null || utteranceId != RenderingUtteranceId) return;
             _utteranceRenderingToFileTask.TrySetResult(false);
         }
 
