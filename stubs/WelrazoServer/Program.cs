@@ -1,5 +1,5 @@
 // Stand-in for the app's REST servers (stubs/WelrazoServer): a small ASP.NET Core server on
-// 127.0.0.1 that answers every endpoint 001_ApiClient calls, with 001's own DTOs serialised by
+// 127.0.0.1 that answers every endpoint ApiClient calls, with ApiClient's own DTOs serialised by
 // Newtonsoft as the client does. It stores what it is sent (ServerStore) and serves loops from a
 // folder (LoopLibrary). Sign-in is a plain stand-in: any bearer token names a user.
 using System;

@@ -13,7 +13,7 @@ using Xunit;
 namespace Welrazo.Tests
 {
     /// <summary>
-    /// 001's own managers against a one-request HttpListener on 127.0.0.1; in the Server
+    /// ApiClient's own managers against a one-request HttpListener on 127.0.0.1; in the Server
     /// collection, since another class's WELRAZO_SERVER_URL would redirect them.
     /// </summary>
     [Collection("Server")]
