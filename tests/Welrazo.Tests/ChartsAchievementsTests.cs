@@ -19,7 +19,7 @@ using static Welrazo.Tests.HostSteps;
 namespace Welrazo.Tests
 {
     /// <summary>
-    /// Jobs 14 (practice charts) and 15 (achievements), from the program's start, and their rules.
+    /// Practice charts and achievements, from the program's start, and their rules.
     /// </summary>
     [Collection("Server")]
     public class ChartsAchievementsTests

@@ -20,7 +20,7 @@ using static Welrazo.Tests.HostSteps;
 namespace Welrazo.Tests
 {
     /// <summary>
-    /// Job 13: practice loops from the program's start against the server stand-in, which serves
+    /// Practice loops from the program's start against the server stand-in, which serves
     /// its shipped free loop and, from a test folder, a paid one (tier 1) of 150000 bytes.
     /// </summary>
     [Collection("Server")]

@@ -17,7 +17,7 @@ using static Welrazo.Tests.HostSteps;
 namespace Welrazo.Tests
 {
     /// <summary>
-    /// Jobs 23-25: premium and ad-free time, ads, help; from the program's start.
+    /// Premium and ad-free time, ads, help; from the program's start.
     /// </summary>
     [Collection("Server")]
     public class PremiumAdsHelpTests

@@ -11,8 +11,8 @@ using static Welrazo.Tests.HostSteps;
 namespace Welrazo.Tests
 {
     /// <summary>
-    /// Jobs 17 (recording while practising, recording settings) and 18 (browsing recordings),
-    /// from the program's start on the stand-in's camera and recorder.
+    /// Recording while practising, recording settings and browsing recordings, from the
+    /// program's start on the stand-in's camera and recorder.
     /// </summary>
     [Collection(nameof(StartTests))]
     public class RecordingTests

@@ -16,7 +16,7 @@ namespace Welrazo.Tests
     }
 
     /// <summary>
-    /// Job 1: the program starts through the host's launcher on an empty data folder.
+    /// The program starts through the host's launcher on an empty data folder.
     /// </summary>
     [Collection(nameof(StartTests))]
     public class StartTests

@@ -16,11 +16,11 @@ using static Welrazo.Tests.HostSteps;
 namespace Welrazo.Tests
 {
     /// <summary>
-    /// Jobs 2, 3, 4 and 9: the metronome is played from the program's start and the clicks are
-    /// measured in the WAV that AudioTrack wrote.
+    /// The metronome is played from the program's start and the clicks are measured in the WAV
+    /// that AudioTrack wrote.
     /// </summary>
     [Collection(nameof(StartTests))]
-    public class MetronomeJobsTests
+    public class MetronomeTests
     {
         [Fact]
         public void SimpleMetronomePlaysTempoAndStopsFromNotification()

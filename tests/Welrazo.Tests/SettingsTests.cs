@@ -16,10 +16,10 @@ using static Welrazo.Tests.HostSteps;
 namespace Welrazo.Tests
 {
     /// <summary>
-    /// Jobs 19-22: sounds, hardware keyboard, speech and misc settings, from the program's start.
+    /// Sounds, hardware keyboard, speech and misc settings, from the program's start.
     /// </summary>
     [Collection(nameof(StartTests))]
-    public class SettingsJobsTests
+    public class SettingsTests
     {
         [Fact]
         public void QuickTogglesSetVolumeAndBalanceAndAPickedSoundSurvivesRestart()

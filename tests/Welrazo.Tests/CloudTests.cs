@@ -24,10 +24,10 @@ namespace Welrazo.Tests
     }
 
     /// <summary>
-    /// Jobs 12 and 16 (launch parameters, cloud, exception logs) against the in-process server stand-in.
+    /// Launch parameters, cloud and exception logs against the in-process server stand-in.
     /// </summary>
     [Collection("Server")]
-    public class CloudJobsTests : IDisposable
+    public class CloudTests : IDisposable
     {
         const string Failed = "Could not connect to Welrazo Cloud";
 
@@ -209,12 +209,12 @@ namespace Welrazo.Tests
         {
             string store = NewFolder();
             StartOnProcessFolder();
-            await new InvalidOperationException("stored").LogException("CloudJobsTest");
+            await new InvalidOperationException("stored").LogException("CloudTests");
 
             await using var server = await Start(store, null);
 
-            Assert.Contains("CloudJobsTest", Store(store));
-            Assert.DoesNotContain("CloudJobsTest", File.ReadAllText(Path.Combine(Android.StandIn.Host.DataFolder, "Documents", "exceptions.json")));
+            Assert.Contains("CloudTests", Store(store));
+            Assert.DoesNotContain("CloudTests", File.ReadAllText(Path.Combine(Android.StandIn.Host.DataFolder, "Documents", "exceptions.json")));
             Cloud.PersistLoggedUserData(null, null);
             Assert.Equal(CloudConnectionStatus.MissingWelrazoCloudAccountOrTokenExpired, await Cloud.TryConnect());
         }

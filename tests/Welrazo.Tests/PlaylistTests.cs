@@ -12,11 +12,11 @@ using static Welrazo.Tests.HostSteps;
 namespace Welrazo.Tests
 {
     /// <summary>
-    /// Jobs 5-8, 10 and 11: playlists, their editor, import, export and audio tracks, from the
-    /// program's start; files are picked through the host's pick command.
+    /// Playlists, their editor, import, export and audio tracks, from the program's start; files
+    /// are picked through the host's pick command.
     /// </summary>
     [Collection(nameof(StartTests))]
-    public class PlaylistJobsTests
+    public class PlaylistTests
     {
         private const string LicenceRefused = "Your license does not include this feature.";
 
@@ -28,7 +28,7 @@ namespace Welrazo.Tests
 
         private static int Count(string text) => Screen().Split(text).Length - 1;
 
-        private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "welrazo-i7-" + Guid.NewGuid().ToString("N"))).FullName;
+        private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "welrazo-playlists-" + Guid.NewGuid().ToString("N"))).FullName;
 
         /// <summary>
         /// Opens a new playlist on a new data folder. The ad-free time (none for a free user) is
