@@ -368,10 +368,10 @@ namespace Shared.CameraControl.Droid.Renderers
             var recordingStoreUri = _cameraPropertiesViewModel.RecordingStoreUri;
             if (recordingStoreUri != null)
             {
-                // Builds a copy of the stored URI from its path, authority and fragment, and
-                // passes that copy to FromTreeUri.
+                // Builds a copy of the stored URI from its scheme, path, authority and fragment,
+                // and passes that copy to FromTreeUri.
                 var testUri = new Android.Net.Uri.Builder();
-                testUri.EncodedPath(recordingStoreUri.EncodedPath).Path(recordingStoreUri.Path).Authority(recordingStoreUri.Authority).EncodedAuthority(recordingStoreUri.EncodedAuthority)
+                testUri.Scheme(recordingStoreUri.Scheme).EncodedPath(recordingStoreUri.EncodedPath).Path(recordingStoreUri.Path).Authority(recordingStoreUri.Authority).EncodedAuthority(recordingStoreUri.EncodedAuthority)
                     .EncodedFragment(recordingStoreUri.EncodedFragment).EncodedPath(recordingStoreUri.EncodedPath);
                 var u = testUri.Build();
                 targetDirectory = DocumentFile.FromTreeUri(_context, u);
