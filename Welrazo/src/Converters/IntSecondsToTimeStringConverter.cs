@@ -40,7 +40,7 @@ namespace Welrazo.Converters
 
         public Object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
-            throw new NotImplementedException("TimeSpanToTimeStringConverter.ConvertBack");
+            throw new NotImplementedException("IntSecondsToTimeStringConverter.ConvertBack");
         }
     }
 }

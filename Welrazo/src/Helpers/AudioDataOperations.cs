@@ -200,13 +200,13 @@ namespace Welrazo.Helpers
             int tempo,
             int barBase)
         {
-            // Despite the name this is beats per minute converted to frames per beat, e.g. tempo
-            // 120 at 50 frames per second gives 25.
-            double secondsPerBar = (60.0 / tempo) * frameRate;
+            // Beats per minute converted to frames per beat, e.g. tempo 120 at 50 frames per second
+            // gives 25.
+            double framesPerBeat = (60.0 / tempo) * frameRate;
             int helperNotesCount = StaticHelpers.CalculateHelperNotesCount(barBase);
             // Truncated to whole frames before dividing by the helper note count, so the tick
             // length is always a whole number of frames.
-            return ((int)secondsPerBar / helperNotesCount) * samplesPerFrameChannel * channels;
+            return ((int)framesPerBeat / helperNotesCount) * samplesPerFrameChannel * channels;
         }
 
         public static void FillWithSilence<TBuffer>(TBuffer[] buffer)

@@ -146,9 +146,9 @@ namespace Welrazo.Helpers
 
             result.Append(firstDiode.ToString()); //First always strong!
 
-            for (var cieter = 1; cieter < beatsPerBar; cieter++)
+            for (var beatIndex = 1; beatIndex < beatsPerBar; beatIndex++)
             {
-                if (cieter % modulo == 0)
+                if (beatIndex % modulo == 0)
                 {
                     result.Append(helperDiode.ToString());
                 }

@@ -78,7 +78,7 @@ namespace Welrazo.LocalServices
                     }
                 }
             }
-            throw new ArgumentException($"DeterminePeriodBounds had wrong, missing or improper parameters: {period}, {additionValue}");
+            throw new ArgumentException($"{nameof(AddValueToPeriod)} had wrong, missing or improper parameters: {period}, {additionValue}");
         }
 
         public bool IsLesser(string period1, string period2)
@@ -91,7 +91,7 @@ namespace Welrazo.LocalServices
                 var date2 = DateTimeExtensions.FromPeriodString(period2);
                 return date1 < date2;
             }
-            throw new ArgumentException($"IsSmaller had wrong, missing or improper parameters: {period1}, {period2}");
+            throw new ArgumentException($"{nameof(IsLesser)} had wrong, missing or improper parameters: {period1}, {period2}");
         }
 
         public bool IsGreater(string period1, string period2)
@@ -102,7 +102,7 @@ namespace Welrazo.LocalServices
                 var date2 = DateTimeExtensions.FromPeriodString(period2);
                 return date1 > date2;
             }
-            throw new ArgumentException($"IsBigger had wrong, missing or improper parameters: {period1}, {period2}");
+            throw new ArgumentException($"{nameof(IsGreater)} had wrong, missing or improper parameters: {period1}, {period2}");
         }
 
         public TimeSpan Subtract(string period1, string period2)

@@ -430,7 +430,7 @@ namespace Welrazo.WelrazoCloud
                         var hasUploadedPracticeChartsChunk = await _welrazoCloudManager.UploadPendingSynchronizationPracticeChartsEntries(pendingSynchronizationDataChunk);
                         if (hasUploadedPracticeChartsChunk)
                         {
-                            // if upload of the current chunk succeeds, then remove it from the SQ-Lite database
+                            // if upload of the current chunk succeeds, then remove it from the SQLite database
                             var dates = pendingSynchronizationDataChunk.PracticeChartsEntries.Select(c => c.EntryPeriodDate).ToList();
                             // Counts what was actually sent, which can differ from the starting
                             // total if entries change during the sync. For example, 23 pending

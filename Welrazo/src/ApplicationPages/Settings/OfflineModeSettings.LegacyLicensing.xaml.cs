@@ -69,7 +69,7 @@ namespace Welrazo.ApplicationPages.Settings
 
                 // Row 0 takes the remaining height for the name, details and scrolling features;
                 // row 1 sizes to the price offers so they stay at the bottom of the card.
-                Grid g1 = new Grid
+                Grid optionGrid = new Grid
                 {
                     RowSpacing = 0,
                     RowDefinitions = new RowDefinitionCollection()
@@ -91,11 +91,11 @@ namespace Welrazo.ApplicationPages.Settings
                 // price offers in row 1.
                 Grid.SetRowSpan(gradientBox, 2);
 
-                StackLayout sl2 = new StackLayout
+                StackLayout productInfoLayout = new StackLayout
                 {
                     Spacing = 0
                 };
-                Grid.SetRow(sl2, 0);
+                Grid.SetRow(productInfoLayout, 0);
 
                 Label productNameLabel = new Label
                 {
@@ -133,9 +133,9 @@ namespace Welrazo.ApplicationPages.Settings
                 };
                 marketingTextLabel.SetBinding(Label.TextProperty, "MarketingText");
 
-                StackLayout sl3 = new StackLayout();
+                StackLayout featuresLayout = new StackLayout();
 
-                BindableLayout.SetItemTemplate(sl3, new DataTemplate(() =>
+                BindableLayout.SetItemTemplate(featuresLayout, new DataTemplate(() =>
                 {
                     // Column 0 is a fixed 50-unit gutter left empty; the description goes in
                     // column 1 and wraps within the rest of the width.
@@ -165,12 +165,12 @@ namespace Welrazo.ApplicationPages.Settings
 
                 // Each option's own Features collection feeds this inner list, so every card shows
                 // only its own features.
-                sl3.SetBinding(BindableLayout.ItemsSourceProperty, "Features");
+                featuresLayout.SetBinding(BindableLayout.ItemsSourceProperty, "Features");
 
                 ScrollView featureScrollView = new ScrollView
                 {
                     Margin = new Thickness(12, 18, 12, 0),
-                    Content = sl3
+                    Content = featuresLayout
                 };
 
                 StackLayout priceOffersLayout = new StackLayout
@@ -181,18 +181,18 @@ namespace Welrazo.ApplicationPages.Settings
                 // Price offers are bound here but no item template is set in this method.
                 priceOffersLayout.SetBinding(BindableLayout.ItemsSourceProperty, "PriceOffers");
 
-                sl2.Children.Add(productNameLabel);
-                sl2.Children.Add(productDetailsLabel);
-                sl2.Children.Add(marketingTextLabel);
-                sl2.Children.Add(featureScrollView);
+                productInfoLayout.Children.Add(productNameLabel);
+                productInfoLayout.Children.Add(productDetailsLabel);
+                productInfoLayout.Children.Add(marketingTextLabel);
+                productInfoLayout.Children.Add(featureScrollView);
 
                 // Children are added in drawing order, so the gradient is added first to stay
                 // behind the content.
-                g1.Children.Add(gradientBox);
-                g1.Children.Add(sl2);
-                g1.Children.Add(priceOffersLayout);
+                optionGrid.Children.Add(gradientBox);
+                optionGrid.Children.Add(productInfoLayout);
+                optionGrid.Children.Add(priceOffersLayout);
 
-                optionFrame.Content = g1;
+                optionFrame.Content = optionGrid;
                 outerGrid.Children.Add(optionFrame);
 
                 return outerGrid;

@@ -24,7 +24,7 @@ namespace Welrazo.Converters.PracticeCharts
 
         public Object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
-            throw new NotImplementedException("LocalizedSecondsToHMinSStringConverter.ConvertBack");
+            throw new NotImplementedException("LocalizedSecondsToMinSOrHMinSStringConverter.ConvertBack");
         }
     }
 }
