@@ -12,7 +12,7 @@ namespace Welrazo.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (double)(int)Math.Round(System.Convert.ToDouble(value) * 100);
+            return Math.Round(System.Convert.ToDouble(value) * 100);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -173,7 +173,7 @@ namespace Welrazo.Timing
         {
             // Bytes per beat; for example 120 bpm at 44100 Hz, 16 bits, stereo gives 0.5 * 44100 *
             // 2 * 2 = 88200 bytes.
-            double result = (60.0 / tempo) * sampleRate * (bitDepth / 8) * (double)channelCount;
+            double result = (60.0 / tempo) * sampleRate * (bitDepth / 8) * channelCount;
 
             int helperNotesCount = StaticHelpers.CalculateHelperNotesCount(barBase);
             // The beat is split into as many notes as the meter denominator calls for, so each

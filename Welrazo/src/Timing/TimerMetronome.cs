@@ -207,11 +207,11 @@ namespace Welrazo.Timing
             switch (meterDenominator)
             {
                 case 4: return metronomeTickDelay; // note metronome delay
-                case 8: return (long)(metronomeTickDelay / 2L); // note 2 halfs of metronome delay
-                case 12: return (long)(metronomeTickDelay / 3L); // etc 3 thirds of metronome delay
-                case 16: return (long)(metronomeTickDelay / 4L);
-                case 20: return (long)(metronomeTickDelay / 5L);
-                case 24: return (long)(metronomeTickDelay / 6L);
+                case 8: return metronomeTickDelay / 2L; // note 2 halfs of metronome delay
+                case 12: return metronomeTickDelay / 3L; // etc 3 thirds of metronome delay
+                case 16: return metronomeTickDelay / 4L;
+                case 20: return metronomeTickDelay / 5L;
+                case 24: return metronomeTickDelay / 6L;
                 default: throw new ArgumentException("Incorrect meter denominator.");
             }
         }

@@ -297,7 +297,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
             if (_audioTrackMetronomeSequences == null || !_audioTrackMetronomeSequences.Any() || targetBarNumber <= 0)
                 return;
 
-            var currentTickAudioFrameIndex = (long)0;
+            long currentTickAudioFrameIndex = 0;
             var currentCountableBar = targetBarNumber;
 
             foreach (var sequence in _audioTrackMetronomeSequences)
