@@ -649,7 +649,7 @@ namespace Welrazo.ApplicationPages
                     GridRoot.RowDefinitions = new RowDefinitionCollection
                     {
                         new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
-                        new RowDefinition { Height = new GridLength(50 + safeAreaInsetsProvider.GetBottomSafeAreaInsets(), GridUnitType.Absolute) }
+                        new RowDefinition { Height = new GridLength(TabBarSize + safeAreaInsetsProvider.GetBottomSafeAreaInsets(), GridUnitType.Absolute) }
                     };
                 }
                 else
@@ -657,7 +657,7 @@ namespace Welrazo.ApplicationPages
                     GridRoot.RowDefinitions = new RowDefinitionCollection
                     {
                         new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
-                        new RowDefinition { Height = new GridLength(50, GridUnitType.Absolute) }
+                        new RowDefinition { Height = new GridLength(TabBarSize, GridUnitType.Absolute) }
                     };
                 }
                 

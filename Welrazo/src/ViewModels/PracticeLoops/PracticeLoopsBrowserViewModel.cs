@@ -822,7 +822,7 @@ namespace Welrazo.ViewModels.PracticeLoops
         /// </summary>
         Task ShowActionNotification()
         {
-            long freqIn3Mins = Stopwatch.Frequency * 180;
+            long freqIn3Mins = Stopwatch.Frequency * CrossPlatformConstants.PracticeLoopsBrowserActionNotificationThresholdSeconds;
 
             if (Stopwatch.GetTimestamp() - _lastActionNotificationPopupTick < freqIn3Mins)
             {
