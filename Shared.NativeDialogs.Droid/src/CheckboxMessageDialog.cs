@@ -20,13 +20,13 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
         /// Completes with the checkbox state on Ok, and with false on dismiss or a finishing
         /// activity.
         /// </summary>
-        private TaskCompletionSource<bool> _textEnterCompletion;
+        private TaskCompletionSource<bool> _resultCompletion;
         private CheckBox _checkbox;
         private TextView _textView;
         private LinearLayout _layout;
         public CheckboxMessageDialog()
         {
-            _textEnterCompletion = new TaskCompletionSource<bool>();
+            _resultCompletion = new TaskCompletionSource<bool>();
         }
 
         /// <inheritdoc />
@@ -41,9 +41,9 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
         /// <inheritdoc />
         public Task<bool> ShowAsync()
         {
-            if (_textEnterCompletion.Task.IsCompleted)
+            if (_resultCompletion.Task.IsCompleted)
             {
-                _textEnterCompletion = new TaskCompletionSource<bool>();
+                _resultCompletion = new TaskCompletionSource<bool>();
             }
 
             ContextHolder.FormsContext?.RunOnUiThread(() =>
@@ -71,11 +71,11 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
                 }
                 else
                 {
-                    _textEnterCompletion.SetResult(false);
+                    _resultCompletion.SetResult(false);
                 }
             });
 
-            return _textEnterCompletion.Task;
+            return _resultCompletion.Task;
         }
 
         private void CreateLayout()
@@ -109,18 +109,18 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
 
         private void OnOkClick(object sender, DialogClickEventArgs e)
         {
-            if (!_textEnterCompletion.Task.IsCompleted)
+            if (!_resultCompletion.Task.IsCompleted)
             {
                 // The result reflects whether the box was ticked, not merely that Ok was pressed.
-                _textEnterCompletion.SetResult(_checkbox.Checked);
+                _resultCompletion.SetResult(_checkbox.Checked);
             }
         }
 
         public void OnDismiss(global::Android.Content.IDialogInterface dialog)
         {
-            if (!_textEnterCompletion.Task.IsCompleted)
+            if (!_resultCompletion.Task.IsCompleted)
             {
-                _textEnterCompletion.SetResult(false);
+                _resultCompletion.SetResult(false);
             }
         }
     }

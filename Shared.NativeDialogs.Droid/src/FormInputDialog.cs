@@ -201,7 +201,7 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
             {
                 Tag = modelPropertyName,
                 InputType = InputTypes.ClassText,
-                Text = defaultValue.ToString(),
+                Text = defaultValue,
                 TextAlignment = TextAlignment.Center,
                 Gravity = GravityFlags.Center,
                 LayoutParameters = new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, 1),
@@ -317,46 +317,46 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
                 // Unhooked during the write so the model's change notification does not rewrite
                 // this EditText's text mid-edit.
                 _model.PropertyChanged -= Model_PropertyChanged;
-                _modelType?.GetProperty(editText.Tag.ToString()).SetValue(Model, editText.Text);
+                _modelType?.GetProperty(tag).SetValue(Model, editText.Text);
                 _model.PropertyChanged += Model_PropertyChanged;
             }
 
             if (editText.InputType == InputTypes.ClassNumber)
             {
-                var defaultNumber = 1;
+                var number = 1;
                 // Empty text is treated as 1 and unparsable text as 0. For example, with min 2 and
                 // max 10, typing 15 rewrites the text to 10 and typing nothing yields 2.
-                int.TryParse(string.IsNullOrEmpty(editText.Text) ? defaultNumber.ToString() : editText.Text, out defaultNumber);
+                int.TryParse(string.IsNullOrEmpty(editText.Text) ? number.ToString() : editText.Text, out number);
                 if (_maxValues.ContainsKey(tag) && _minValues.ContainsKey(tag))
                 {
                     if(_maxValues[tag].HasValue && _minValues[tag].HasValue)
                     {
-                        if (defaultNumber > _maxValues[tag].Value)
+                        if (number > _maxValues[tag].Value)
                         {
-                            defaultNumber = _maxValues[tag].Value;
+                            number = _maxValues[tag].Value;
                             // Setting Text here raises TextChanged again. The re-entered call sees
                             // an in-range value, so the recursion stops after one level.
-                            editText.Text = defaultNumber.ToString();
+                            editText.Text = number.ToString();
                         }
 
-                        if (defaultNumber < _minValues[tag].Value)
+                        if (number < _minValues[tag].Value)
                         {
-                            defaultNumber = _minValues[tag].Value;
+                            number = _minValues[tag].Value;
                             if (!editText.HasFocus)
-                                editText.Text = defaultNumber.ToString();
+                                editText.Text = number.ToString();
                         }
 
                         // The change callback runs only for inputs with both limits set, and
                         // receives the clamped value.
                         if (_onUpdateActions.ContainsKey(tag))
                         {
-                            _onUpdateActions[tag](defaultNumber);
+                            _onUpdateActions[tag](number);
                         }
                     }
                 }
 
                 _model.PropertyChanged -= Model_PropertyChanged;
-                _modelType?.GetProperty(editText.Tag.ToString()).SetValue(Model, defaultNumber);
+                _modelType?.GetProperty(tag).SetValue(Model, number);
                 _model.PropertyChanged += Model_PropertyChanged;
             }
         }

@@ -15,7 +15,7 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
     /// </summary>
     public class MessageDialog : Java.Lang.Object, Android.Content.IDialogInterfaceOnDismissListener, IMessageDialog, IDialogInterfaceOnClickListener
     {
-        private TaskCompletionSource<bool> _textEnterCompletion;
+        private TaskCompletionSource<bool> _resultCompletion;
         private string _actionButtonText;
         private Action _actionButtonAction;
         public string Title { get; set; }
@@ -27,7 +27,7 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
 
         public MessageDialog()
         {
-            _textEnterCompletion = new TaskCompletionSource<bool>();
+            _resultCompletion = new TaskCompletionSource<bool>();
         }
 
         public void AddCustomActionButton(string text, Action action)
@@ -76,26 +76,26 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
                 }
                 else
                 {
-                    _textEnterCompletion.SetResult(false);
+                    _resultCompletion.SetResult(false);
                 }
             });
 
-            return _textEnterCompletion.Task;
+            return _resultCompletion.Task;
         }
 
         private void OnOkClick(object sender, DialogClickEventArgs e)
         {
-            if (!_textEnterCompletion.Task.IsCompleted)
+            if (!_resultCompletion.Task.IsCompleted)
             {
-                _textEnterCompletion.SetResult(true);
+                _resultCompletion.SetResult(true);
             }
         }
 
         private void OnCancelClick(object sender, DialogClickEventArgs e)
         {
-            if (!_textEnterCompletion.Task.IsCompleted)
+            if (!_resultCompletion.Task.IsCompleted)
             {
-                _textEnterCompletion.SetResult(false);
+                _resultCompletion.SetResult(false);
             }
         }
 
@@ -104,9 +104,9 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
         /// </summary>
         public void OnDismiss(IDialogInterface dialog)
         {
-            if (!_textEnterCompletion.Task.IsCompleted)
+            if (!_resultCompletion.Task.IsCompleted)
             {
-                _textEnterCompletion.SetResult(false);
+                _resultCompletion.SetResult(false);
             }
         }
 

@@ -83,11 +83,11 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
             return _taskProcessingCompletion.Task;
         }
 
-        public void SetProgressMessage(string newTitle)
+        public void SetProgressMessage(string message)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                _progressDialog.SetMessage(newTitle);
+                _progressDialog.SetMessage(message);
             });
         }
 

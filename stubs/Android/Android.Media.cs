@@ -596,7 +596,7 @@ namespace Android.Media
     /// Reads the length of WAV files from their header, and of MP3 files from their frame
     /// headers; other files have no known length.
     /// </summary>
-    internal static class WavLength
+    internal static class AudioFileLength
     {
         private static readonly int[] Mpeg1Bitrates = { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320 };
         private static readonly int[] Mpeg2Bitrates = { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160 };
@@ -687,7 +687,7 @@ namespace Android.Media
         public int Load(Context context, int resId, int priority)
         {
             var descriptor = context.Resources.OpenRawResourceFd(resId);
-            return Add(WavLength.Milliseconds(descriptor.FileDescriptor.FilePath));
+            return Add(AudioFileLength.Milliseconds(descriptor.FileDescriptor.FilePath));
         }
 
         public int Load(string path, int priority)
@@ -696,7 +696,7 @@ namespace Android.Media
             {
                 throw new Java.IO.FileNotFoundException(path);
             }
-            return Add(WavLength.Milliseconds(path));
+            return Add(AudioFileLength.Milliseconds(path));
         }
 
         /// <summary>
@@ -829,7 +829,7 @@ namespace Android.Media
                     Error?.Invoke(this, new ErrorEventArgs());
                     return;
                 }
-                Duration = WavLength.Milliseconds(path);
+                Duration = AudioFileLength.Milliseconds(path);
                 Prepared?.Invoke(this, EventArgs.Empty);
             });
         }

@@ -175,10 +175,10 @@ namespace FormsHelper.Utils
     {
       if (Device.RuntimePlatform != Device.UWP)
       {
-        return Task.Run(() => CreateAndShowPopupAsync(message));
+        return Task.Run(() => CreateAndShowPopup(message));
       }
 
-      CreateAndShowPopupAsync(message);
+      CreateAndShowPopup(message);
       return Task.FromResult(true);
     }
 
@@ -203,7 +203,7 @@ namespace FormsHelper.Utils
     /// A call while a notification is already shown is ignored, so its message is dropped rather
     /// than queued.
     /// </summary>
-    void CreateAndShowPopupAsync(string message)
+    void CreateAndShowPopup(string message)
     {
       if (_actionNotification == null)
       {

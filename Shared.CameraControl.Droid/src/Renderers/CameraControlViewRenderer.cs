@@ -370,11 +370,11 @@ namespace Shared.CameraControl.Droid.Renderers
             {
                 // Builds a copy of the stored URI from its scheme, path, authority and fragment,
                 // and passes that copy to FromTreeUri.
-                var testUri = new Android.Net.Uri.Builder();
-                testUri.Scheme(recordingStoreUri.Scheme).EncodedPath(recordingStoreUri.EncodedPath).Path(recordingStoreUri.Path).Authority(recordingStoreUri.Authority).EncodedAuthority(recordingStoreUri.EncodedAuthority)
+                var uriBuilder = new Android.Net.Uri.Builder();
+                uriBuilder.Scheme(recordingStoreUri.Scheme).EncodedPath(recordingStoreUri.EncodedPath).Path(recordingStoreUri.Path).Authority(recordingStoreUri.Authority).EncodedAuthority(recordingStoreUri.EncodedAuthority)
                     .EncodedFragment(recordingStoreUri.EncodedFragment).EncodedPath(recordingStoreUri.EncodedPath);
-                var u = testUri.Build();
-                targetDirectory = DocumentFile.FromTreeUri(_context, u);
+                var treeUri = uriBuilder.Build();
+                targetDirectory = DocumentFile.FromTreeUri(_context, treeUri);
             }
             else
             {
@@ -386,27 +386,27 @@ namespace Shared.CameraControl.Droid.Renderers
                     contentValues.Put(MediaStore.IMediaColumns.Title, GenerateDefaultFileName(launchContextName));
                     contentValues.Put(MediaStore.IMediaColumns.RelativePath, GetMediaStoreDefaultRelativePath());
 
-                    Android.Net.Uri audioUri = null;
+                    Android.Net.Uri mediaUri = null;
                     if (_cameraPropertiesViewModel.IsRecordingAudioOnly)
                     {
                         contentValues.Put(MediaStore.IMediaColumns.MimeType, "audio/aac");
-                        audioUri = resolver.Insert(MediaStore.Audio.Media.ExternalContentUri, contentValues);
+                        mediaUri = resolver.Insert(MediaStore.Audio.Media.ExternalContentUri, contentValues);
                     }
                     else
                     {
                         contentValues.Put(MediaStore.IMediaColumns.MimeType, "video/mp4");
-                        audioUri = resolver.Insert(MediaStore.Video.Media.ExternalContentUri, contentValues);
+                        mediaUri = resolver.Insert(MediaStore.Video.Media.ExternalContentUri, contentValues);
                     }
                     // This returns early, so _targetFile stays null and the stop message shows the
                     // MediaStore relative path.
-                    return resolver.OpenFileDescriptor(audioUri, "w").FileDescriptor;
+                    return resolver.OpenFileDescriptor(mediaUri, "w").FileDescriptor;
                 }
                 else
                 {
                     var dcimDirectory = global::Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDcim).AbsolutePath;
-                    // Path.Combine is given only one argument, so the folder is the DCIM path plus
-                    // the app name, joined by the Java.IO.File constructor.
-                    var storageDirectory = new Java.IO.File(System.IO.Path.Combine(dcimDirectory), GetApplicationName(_context));
+                    // The folder is the DCIM path plus the app name, joined by the Java.IO.File
+                    // constructor.
+                    var storageDirectory = new Java.IO.File(dcimDirectory, GetApplicationName(_context));
                     if (!storageDirectory.Exists())
                     {
                         storageDirectory.Mkdir();

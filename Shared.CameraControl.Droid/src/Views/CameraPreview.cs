@@ -251,22 +251,21 @@ namespace Shared.CameraControl.Droid.Views
 
         private int[] FindMaxSupportedFpsRange(IList<int[]> supportedPreviewFpsRange)
         {
-            int max = 0;
-            int min = 0;
+            int low = 0;
+            int high = 0;
             foreach (var entry in supportedPreviewFpsRange)
             {
-                // Each Android fps range is {low, high}, in frames per second times 1000. Here max
-                // keeps entry[0] and min keeps entry[1]. An entry replaces the current pair when
-                // either of its values is larger, so the result depends on list order. An empty
-                // list returns {0, 0}.
-                if (entry[0] > max || entry[1] > min)
+                // Each Android fps range is {low, high}, in frames per second times 1000. An entry
+                // replaces the current pair when either of its values is larger, so the result
+                // depends on list order. An empty list returns {0, 0}.
+                if (entry[0] > low || entry[1] > high)
                 {
-                    max = entry[0];
-                    min = entry[1];
+                    low = entry[0];
+                    high = entry[1];
                 }
             }
 
-            return new[] { max, min };
+            return new[] { low, high };
         }
 
         private string FindBestSupportedFocusMode(IList<string> supportedFocusModes, string defaultFocusMode,

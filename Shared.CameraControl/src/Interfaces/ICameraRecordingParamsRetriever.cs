@@ -20,9 +20,6 @@ namespace Shared.CameraControl.Interfaces
 
         Task<List<DeviceCameraModel>> GetCurrentDeviceCameras();
 
-        /// <summary>
-        /// Despite its name, the parameter takes the whole camera model, not only its id.
-        /// </summary>
-        Task<List<CameraRecordingParamModel>> GetSelectedCameraRecordingParams(DeviceCameraModel cameraId);
+        Task<List<CameraRecordingParamModel>> GetSelectedCameraRecordingParams(DeviceCameraModel deviceCameraModel);
     }
 }

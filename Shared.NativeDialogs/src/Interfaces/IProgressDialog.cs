@@ -23,6 +23,6 @@ namespace Shared.NativeDialogs.Interfaces
         /// <summary>
         /// Replaces the message shown while the task runs; it may be called from any thread.
         /// </summary>
-        void SetProgressMessage(string newTitle);
+        void SetProgressMessage(string message);
     }
 }

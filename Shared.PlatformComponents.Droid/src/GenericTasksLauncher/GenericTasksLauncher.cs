@@ -67,11 +67,11 @@ namespace Shared.PlatformComponents.Droid.GenericTasksLauncher
 
         public void OpenShareTextTask(string shareText)
         {
-            Intent emailIntent = new Intent(Intent.ActionSend);
-            emailIntent.SetType("text/plain");
-            emailIntent.PutExtra(Intent.ExtraText, shareText);
+            Intent shareIntent = new Intent(Intent.ActionSend);
+            shareIntent.SetType("text/plain");
+            shareIntent.PutExtra(Intent.ExtraText, shareText);
 
-            ContextHolder.FormsContext.StartActivity(Intent.CreateChooser(emailIntent, string.Empty));
+            ContextHolder.FormsContext.StartActivity(Intent.CreateChooser(shareIntent, string.Empty));
         }
 
         public void OpenWebUri(string uri)
