@@ -22,18 +22,17 @@ namespace Welrazo.Tests
 
         private static string Start()
         {
-            var data = Data;
-            var isNew = !Directory.Exists(data);
-            StartOn(data);
+            var isNew = !Directory.Exists(Data);
+            StartOn(Data);
             if (isNew)
             {
                 // The app's schema is made once per process; a new data folder needs it too, and
                 // the next start then scans the cameras into it.
                 new Welrazo.Database.DatabaseManager();
                 StaticValues.Settings.IsDeviceCameraSetupScanned = false;
-                StartOn(data);
+                StartOn(Data);
             }
-            return data;
+            return Data;
         }
 
         private static string[] Files(string data, string folder)

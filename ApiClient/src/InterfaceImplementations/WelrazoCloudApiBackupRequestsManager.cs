@@ -30,7 +30,7 @@ namespace ApiClient.InterfaceImplementations
         {
             // Thread-safe Lazy: concurrent first requests create only one HTTP service.
             _httpService = new Lazy<IHttpService>(
-                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: 10)
+                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: ConfigurationConstants.DefaultHttpClientTimeoutSeconds)
                 , isThreadSafe: true);
         }
 
@@ -195,7 +195,7 @@ namespace ApiClient.InterfaceImplementations
         /// </summary>
         public Task<HttpResponse<String>> DeleteCurrentAccount(string authorizationToken)
         {
-            Task<HttpResponse<String>> result = HttpService.HttpDelete($"accountManagement/delete", authorizationToken);
+            Task<HttpResponse<String>> result = HttpService.HttpDelete("accountManagement/delete", authorizationToken);
 
             return result;
         }

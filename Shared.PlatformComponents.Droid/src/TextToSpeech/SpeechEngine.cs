@@ -191,7 +191,7 @@ namespace Shared.PlatformComponents.Droid.TextToSpeech
         {
             // Example: Volume 75 gives "0.75". Commas become dots so locales with a decimal comma
             // still yield a parsable value.
-            return (((float)Volume * MaxVolume) / 100).ToString().Replace(",", ".");
+            return ((Volume * MaxVolume) / 100).ToString().Replace(",", ".");
         }
         
         private Task<bool> RenderUtteranceToFileAsync(string text, string tempFilePath)

@@ -58,10 +58,9 @@ namespace Welrazo.Droid.BroadcastReceivers
 
             if (notificationManager != null)
             {
-                var name = OreoNotificationChannelName;
                 // Low importance with no lights or vibration gives a silent reminder that still
                 // shows on the lock screen.
-                var notificationChannel = new NotificationChannel(OreoNotificationChannelId, name, NotificationImportance.Low);
+                var notificationChannel = new NotificationChannel(OreoNotificationChannelId, OreoNotificationChannelName, NotificationImportance.Low);
                 notificationChannel.EnableLights(false);
                 notificationChannel.EnableVibration(false);
                 notificationChannel.LockscreenVisibility = NotificationVisibility.Public;

@@ -417,8 +417,8 @@ namespace Welrazo.Droid.Renderers
                     Activity activity = (Activity)_context;
                     activity.WindowManager.DefaultDisplay.GetSize(screenSize);
 
-                    double videoAspectRatio = (double)videoWidth / (double)videoHeight;
-                    double screenAspectRatio = (double)screenSize.X / (double)screenSize.Y;
+                    double videoAspectRatio = (double)videoWidth / videoHeight;
+                    double screenAspectRatio = (double)screenSize.X / screenSize.Y;
 
                     // Adjusting scale factors
                     if (videoAspectRatio < screenAspectRatio)

@@ -184,7 +184,7 @@ namespace Welrazo.Droid.Views
                 // Uses an even split of the width, while drawing adds margins between lights, so
                 // taps near a light edge can map to a neighbouring index. Taps past the last light
                 // give n equal to BeatsPerBar.
-                float diodeWidth = (float)Width / (float)BeatsPerBar;
+                float diodeWidth = (float)Width / BeatsPerBar;
                 // Matches the drawn band: lights start at 30% of the height and end at 70%,
                 // widened by one pixel on each side.
                 float topCursorBorderPosition = Height * 0.3f - 1f;
