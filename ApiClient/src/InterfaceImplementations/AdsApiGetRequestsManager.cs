@@ -31,7 +31,7 @@ namespace ApiClient.InterfaceImplementations
             // Thread-safe Lazy ensures concurrent first calls share one service instance; every
             // request times out after 10 seconds.
             _httpService = new Lazy<IHttpService>(
-                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: 10)
+                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: ConfigurationConstants.DefaultHttpClientTimeoutSeconds)
                 , isThreadSafe: true);
         }
 

@@ -31,7 +31,7 @@ namespace ApiClient.InterfaceImplementations
             // The service is built on first use; a failure inside the resolver surfaces at the
             // first request, not here.
             _httpService = new Lazy<IHttpService>(
-                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: 10)
+                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: ConfigurationConstants.DefaultHttpClientTimeoutSeconds)
                 , isThreadSafe: true);
         }
 

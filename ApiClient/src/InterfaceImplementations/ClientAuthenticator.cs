@@ -28,7 +28,7 @@ namespace ApiClient.InterfaceImplementations
         public ClientAuthenticator(string baseUrl, bool isSslValidationEnabled)
         {
             _httpService = new Lazy<IHttpService>(
-                () => NetworkingServicesResolver.GetHttpService($"{baseUrl}/auth", isSslValidationEnabled, timeoutInSeconds: 10)
+                () => NetworkingServicesResolver.GetHttpService($"{baseUrl}/auth", isSslValidationEnabled, timeoutInSeconds: ConfigurationConstants.DefaultHttpClientTimeoutSeconds)
                 , isThreadSafe: true);
         }
 

@@ -29,7 +29,7 @@ namespace ApiClient.InterfaceImplementations
         public ExceptionsApiPostRequestsManager(string baseUrl, bool isSslValidationEnabled)
         {
             _httpService = new Lazy<IHttpService>(
-                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: 10)
+                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: ConfigurationConstants.DefaultHttpClientTimeoutSeconds)
                 , isThreadSafe: true);
         }
 

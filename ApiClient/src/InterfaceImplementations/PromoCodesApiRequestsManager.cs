@@ -29,7 +29,7 @@ namespace ApiClient.InterfaceImplementations
         public PromoCodesApiRequestsManager(string baseUrl, bool isSslValidationEnabled)
         {
             _httpService = new Lazy<IHttpService>(
-                () => NetworkingServicesResolver.GetHttpService($"{baseUrl}/promoCodes", isSslValidationEnabled, timeoutInSeconds: 10)
+                () => NetworkingServicesResolver.GetHttpService($"{baseUrl}/promoCodes", isSslValidationEnabled, timeoutInSeconds: ConfigurationConstants.DefaultHttpClientTimeoutSeconds)
                 , isThreadSafe: true);
         }
 

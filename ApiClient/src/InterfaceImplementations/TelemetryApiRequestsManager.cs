@@ -29,7 +29,7 @@ namespace ApiClient.InterfaceImplementations
         public TelemetryApiRequestsManager(string baseUrl, bool isSslValidationEnabled)
         {
             _httpService = new Lazy<IHttpService>(
-                () => NetworkingServicesResolver.GetHttpService($"{baseUrl}/stats", isSslValidationEnabled, timeoutInSeconds: 10)
+                () => NetworkingServicesResolver.GetHttpService($"{baseUrl}/stats", isSslValidationEnabled, timeoutInSeconds: ConfigurationConstants.DefaultHttpClientTimeoutSeconds)
                 , isThreadSafe: true);
         }
 

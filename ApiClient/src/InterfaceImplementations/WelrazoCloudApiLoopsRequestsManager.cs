@@ -32,7 +32,7 @@ namespace ApiClient.InterfaceImplementations
         {
             // Created on first use with a 10 second timeout and shared across threads.
             _httpService = new Lazy<IHttpService>(
-                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: 10)
+                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: ConfigurationConstants.DefaultHttpClientTimeoutSeconds)
                 , isThreadSafe: true);
         }
 

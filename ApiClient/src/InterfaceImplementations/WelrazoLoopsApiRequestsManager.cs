@@ -36,7 +36,7 @@ namespace ApiClient.InterfaceImplementations
         public WelrazoLoopsApiRequestsManager(string baseUrl, bool isSslValidationEnabled)
         {
             _httpService = new Lazy<IHttpService>(
-                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: 10)
+                () => NetworkingServicesResolver.GetHttpService(baseUrl, isSslValidationEnabled, timeoutInSeconds: ConfigurationConstants.DefaultHttpClientTimeoutSeconds)
                 , isThreadSafe: true);
         }
 
