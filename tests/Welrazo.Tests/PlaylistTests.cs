@@ -222,6 +222,7 @@ namespace Welrazo.Tests
             AddSequence(2);
             AddSequence(3);
             Assert.DoesNotContain("Edit sequence", Until("tap ic_fab_add", LicenceRefused));
+            Until("tap Ok", LicenceRefused, false);
         }
 
         [Fact]
