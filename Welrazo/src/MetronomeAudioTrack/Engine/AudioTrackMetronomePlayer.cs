@@ -381,9 +381,9 @@ namespace Welrazo.MetronomeAudioTrack.Engine
                 {
                     // The task is not awaited, so the thread ends at the first await while the
                     // loop continues on pool threads; a failure in the loop stops playback.
-                    InvokeDecodersAndMetronomeRenderer().ContinueWith(t =>
+                    InvokeDecodersAndMetronomeRenderer(generation).ContinueWith(t =>
                     {
-                        if (t.Exception != null && generation == _playbackGeneration)
+                        if (generation == _playbackGeneration)
                             Stop();
                     }, TaskContinuationOptions.OnlyOnFaulted);
                 });
@@ -397,11 +397,10 @@ namespace Welrazo.MetronomeAudioTrack.Engine
         /// <summary>
         /// Per tick, this reads a tick-sized block of the track, mixes it with the rendered tick,
         /// writes it out, and after each full bar advances the bar and sequence counters, looping
-        /// or stopping at the end.
+        /// or stopping at the end. A later Play starts a new generation, which ends this loop.
         /// </summary>
-        private async Task InvokeDecodersAndMetronomeRenderer()
+        private async Task InvokeDecodersAndMetronomeRenderer(int generation)
         {
-            int generation = _playbackGeneration;
             float[] currentAudioDecodingBuffer = new float[_metronomeRenderer.CurrentTickSamplesCount];
             float[] mixedFloatBuffer = new float[_metronomeRenderer.CurrentTickSamplesCount];
             int currentTick = 0;
@@ -412,7 +411,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine
             float audioOddSamplesMultiplier = 1f;
             (float Even, float Odd) samplesMultipliers;
 
-            await HandleCountInBars();
+            await HandleCountInBars(generation);
 
             while (_isPlaying && generation == _playbackGeneration)
             {
@@ -525,12 +524,11 @@ namespace Welrazo.MetronomeAudioTrack.Engine
         /// Plays the metronome alone, with no track audio, until the count-in bars run out or
         /// playback stops. The decoder is not read during this time.
         /// </summary>
-        private async Task HandleCountInBars()
+        private async Task HandleCountInBars(int generation)
         {
             if (_remainingCountInBars <= 0)
                 return;
 
-            int generation = _playbackGeneration;
             float[] transformedFloatBuffer = new float[_metronomeRenderer.CurrentTickSamplesCount];
             int currentTick = 0;
 
