@@ -266,10 +266,7 @@ namespace FormsHelper.Utils
               await _actionNotification.Show(_animationLengthMilliseconds);
               // The timeout counts from the end of the show animation, so total on-screen time is
               // about the show length plus the timeout plus the hide length.
-              if (shownNotification == _actionNotification)
-              {
-                await HideAfterTimeout();
-              }
+              await HideAfterTimeout();
             }
           });
         }
