@@ -371,9 +371,9 @@ namespace Shared.NativeDialogs.Droid.InterfaceImplementations
             {
                 var editText = sender as EditText;
                 var tag = editText.Tag.ToString();
-                if (string.IsNullOrEmpty(editText.Text) || editText.Text != _modelType?.GetProperty(tag).GetValue(Model)?.ToString())
+                var defaultValue = _modelType?.GetProperty(tag).GetValue(Model);
+                if (string.IsNullOrEmpty(editText.Text) || editText.Text != defaultValue?.ToString())
                 {
-                    var defaultValue = _modelType?.GetProperty(tag).GetValue(Model);
                     editText.Text = defaultValue.ToString();
                 }
             }
