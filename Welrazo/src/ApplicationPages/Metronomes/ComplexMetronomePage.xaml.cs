@@ -459,13 +459,13 @@ namespace Welrazo.ApplicationPages.Metronomes
             // Buttons occupy columns 0 and 1 of GridButtons, and the camera view takes column 2.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (_btnRecord != null && !GridButtons.Children.Contains(_btnRecord))
+                if (_btnRecord != null && _btnRecord.Parent == null)
                 {
                     GridButtons.Children.Add(_btnRecord);
                     Grid.SetColumn(_btnRecord, 0);
                 }
 
-                if (_btnPlayStop != null && !GridButtons.Children.Contains(_btnPlayStop))
+                if (_btnPlayStop != null && _btnPlayStop.Parent == null)
                 {
                     GridButtons.Children.Add(_btnPlayStop);
                     Grid.SetColumn(_btnPlayStop, 1);

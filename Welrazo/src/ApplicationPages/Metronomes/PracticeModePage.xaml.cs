@@ -563,17 +563,17 @@ namespace Welrazo.ApplicationPages.Metronomes
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (_btnTap != null && !GridButtonsFirstRow.Children.Contains(_btnTap))
+                if (_btnTap != null && _btnTap.Parent == null)
                 {
                     GridButtonsFirstRow.Children.Add(_btnTap);
                     Grid.SetColumn(_btnTap, 0);
                 }
-                if (_btnPlayStop != null && !GridButtonsFirstRow.Children.Contains(_btnPlayStop))
+                if (_btnPlayStop != null && _btnPlayStop.Parent == null)
                 {
                     GridButtonsFirstRow.Children.Add(_btnPlayStop);
                     Grid.SetColumn(_btnPlayStop, 1);
                 }
-                if (_btnRecord != null && !GridButtonsSecondRow.Children.Contains(_btnRecord))
+                if (_btnRecord != null && _btnRecord.Parent == null)
                 {
                     GridButtonsSecondRow.Children.Add(_btnRecord);
                     Grid.SetColumn(_btnRecord, 0);
