@@ -311,12 +311,10 @@ namespace Welrazo.PracticeLoops.RestClient
 		{
 			HttpResponse<AuthorizationToken> authorizationToken = await ClientAuthenticator.GetAuthorizationToken(RestApiCredentialsProvider.GetApiCredentials()).ConfigureAwait(false);
 
-			if (authorizationToken.ResponseData == null)
+			if (authorizationToken.ResponseData != null)
 			{
-				return;
+				RestApiEncryptedJwtTokenStorageProvider.JwtToken = authorizationToken.ResponseData.Token;
 			}
-
-			RestApiEncryptedJwtTokenStorageProvider.JwtToken = authorizationToken.ResponseData.Token;
 		}
 
 		/// <summary>
