@@ -115,7 +115,6 @@ namespace Welrazo.Timing
                         result = _helperBytesCache;
                         break;
                     case 0:
-                        RecreateCacheArrayIfNullOrObsolete(_silenceSamples, _currentTickSamplesCount, ref _silenceBytesCache);
                         result = _silenceBytesCache;
                         break;
                 }
