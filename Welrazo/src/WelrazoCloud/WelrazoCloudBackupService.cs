@@ -460,11 +460,7 @@ namespace Welrazo.WelrazoCloud
 
                     cloudSyncProgressDialog.SetProgressMessage(AppResources.CloudSyncChartProgressDownloadingCharts);
                     var refreshResult = await _welrazoCloudManager.RefreshWelrazoCloudSynchronizedPracticeChartsEntries(CloudPracticeChartsExchangeChunkSize);
-                    if (refreshResult && isSucceed)
-                    {
-                        isSucceed = true;
-                    }
-                    else
+                    if (!refreshResult)
                     {
                         isSucceed = false;
                     }
