@@ -14,8 +14,8 @@ namespace Welrazo.Droid.PlatformSpecific
         {
             var locale = Locale.Default;
 
-            // Java locale strings use underscores, as in en_US, while CultureInfo expects en-US, so the
-            // BCP 47 language tag of the locale is used.
+            // Java locale strings use underscores, as in en_US, while CultureInfo expects en-US, so
+            // the BCP 47 language tag of the locale is used.
             return new CultureInfo(locale.ToLanguageTag());
         }
 

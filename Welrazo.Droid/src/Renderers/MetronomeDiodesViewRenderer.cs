@@ -56,7 +56,8 @@ namespace Welrazo.Droid.Renderers
 
                 _crossPlatformView.OnDisposeCalled += CrossPlatformView_OnDisposeCalled;
 
-                // The drawer is created for each new element and copies its look and pattern from the shared view.
+                // The drawer is created for each new element and copies its look and pattern from
+                // the shared view.
                 if (Control == null || e.OldElement != null)
                 {
                     _imageDrawer = new MetronomeDiodesSurfaceDrawer(base.Context)

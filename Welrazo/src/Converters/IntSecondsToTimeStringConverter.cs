@@ -27,8 +27,8 @@ namespace Welrazo.Converters
                 if ((label != null && bool.TryParse(label.Text, out showAsTime) || bool.TryParse(parameter?.ToString(), out showAsTime)) && showAsTime)
                 {
                     TimeSpan timeSpan = TimeSpan.FromSeconds(time);
-                    // Hours are folded into the minutes. For example, 3725 s is 1 h 2 min 5 s and shows as
-                    // "62:05".
+                    // Hours are folded into the minutes. For example, 3725 s is 1 h 2 min 5 s and
+                    // shows as "62:05".
                     return $"{(int)timeSpan.TotalMinutes:00}:{timeSpan.Seconds:00}";
                 }
                 else

@@ -30,8 +30,8 @@ namespace Welrazo.Helpers
             _analyticsEventLogger ??= DependencyResolver.GetAnalyticsEventLogger();
             var navigationStack = navigation.NavigationStack;
             var modalStack = navigation.ModalStack;
-            // The check reads both the regular navigation stack and the modal stack, so repeated modal
-            // pushes of the same page type are blocked by this test.
+            // The check reads both the regular navigation stack and the modal stack, so repeated
+            // modal pushes of the same page type are blocked by this test.
             if (navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1].GetType() != targetPage.GetType()
                 && (modalStack.Count == 0 || modalStack[modalStack.Count - 1].GetType() != targetPage.GetType()))
             {

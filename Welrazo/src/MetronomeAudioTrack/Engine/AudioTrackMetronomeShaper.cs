@@ -31,7 +31,8 @@ namespace Welrazo.MetronomeAudioTrack.Engine
                 while (audioTrackMetronomePlayer.AudioTrackMetronomeSettings.AudioTrackVolume < targetAudioTrackVolume ||
                     audioTrackMetronomePlayer.AudioTrackMetronomeSettings.MetronomeVolume < targetMetronomeVolume)
                 {
-                    // Capped at the target and at 100; if a target is above 100, the loop never ends.
+                    // Capped at the target and at 100; if a target is above 100, the loop never
+                    // ends.
                     audioTrackMetronomePlayer.AudioTrackMetronomeSettings.AudioTrackVolume = Math.Min(Math.Min(audioTrackMetronomePlayer.AudioTrackMetronomeSettings.AudioTrackVolume + audioVolumeStep, targetAudioTrackVolume), 100);
                     audioTrackMetronomePlayer.AudioTrackMetronomeSettings.MetronomeVolume = Math.Min(Math.Min(audioTrackMetronomePlayer.AudioTrackMetronomeSettings.MetronomeVolume + metronomeVolumeStep, targetMetronomeVolume), 100);
                     await Task.Delay(FrameLengthMilliseconds);

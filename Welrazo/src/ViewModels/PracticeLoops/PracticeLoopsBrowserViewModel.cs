@@ -593,9 +593,9 @@ namespace Welrazo.ViewModels.PracticeLoops
         }
 
         /// <summary>
-        /// Null tags, pricing or headers mean a download failed, so a connection error is shown. An empty
-        /// header list is a successful query with no matches. In both cases the existing rows are
-        /// cleared.
+        /// Null tags, pricing or headers mean a download failed, so a connection error is shown. An
+        /// empty header list is a successful query with no matches. In both cases the existing rows
+        /// are cleared.
         /// </summary>
         async Task AssignUnskippedLoopHeadersAsync()
         {
