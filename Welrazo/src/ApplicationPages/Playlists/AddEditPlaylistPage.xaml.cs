@@ -101,7 +101,7 @@ namespace Welrazo.ApplicationPages.Playlists
                 }
             }
 
-            StaticHelpers.SetBannerAdVisibility(this, StaticValues.Settings.IsOfflineModeEnabled, 50);
+            StaticHelpers.SetBannerAdVisibility(this, StaticHelpers.HasAdsTurnedOff(), 50);
         }
 
         /// <summary>

@@ -23,8 +23,8 @@ namespace Welrazo.ApplicationPages.Settings
             // Runs on each appearance, so the view model refreshes whenever the page is shown
             // again.
             _viewModel.OnViewPageAppeared();
-            // Re-read each time so the banner follows the current offline setting.
-            StaticHelpers.SetBannerAdVisibility(this, StaticValues.Settings.IsOfflineModeEnabled, 50);
+            // Re-read each time so the banner follows the current ads-off state.
+            StaticHelpers.SetBannerAdVisibility(this, StaticHelpers.HasAdsTurnedOff(), 50);
         }
     }
 }
