@@ -50,7 +50,7 @@ namespace Welrazo.MetronomeAudioTrack.Engine.AudioDecoders
         /// <summary>
         /// The number of audio frames that are present in the specified file stream.
         /// </summary>
-        public long AudioFramesCount => _floatStream?.Length ?? 0;
+        public long AudioFramesCount => _floatStream?.Length / FrameSize ?? 0;
 
         /// <summary>
         /// The fixed frame size of a single PCM Float audio frame
