@@ -226,7 +226,7 @@ namespace Welrazo.Tests
         }
 
         [Fact]
-        public void Mp3DecodesToItsLengthAndNegativeOffsetPlaysSilenceFirst()
+        public void Mp3DecodesToItsLengthWithSilenceBeforeANegativeOffsetAndAfterTheEnd()
         {
             using (var decoder = new Mp3AudioDecoder(MakeMp3()))
             {
@@ -240,6 +240,11 @@ namespace Welrazo.Tests
                 decoder.Seek(44100 * 2);
                 decoder.ReadSamples(buffer, 0, buffer.Length);
                 Assert.Contains(buffer, sample => Math.Abs(sample) > 0.1f);
+
+                // The last read, with 100 samples left, leaves silence after them.
+                decoder.Seek(decoder.AudioFramesCount * 8 - 400);
+                decoder.ReadSamples(buffer, 0, buffer.Length);
+                Assert.All(buffer.Skip(100), sample => Assert.Equal(0f, sample));
             }
         }
 
@@ -259,7 +264,7 @@ namespace Welrazo.Tests
         }
 
         [Fact]
-        public void WavDecoderStartsOnTheFirstSampleAfterTheHeader()
+        public void WavDecoderStartsOnTheFirstSampleAfterTheHeaderAndEndsInSilence()
         {
             var path = Path.Combine(NewFolder(), "track.wav");
             var samples = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
@@ -270,6 +275,13 @@ namespace Welrazo.Tests
                 decoder.Seek(0);
                 decoder.ReadSamples(buffer, 0, buffer.Length);
                 Assert.Equal(samples.Take(4), buffer);
+
+                // Of the second read of three samples, one is left; silence follows it.
+                var floats = new float[3];
+                decoder.Seek(0);
+                decoder.ReadSamples(floats, 0, floats.Length);
+                decoder.ReadSamples(floats, 0, floats.Length);
+                Assert.Equal(new[] { 0x0807 / 32767f, 0f, 0f }, floats);
             }
         }
 

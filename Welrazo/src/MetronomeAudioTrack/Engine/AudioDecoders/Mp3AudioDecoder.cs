@@ -172,7 +172,9 @@ namespace Welrazo.MetronomeAudioTrack.Engine.AudioDecoders
                 }
             }
 
-            //  Samples read buffer from .mp3 file is in the [-1:1] range.
+            //  Samples read buffer from .mp3 file is in the [-1:1] range. A short read at the end
+            //  leaves the rest of the cleared buffer silent.
+            Array.Clear(buffer, index, count);
             return _mpegFile.ReadSamples(buffer, index, count);
         }
 

@@ -176,10 +176,11 @@ namespace Welrazo.MetronomeAudioTrack.Engine.AudioDecoders
                 _floatReadingByteBuffer = new byte[buffer.Length * 2];
             }
 
+            // The loop converts the whole buffer, not just readCount, so the scratch buffer is
+            // cleared first and a short read at the end of the file leaves silence in the tail.
+            Array.Clear(_floatReadingByteBuffer, 0, _floatReadingByteBuffer.Length);
             // Here index and count are treated as sample units and doubled to get bytes.
             var readCount = _fileStream.Read(_floatReadingByteBuffer, index * 2, count * 2);
-            // The loop converts the whole buffer, not just readCount. After a short read, the tail
-            // holds stale bytes from earlier reads.
             for (var i = 0; i < buffer.Length; i++)
             {
                 buffer[i] = (short)(_floatReadingByteBuffer[i * 2] | (_floatReadingByteBuffer[i * 2 + 1]) << 8);
