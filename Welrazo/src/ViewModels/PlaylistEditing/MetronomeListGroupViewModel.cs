@@ -310,12 +310,13 @@ namespace Welrazo.ViewModels.PlaylistEditing
 					if (Device.RuntimePlatform == Device.iOS)
 					{
 						// On iOS a placeholder row with Id -1 shows while markers load.
-						// ContinueWith removes it once loading ends, even if loading fails.
+						// ContinueWith removes it on this thread once loading ends, even if loading
+						// fails.
 						var dummyMarker = new MetronomeListItemViewModel(new MetronomeMarkerModel(){ Id = -1, Name = "Loading"}, this, false);
 
 						Add(dummyMarker);
 
-						await LoadMarkers(false).ContinueWith(_ => { Remove(dummyMarker); });
+						await LoadMarkers(false).ContinueWith(_ => { Remove(dummyMarker); }, TaskScheduler.FromCurrentSynchronizationContext());
 					}
 					else
 						await LoadMarkers(false);
@@ -355,11 +356,11 @@ namespace Welrazo.ViewModels.PlaylistEditing
 			
 		async Task LoadSequences(BindableListView parentListView = null)
 		{
-			// Off UWP the rows are built on a background thread; on UWP they are built on the
-			// caller's thread.
+			// Off UWP the database is read on a background thread and the rows are added on the
+			// main thread; on UWP both run on the caller's thread.
 			if (Device.RuntimePlatform != StaticValues.UWPString)
 			{
-				await Task.Run(() =>
+				await Task.Run(async () =>
 				{
 					// The database is read only once. Later expansions reuse the list already on
 					// the model.
@@ -368,17 +369,21 @@ namespace Welrazo.ViewModels.PlaylistEditing
 						StaticValues.Database.SelectMetronomeSequences(_metronomeModel);
 					}
 
-					// Bars are numbered from 1 and each sequence starts after the previous one's
-					// loops. For loop counts 4, 2 and 3 the sequences start at bars 1, 5 and 7.
-					int i = 1;
-
-					foreach(var seq in _metronomeModel.MetronomeSequences)
+					// The bound rows change on the main thread.
+					await Device.InvokeOnMainThreadAsync(() =>
 					{
-						this.Add(new MetronomeListItemViewModel(seq, this){ BarNumber = i});
-						i += seq.LoopCount;
-					}
+						// Bars are numbered from 1 and each sequence starts after the previous one's
+						// loops. For loop counts 4, 2 and 3 the sequences start at bars 1, 5 and 7.
+						int i = 1;
 
-					IsExpanded = true;
+						foreach(var seq in _metronomeModel.MetronomeSequences)
+						{
+							this.Add(new MetronomeListItemViewModel(seq, this){ BarNumber = i});
+							i += seq.LoopCount;
+						}
+
+						IsExpanded = true;
+					});
 				});
 			}
 			else
@@ -408,26 +413,30 @@ namespace Welrazo.ViewModels.PlaylistEditing
 		{
 			if (Device.RuntimePlatform != StaticValues.UWPString)
 			{
-				await Task.Run(() =>
+				await Task.Run(async () =>
 				{
 					if (_metronomeModel.MetronomeMarkers == null)
 					{
 						StaticValues.Database.SelectMetronomeMarkers(_metronomeModel);
 					}
 
-					if(_metronomeModel.MetronomeMarkers.Any())
+					// The bound rows change on the main thread.
+					await Device.InvokeOnMainThreadAsync(() =>
 					{
-						foreach (var marker in _metronomeModel.MetronomeMarkers)
+						if(_metronomeModel.MetronomeMarkers.Any())
 						{
-							Add(new MetronomeListItemViewModel(marker, this, false));
+							foreach (var marker in _metronomeModel.MetronomeMarkers)
+							{
+								Add(new MetronomeListItemViewModel(marker, this, false));
+							}
 						}
-					}
-					else if (hasToShowEmptyListToast)
-					{
-						_toastDisplayer.ShowToast(AppResources.NoMarkersForThisMetronome);
-					}
+						else if (hasToShowEmptyListToast)
+						{
+							_toastDisplayer.ShowToast(AppResources.NoMarkersForThisMetronome);
+						}
 
-					IsExpanded = true;
+						IsExpanded = true;
+					});
 				});
 			}
 			else
