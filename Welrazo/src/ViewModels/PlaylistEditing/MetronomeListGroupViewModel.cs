@@ -372,8 +372,9 @@ namespace Welrazo.ViewModels.PlaylistEditing
 					// The bound rows change on the main thread.
 					await Device.InvokeOnMainThreadAsync(() =>
 					{
-						// Bars are numbered from 1 and each sequence starts after the previous one's
-						// loops. For loop counts 4, 2 and 3 the sequences start at bars 1, 5 and 7.
+						// Bars are numbered from 1 and each sequence starts after the previous
+						// one's loops. For loop counts 4, 2 and 3 the sequences start at bars 1, 5
+						// and 7.
 						int i = 1;
 
 						foreach(var seq in _metronomeModel.MetronomeSequences)
