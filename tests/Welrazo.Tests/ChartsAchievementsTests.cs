@@ -102,7 +102,7 @@ namespace Welrazo.Tests
                 Until("tap OK", "try again later");
                 Run("tap OK");
                 points.AddWelrazoPoints(400);
-                Run("tap + 10 h");
+                TapUntil("+ 10 h", "[button] Yes");
                 Assert.Contains("10 hours", Until("tap Yes", "Success"));
                 Run("tap OK");
                 Run("back");
